@@ -1,0 +1,6 @@
+/// <summary>
+/// Response object for the SaveGame service.
+/// </summary>
+public class SaveGameResponse : PlayerResponse
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Response object for the SetScore service.
+/// </summary>
+public class SetScoreResponse : PlayerResponse
+{
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.UI;
+using I2.Loc;
+
+namespace SoltaVex.Hatched.Features.Sequences
+{
+    /// <summary>
+    /// Base for serialized pointers to scene objects that are looked up at play time through the
+    /// sequence delegate, not stored directly.
+    /// </summary>
+    public abstract class SequenceObjectReference : ScriptableObject
+    {
+        public abstract SequenceObjectReference Clone();
+        public abstract GameObject Resolve(ISequenceDelegate del);
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Response object for the UpdateClaimedCredits service.
+/// </summary>
+public class UpdateClaimedCreditsResponse : PlayerResponse
+{
+}

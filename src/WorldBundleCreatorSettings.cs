@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty settings asset with no serialized fields.
+/// </summary>
+public class WorldBundleCreatorSettings : ScriptableObject
+{
+}
