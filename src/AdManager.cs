@@ -27,7 +27,7 @@ public static class AdManager
         // ad result.
         handleComplete = (result) =>
         {
-            if (result == CompletionStatus.COMPLETED)
+            if (result == CompletionStatus.FULL_PLAYBACK_COMPLETION)
             {
                 var dlg = DialogManager.ShowDialog<SimpleDialog>();
                 dlg.AddOption(SystemLocalizationSettings.main.okButton, onWatched);

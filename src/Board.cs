@@ -860,7 +860,7 @@ public class Board : MonoBehaviour {
     /// walk. Returns null when nothing below is free.
     /// </summary>
     public BoardSpace GetAvailableSpaceBelow( BoardPosition pos, BoardItem fallingItem ) {
-        BoardPosition belowPos = pos.Clone( row: 1 );
+        BoardPosition belowPos = pos.Clone( 0, 1 );
         BoardSpace availableSpace = null;
         while ( IsOnBoard( belowPos ) ) {
             BoardSpace below = GetSpaceAt( belowPos );

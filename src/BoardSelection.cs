@@ -70,7 +70,7 @@ public class BoardSelection : IEnumerable {
 		foreach (BoardItem key in _items.Keys) {
 			key.Highlight(false);
 			if (key.space != null) {
-				key.space.Highlight (false);
+				key.space.Highlight (false, default(ComboStatus));
 			}
 		}
 	}

@@ -206,14 +206,14 @@ public class CampaignEditor : MonoBehaviour
         Campaign campaign = sender as Campaign;
         if (campaign != null) {
             EditorListingSlot slot = _campaignsListing.GetSlot(s => (s as CampaignSlot).campaign == campaign);
-            slot.Dirty(isDirty: true);
+            slot.Dirty(yes: true);
             return;
         }
 
         World world = sender as World;
         if (world != null) {
             EditorListingSlot slot = _worldsListing.GetSlot(s => (s as WorldSlot).world == world);
-            slot.Dirty(isDirty: true);
+            slot.Dirty(yes: true);
             return;
         }
     }
@@ -272,7 +272,7 @@ public class CampaignEditor : MonoBehaviour
     }
 
     void CampaignPressed(EditorListingSlot sender, System.EventArgs e) {
-        _worldsListing.Show(show: true);
+        _worldsListing.Show(yes: true);
         _worldsListing.Clear();
 
         _levelsListing.Show(false);
@@ -603,7 +603,7 @@ public class CampaignEditor : MonoBehaviour
         if (_unassignedListing.slotPrefab == _levelsListing.slotPrefab) {
             // With no mechanic chosen the custom filter decides: "None" shows every slot and
             // "Peak" only peak levels; any other custom value leaves the current filter unchanged.
-            if (_currentMechFilter == MechanicType.None) {
+            if (_currentMechFilter == MechanicType.Error) {
                 if (_currentCustomFilter == "None") {
                     _unassignedListing.FilterSlots(slot => true);
                 }
@@ -630,7 +630,7 @@ public class CampaignEditor : MonoBehaviour
 
         // A chosen mechanic takes precedence for the label; otherwise the custom option's display
         // text is shown.
-        if (_currentMechFilter != MechanicType.None) {
+        if (_currentMechFilter != MechanicType.Error) {
             sender.SetLabel("Filter: " + _currentMechFilter);
         }
         else if (_currentCustomFilter != string.Empty) {

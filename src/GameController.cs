@@ -1797,7 +1797,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
  }
 
  public void ShowTooltip(Transform target, MechanicType mechanicType, MechanicTooltipSetting tipSetting) {
-   if (mechanicType == MechanicType.None || mechanicType == MechanicType.Spacer) {
+   if (mechanicType == MechanicType.Error || mechanicType == MechanicType.Spacer) {
      return;
    }
 
@@ -1813,7 +1813,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
  }
 
  public void ShowTooltip(Transform target, PowerupType powerupType, PowerupTooltipSetting tipSetting) {
-   if(powerupType == PowerupType.None) {
+   if(powerupType == PowerupType.Error) {
      return;
    }
 
@@ -2338,7 +2338,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
      });
 
      _selection.Clear();
-     _selection.Add(target);
+     _selection.Add(target, null);
 
      int bonusPoints = _scoreSettings.GetScoreForExtraMove(extraMoveCounter);
      // Stored for the flat bonus loop. If there were no upgrades it stays 0, and GainScore ignores
@@ -2722,15 +2722,15 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
    for (int i = 0; i < allMatches.Count; ++i) {
      var match = allMatches[i];
 
-     foreach (var item in match) {
+     foreach (BoardItem item in match) {
        var space = item.space;
 
        if (space.HasMechanic(MechanicType.Spacer)) {
          continue;
        }
 
-       // This relies on Right to Right_Down covering every direction in a row.
-       for (var dir = Direction.Right; dir <= Direction.Right_Down; dir++) {
+       // This relies on Right to DiagDownRight covering every direction in a row.
+       for (var dir = Direction.Right; dir <= Direction.DiagDownRight; dir++) {
          var adjacentItem = item.GetAdjacentItem(dir);
          connectionStatus.Set(dir, adjacentItem != null && match.Contains(adjacentItem));
        }

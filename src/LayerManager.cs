@@ -49,7 +49,7 @@ public class LayerManager : MonoBehaviour, ISerializationCallbackReceiver
 
 	#region public lifecycle methods
 
-    public void AddObject( GameObject obj, int layerId, bool updateLayerImmediately )
+    public void AddObject( GameObject obj, int layerId, bool updateLayerImmediately = false )
     {
         Range range = GetRange( obj );
         if( range == null )
@@ -124,7 +124,7 @@ public class LayerManager : MonoBehaviour, ISerializationCallbackReceiver
         return ( rangeBefore.targetMax <= rangeAfter.targetMin );
     }
 
-    public void InsertAfter( GameObject objBefore, GameObject objAfter, bool updateLayerImmediately )
+    public void InsertAfter( GameObject objBefore, GameObject objAfter, bool updateLayerImmediately = false )
     {
         // objBefore must be managed. objAfter may be new or taken from any layer.
         Range rangeBefore = GetRange( objBefore );
@@ -157,7 +157,7 @@ public class LayerManager : MonoBehaviour, ISerializationCallbackReceiver
         }
     }
 
-    public void InsertBefore( GameObject objBefore, GameObject objAfter, bool updateLayerImmediately )
+    public void InsertBefore( GameObject objBefore, GameObject objAfter, bool updateLayerImmediately = false )
     {
         // objAfter must be managed. objBefore may be new or taken from any layer.
         Range rangeAfter = GetRange( objAfter );

@@ -1262,7 +1262,7 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 			var powerupType = bundle.powerupDragon;
 			// The progress event is guarded so the powerup dragon is granted only once. nextWorld
 			// must exist for any egg level.
-			if (powerupType != PowerupType.None && !PlayerProgress.instance.HasProgressEvent(powerupType.ToProgressEvent()))
+			if (powerupType != PowerupType.Error && !PlayerProgress.instance.HasProgressEvent(powerupType.ToProgressEvent()))
 			{
 				PlayerProgress.instance.ReceiveProgressEvent(powerupType.ToProgressEvent());
 			}

@@ -55,7 +55,7 @@ public class RoostCharacter : MonoBehaviour {
         transform.SetParent(container, false);
 
         // Initialize the roost dragon
-        if (bundle.powerupDragon != PowerupType.None) {
+        if (bundle.powerupDragon != PowerupType.Error) {
             _isPowerupDragon = true;
 			_powerupType = bundle.powerupDragon;
 
