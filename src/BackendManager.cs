@@ -201,7 +201,7 @@ public class BackendManager
             
             var requestStringBytes = Encoding.UTF8.GetBytes(requestString);
             System.Security.Cryptography.KeyedHashAlgorithm crypto
-                = System.Security.Cryptography.HMAC.Create();
+                = new System.Security.Cryptography.HMACSHA1();
             crypto.Key = Encoding.UTF8.GetBytes(secretKey);
             var signature = System.Convert.ToBase64String(crypto.ComputeHash(requestStringBytes));
             

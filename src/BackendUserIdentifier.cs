@@ -13,6 +13,8 @@ public class BackendUserIdentifier
     public const string IOSPlatform = "ios";
     public const string AndroidPlatform = "android";
 
+    public enum Platform { Android, IOS, Facebook }
+
     [SerializeField] public string platformId;
     [SerializeField] public string platform;
 

@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-public enum CompressionType
-{
-    None = 0,
-    GZip = 1,
-}
-
 public enum ContentManifestType
 {
     None = 0,
@@ -19,6 +13,7 @@ public enum LoadError
     ServiceException = 0,
     InvalidCompressionFormat = 1,
     InvalidDataVersion = 2,
+    NoData = 3,
 }
 
 public enum MultiTaskMode

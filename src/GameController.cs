@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using SoltaVex.ThirdParty.LitJson;
 using Hatched;
-using STP;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -397,7 +397,7 @@ public class LevelEditor : MonoBehaviour
 	{
 		Debug.Log("Load()");
 
-		string path = "Data/Features/Data/Levels/";
+		string path = "Data/Features/Data/levels/";
 		_fileSlots = new List<EditorFileSelectorSlot>();
 		_levelFiles = Resources.LoadAll<TextAsset>(path);
 		foreach (TextAsset ta in _levelFiles) {
@@ -706,7 +706,7 @@ public class LevelEditor : MonoBehaviour
 	{
 		// The file name is the level name, which UpdateLevelName limits to letters, digits and
 		// underscore.
-		var filepath = "Assets/Resources/Data/Features/Data/Levels/" + levelName + ".json";
+		var filepath = "Assets/Resources/Data/Features/Data/levels/" + levelName + ".json";
 		Debug.Log("Exporting file to: " + filepath);
 		Directory.CreateDirectory(Path.GetDirectoryName(filepath));
 		// OpenOrCreate does not truncate an existing file. Without SetLength(0), a shorter JSON
@@ -791,6 +791,25 @@ public class LevelEditor : MonoBehaviour
 
 	private void Test()
 	{
+		// The edited level plays in the editor world, without saving, and the editor comes back
+		// when the game ends it.
+		Level level = MapDataToLevel();
+		Level.AttachToWorld(World.editorWorld, level);
+		Show(false);
+		StartCoroutine(LoadScenes("Game", () => {
+			GameController gameController = FindObjectOfType<GameController>();
+			gameController.InitializeDelegate(new DummyGameControllerDelegate());
+			gameController.EditorTestInitialize(level, EndTest, () => {
+				EndTest();
+				Test();
+			});
+		}));
+	}
+
+	private void EndTest()
+	{
+		SceneManager.UnloadScene("Game");
+		Show(true);
 	}
 
 	public void CancelFromTestUnsavedChanges()

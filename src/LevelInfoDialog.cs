@@ -41,7 +41,7 @@ public class LevelInfoDialog : AnimatedDialog, IBackButtonReceiver
 		var levelState = level.levelState;
 		
 		_dragon = new GameObject("RoostCharacter").AddComponent<RoostCharacter>();
-		_dragon.Initialize(World.firstWorld.LoadWorldBundle());
+		_dragon.Initialize(World.firstWorld.LoadWorldBundle(), _dragonContainer);
 		_dragon.transform.SetParent(_dragonContainer, true);
 		_dragon.transform.localPosition = Vector3.zero;
 		
@@ -110,7 +110,7 @@ public class LevelInfoDialog : AnimatedDialog, IBackButtonReceiver
 	}
 	
 	/// <summary>
-	/// Undoes the dialog attachments and the face and body layer entries made in Initialize.
+	/// Undoes the dialog attachments and the face, body and fx layer entries made in Initialize.
 	/// </summary>
 	private void OnDestroy()
 	{
@@ -120,6 +120,7 @@ public class LevelInfoDialog : AnimatedDialog, IBackButtonReceiver
 		
 		LayerManager.instance.RemoveObject(_dragon.face);
 		LayerManager.instance.RemoveObject(_dragon.body);
+		LayerManager.instance.RemoveObject(_dragon.fx);
 	}
 	
 	public void HandlePlayPressed()

@@ -8,15 +8,9 @@ using UnityEngine.UI;
 using SoltaVex.Hatched.Features.Sequences;
 using RSG;
 using SoltaVex.Services.Mentor;
-using SoltaVex.Services.AudioMixerController;
-using SoltaVex.Services.Player;
-using SoltaVex.Services.Currency;
 using SoltaVex.Services.Localization;
-using SoltaVex.Services.Economy;
-using SoltaVex.Services.DailyRewards;
 using Facebook.Unity;
 using UnityEngine.Purchasing;
-using Stores;
 
 public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 {
@@ -811,6 +805,7 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 				RoostScroller rs = FindObjectOfType<RoostScroller>();
 				rs.DragonLandings(returningDragonWorld);
 				PlayerProgress.instance.ConsumeCredits();
+				DailyRewardManager.instance.TryClaimDailyReward();
 			}
 		};
 

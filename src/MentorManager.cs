@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using SoltaVex.Services.Common;
 using SoltaVex.Services.Mentor;
 
 public class MentorManager : MonoBehaviour

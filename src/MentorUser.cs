@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 
 using SoltaVex.Services.Mentor;
-using SoltaVex.Services.Common;
 
 public class MentorUser : IMentorUserData
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SoltaVex.Utils;
 using UnityEngine;
 
 public class MockContentManager : ContentManager

@@ -5,6 +5,14 @@ using UnityEngine;
 /// one Initialize created.
 /// </summary>
 public class RoostCharacter : MonoBehaviour {
+	public const string animIdle = "Idle";
+	public const string animIdleBounce = "IdleBounce";
+	public const string animBarfReady = "BarfReady";
+	public const string animBarf = "Barf";
+	public const string animTakeoff = "Takeoff";
+	public const string animLand = "Landing";
+	public const string animHidden = "Hidden";
+
 	public AnimEventHandler animEventHandler {
 		get { return _roostDragon != null ? _roostDragon.animEventHandler : null; }
 	}

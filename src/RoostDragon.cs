@@ -96,7 +96,7 @@ public class RoostDragon : MonoBehaviour {
     /// </summary>
     void OnDestroy() {
         Destroy(_face);
-        _attachments.Values.ForEach(x => x.Destroy());
+        _attachments.Values.ForEach<AttachedGameObject>(x => x.Destroy());
     }
 
     void LateUpdate() {

@@ -63,7 +63,7 @@ public class WorldPageScroller : MonoBehaviour {
 	void DragBegin(int touchID, Vector2 touchPos) {
 		if (locked) return;
 
-		if (DialogManager.HasModalDialog<LevelStartDialog>()) return;
+		if (DialogManager.HasModalDialog<LevelInfoDialog>()) return;
 
 		// Race condition: EventSystem.current.IsPointerOverGameObject() always returns true during this deltaTime, so we do our own raytrace instead.
 		var results = EventSystem.current.GetObjectsUnderneath(touchID, touchPos);

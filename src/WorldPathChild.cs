@@ -35,6 +35,14 @@ public class WorldPathChild : MonoBehaviour {
 		UpdatePosition();
 	}
 
+	void OnEnable() {
+		WorldPath.onPathChanged += HandlePathChanged;
+	}
+
+	void OnDisable() {
+		WorldPath.onPathChanged -= HandlePathChanged;
+	}
+
 	void HandlePathChanged(WorldPath path) {
 		if (path == _path) {
 			UpdatePosition();

@@ -17,7 +17,7 @@ namespace SoltaVex.Hatched.Features.Sequences.Actions
 		ShotTransition _transition;
 
 		/// <summary>
-		/// Used by the CustomCurve transition.
+		/// Used by the Custom transition.
 		/// </summary>
 		[SerializeField]
 		AnimationCurve _customCurve;

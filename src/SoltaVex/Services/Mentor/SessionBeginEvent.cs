@@ -1,0 +1,9 @@
+namespace SoltaVex.Services.Mentor
+{
+    public class SessionBeginEvent : MentorEvent
+    {
+        public SessionBeginEvent() : base("sessionBegin")
+        {
+        }
+    }
+}

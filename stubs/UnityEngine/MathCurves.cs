@@ -1,0 +1,142 @@
+// Stand-in for the Unity engine (UnityEngine): AnimationCurve and Keyframe, evaluated as Unity does
+// (cubic Hermite between keys, tangents scaled by the segment's duration; clamp, loop or ping-pong outside the keys).
+// Serialized field names follow Unity's JSON form of a curve: m_Curve [{time, value, inSlope, outSlope}], m_PreInfinity, m_PostInfinity
+// (0 ping-pong, 1 loop, 2 clamp).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Default = 0,
+        Once = 1,
+        Clamp = 1,
+        Loop = 2,
+        PingPong = 4,
+        ClampForever = 8,
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        [SerializeField] float inSlope;
+        [SerializeField] float outSlope;
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; inSlope = inTangent; outSlope = outTangent; }
+
+        public float inTangent { get => inSlope; set => inSlope = value; }
+        public float outTangent { get => outSlope; set => outSlope = value; }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        [SerializeField] Keyframe[] m_Curve = new Keyframe[0];
+        [SerializeField] int m_PreInfinity = 2;
+        [SerializeField] int m_PostInfinity = 2;
+
+        public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+        }
+
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        }
+
+        Keyframe[] curve => m_Curve ?? (m_Curve = new Keyframe[0]);
+
+        public Keyframe[] keys
+        {
+            get => (Keyframe[])curve.Clone();
+            set => m_Curve = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
+        }
+
+        public Keyframe this[int index] => curve[index];
+        public int length => curve.Length;
+
+        public WrapMode preWrapMode { get => ToWrapMode(m_PreInfinity); set => m_PreInfinity = ToInternal(value); }
+        public WrapMode postWrapMode { get => ToWrapMode(m_PostInfinity); set => m_PostInfinity = ToInternal(value); }
+
+        static WrapMode ToWrapMode(int i) => i == 0 ? WrapMode.PingPong : i == 1 ? WrapMode.Loop : WrapMode.ClampForever;
+        static int ToInternal(WrapMode m) => m == WrapMode.PingPong ? 0 : m == WrapMode.Loop ? 1 : 2;
+
+        public int AddKey(float time, float value)
+        {
+            // The new key keeps the curve's slope at that time.
+            const float h = 1e-4f;
+            float slope = length > 1 ? (Evaluate(time + h) - Evaluate(time - h)) / (2f * h) : 0f;
+            return AddKey(new Keyframe(time, value, slope, slope));
+        }
+
+        public int AddKey(Keyframe key)
+        {
+            var list = new List<Keyframe>(curve);
+            int i = 0;
+            while (i < list.Count && list[i].time < key.time) i++;
+            if (i < list.Count && list[i].time == key.time) return -1;
+            list.Insert(i, key);
+            m_Curve = list.ToArray();
+            return i;
+        }
+
+        public int MoveKey(int index, Keyframe key)
+        {
+            RemoveKey(index);
+            int i = AddKey(key);
+            if (i >= 0) return i;
+            // A key already sits at that time: replace it, as Unity does.
+            var list = new List<Keyframe>(curve);
+            i = list.FindIndex(k => k.time == key.time);
+            list[i] = key;
+            m_Curve = list.ToArray();
+            return i;
+        }
+
+        public void RemoveKey(int index)
+        {
+            var list = new List<Keyframe>(curve);
+            list.RemoveAt(index);
+            m_Curve = list.ToArray();
+        }
+
+        public float Evaluate(float time)
+        {
+            Keyframe[] k = curve;
+            int n = k.Length;
+            if (n == 0) return 0f;
+            if (n == 1) return k[0].value;
+            float start = k[0].time, end = k[n - 1].time, span = end - start;
+            if (time < start || time > end)
+            {
+                int mode = time < start ? m_PreInfinity : m_PostInfinity;
+                if (mode == 1 && span > 0f) time = start + Mathf.Repeat(time - start, span);
+                else if (mode == 0 && span > 0f) time = start + Mathf.PingPong(time - start, span);
+                else return time < start ? k[0].value : k[n - 1].value;
+            }
+            int i = 0;
+            while (i < n - 2 && time > k[i + 1].time) i++;
+            Keyframe a = k[i], b = k[i + 1];
+            float dt = b.time - a.time;
+            if (dt <= 0f) return b.value;
+            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return time < b.time ? a.value : b.value;
+            float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * a.outTangent * dt
+                 + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * b.inTangent * dt;
+        }
+    }
+}
