@@ -195,7 +195,13 @@ namespace UnityEngine
         public AnimatorCullingMode cullingMode;
         public AnimatorUpdateMode updateMode;
 
-        public static int StringToHash(string name) { return (int)Crc32.Of(System.Text.Encoding.UTF8.GetBytes(name ?? "")); }
+        private static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
+        public static int StringToHash(string name)
+        {
+            int h = (int)Crc32.Of(System.Text.Encoding.UTF8.GetBytes(name ?? ""));
+            lock (s_Names) s_Names[h] = name;
+            return h;
+        }
 
         public bool isInitialized { get { return isActiveAndEnabled; } }
         public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
@@ -283,8 +289,8 @@ namespace UnityEngine
             };
         }
 
-        // Names are known only for states whose clip is in the controller; the full path hash needs the name.
-        private string NameOf(int state) { var c = ClipFor(state); return c != null ? c.name : state.ToString(); }
+        // The full path hash needs the state's name: known once hashed (played by name, or its clip's name).
+        private static string NameOf(int state) { string n; lock (s_Names) return s_Names.TryGetValue(state, out n) ? n : state.ToString(); }
 
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
         public bool IsInTransition(int layerIndex) { return false; }

@@ -100,13 +100,16 @@ namespace UnityEngine
             Debug.Log("Application.OpenURL: " + url);
         }
 
+        // Set by Quit, for the Player to stop running frames.
         public static bool isQuitting { get; private set; }
         public static event Action quitting;
 
         public static void Quit()
         {
+            if (isQuitting) return;
             isQuitting = true;
             quitting?.Invoke();
+            Engine.SendMessageToAll("OnApplicationQuit");
         }
 
         public static event LogCallback logMessageReceived;

@@ -57,7 +57,6 @@ namespace UnityEngine
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest(LoadFromFile(path)); }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest(LoadFromMemory(binary)); }
 
         static AssetBundle Register(string bundleName, Dictionary<string, byte[]> entries)
         {
@@ -72,6 +71,7 @@ namespace UnityEngine
         }
 
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return Loaded.ToArray(); }
+        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in Loaded.ToArray()) b.Unload(unloadAllObjects); }
 
         public string[] GetAllAssetNames() { return _entries.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
         public bool Contains(string name) { return Find(name) != null; }

@@ -372,12 +372,19 @@ namespace UnityEngine
             }
             while (dt > 0f && m_Emitting)
             {
-                if (m_Time < m_Delay) { float w = Mathf.Min(dt, m_Delay - m_Time); m_Time += w; dt -= w; continue; }
-                float from = m_Time - m_Delay, to = Mathf.Min(from + dt, m_Duration);
-                EmitBetween(from, to);
-                dt -= to - from;
-                m_Time += to - from;
-                if (to >= m_Duration)
+                if (m_Time < m_Delay)
+                {
+                    if (m_Delay - m_Time > dt) { m_Time += dt; break; }
+                    dt -= m_Delay - m_Time;
+                    m_Time = m_Delay;
+                }
+                float from = m_Time - m_Delay, left = m_Duration - from;
+                bool end = left <= dt;
+                float span = end ? Mathf.Max(left, 0f) : dt;
+                EmitBetween(from, from + span);
+                dt = end ? dt - span : 0f;
+                m_Time += span;
+                if (end)
                 {
                     if (!m_Looping || m_Duration <= 0f) m_Emitting = false;
                     else { m_Time = m_Delay = 0f; m_BurstCycles.Clear(); }

@@ -378,3 +378,13 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    // Scene-view drawing of the editor: nothing is drawn here; the colour is held.
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+}

@@ -93,6 +93,7 @@ namespace UnityEngine.UI
 {
     public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
 
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         private static Material s_DefaultUI;
