@@ -610,7 +610,7 @@ public class BackendManager
                     originalAction();
                 },
                     () => onError(SystemLocalizationSettings.main.needsUpdatePrompt),
-                    onError);
+                    onError, _currentIdentifier);
             }
             else if (response.credits != null && response.credits.Length > 0)
             {

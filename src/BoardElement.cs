@@ -42,7 +42,7 @@ public abstract class BoardElement : MonoBehaviour {
 		return _pos.DistanceTo(element.pos) == 1;
 	}
 	
-	public void SetPosition (BoardPosition pos, bool snapTo = false) {
+	public void SetPosition (BoardPosition pos, bool snapTo = true) {
 		_pos = pos.Clone();
 		if (snapTo) {
 			this.transform.localPosition = _board.GetPositionAt(_pos);

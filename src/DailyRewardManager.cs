@@ -25,7 +25,6 @@ public class DailyRewardManager
                     // closes, and only then does the queue move to the next item.
                     callQueue.Each<StoreItem>(pack.storeItems, (item, onComplete) =>
                     {   
-                        var dialog = DialogManager.ShowDialog<GetItemDialog>();
                         GetItemDialog.Show(item, () =>
                         {
                             item.Give(false);

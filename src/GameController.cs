@@ -396,6 +396,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
 
      int score = CalculateScore(match.value, match.Count);
      detectedMatch = score > highestScore ? match : detectedMatch;
+     highestScore = Math.Max(highestScore, score);
    }
 
    if (settings.applyBlackout && detectedMatch != null) {

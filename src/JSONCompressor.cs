@@ -111,11 +111,11 @@ public static class JSONCompressor
     }
 
     /// <summary>
-    /// Inverse of OptimizeJSON for data written in format.
+    /// Inverse of OptimizeJSON for data written in format (null when nothing was read: no keys to restore).
     /// </summary>
     public static void RestoreJSON(SaveFormat format, Type type, StringBuilder json, bool strict)
     {
-        if (format.dataVersion >= 1)
+        if (format != null && format.dataVersion >= 1)
             RenameKeys(type, json, false, strict);
     }
 

@@ -35,7 +35,7 @@ public class LeaderboardManager : ILevelLeaderboardProvider
 
             backendManager.GetScores(level, uids, scores =>
             {
-                onComplete(new LevelLeaderboard(level, scores, uidsByPlatformID));
+                onComplete(new LevelLeaderboard(scores, uidsByPlatformID));
             }, onError);
         }, onError);
     }

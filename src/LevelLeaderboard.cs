@@ -6,14 +6,11 @@ using System.Collections.Generic;
 /// </summary>
 public class LevelLeaderboard
 {
-    public LevelLeaderboard(LevelReference level, IDictionary<string, int> scores, IDictionary<string, string> uidsByPlatformID)
+    public LevelLeaderboard(IDictionary<string, int> scores, IDictionary<string, string> uidsByPlatformID)
     {
-        this.level = level;
         this.scores = scores;
         this.uidsByPlatformID = uidsByPlatformID;
     }
-
-    public LevelReference level { get; private set; }
 
     /// <summary>
     /// Keyed by backend user id; players without a score for the level are left out.

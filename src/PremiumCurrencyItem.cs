@@ -10,11 +10,6 @@ public class PremiumCurrencyItem : StoreItem
     [SerializeField] private int _number;
 
     /// <summary>
-    /// The amount of premium currency in this item.
-    /// </summary>
-    public int number { get { return _number; } }
-
-    /// <summary>
     /// The store icon for this type of item.
     /// </summary>
     public override Sprite iconSprite { get { return Main.instance.storeSettings.premiumCurrencyIcon; } }

@@ -185,7 +185,7 @@ public class RoostDragon : MonoBehaviour {
 		_barf = GameObjectPooler.instance.GetObject("POOL_Barf");
         _barf.transform.SetParent(_barfMarker, false);
         // Layers the coins just after the face so they draw in front of it.
-        LayerManager.instance.InsertAfter(_face, _barf);
+        LayerManager.instance.InsertAfter(_face, _barf, true);
 
 		StartCoroutine(_barf.GetComponent<Animator>().PlayToCompletion("Barf_Coins", 0, delegate {
 			LayerManager.instance.RemoveObject(_barf);

@@ -224,7 +224,7 @@ public class RoostView : MonoBehaviour
                 onTooltipClosingInteraction();
         
             BundleAccessRequiredAction worldAction = ContentManager.instance.GetRequiredActionForBundle(_world.bundleName);
-            BundleAccessRequiredAction nextWorldAction = ContentManager.instance.GetRequiredActionForBundle(_world.nextWorld.bundleName);
+            BundleAccessRequiredAction nextWorldAction = _world.nextWorld != null ? ContentManager.instance.GetRequiredActionForBundle(_world.nextWorld.bundleName) : BundleAccessRequiredAction.WaitForUpdate;
 
             // The checks are ordered by priority: needing to come online wins, then a restart for
             // baked content, then waiting for an update. Only then does play proceed.

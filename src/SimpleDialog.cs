@@ -40,8 +40,8 @@ public class SimpleDialog : MonoBehaviour {
         GameObject buttonInstance = Instantiate(_buttonTemplate);
         // Clones sit next to the template, so the layout places them in the order they are added.
         buttonInstance.transform.SetParent(_buttonTemplate.transform.parent, false);     
-        buttonInstance.GetComponentInChildren<TextMeshProUGUI>().text = label;
-        buttonInstance.GetComponentInChildren<UnityEngine.UI.Button>().onClick.AddListener(() => HandlePressOption(onPress));
+        buttonInstance.GetComponentInChildren<TextMeshProUGUI>(true).text = label;
+        buttonInstance.GetComponentInChildren<UnityEngine.UI.Button>(true).onClick.AddListener(() => HandlePressOption(onPress));
 		buttonInstance.SetActive(true);
     }
 		

@@ -119,7 +119,7 @@ namespace UnityEngine
                 for (var b = t; b != null && b != typeof(object) && b != typeof(ValueType) && !IsEngineObjectBase(b); b = b.BaseType) chain.Insert(0, b);
                 var list = chain.SelectMany(c => c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     .Where(f => !f.IsInitOnly && !f.IsLiteral
-                        && (f.IsPublic ? !f.IsNotSerialized : f.IsDefined(typeof(SerializeField), true))
+                        && (f.IsPublic ? !f.IsDefined(typeof(NonSerializedAttribute), false) : f.IsDefined(typeof(SerializeField), true))
                         && IsSerializable(f.FieldType, true)).ToArray();
                 return FieldCache[t] = list;
             }
@@ -151,7 +151,7 @@ namespace UnityEngine
             if (t.Assembly == typeof(object).Assembly || (t.Namespace ?? "").StartsWith("System")) return false;
             // The engine's value types (Vector3, Color, Rect ...) serialize their fields like Unity's built-in structs.
             if (t.IsValueType && t.Assembly == typeof(Object).Assembly && t.Namespace == "UnityEngine") return true;
-            return t.IsSerializable;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         internal static object New(Type t)

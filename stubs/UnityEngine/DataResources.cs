@@ -50,10 +50,23 @@ namespace UnityEngine
             return asset;
         }
 
+        internal static void ClearCache() { Cache.Clear(); }
+
         // The asset is dropped from the cache; the next Load reads the file again.
         public static void UnloadAsset(Object assetToUnload)
         {
             foreach (var loaded in Cache.Values) loaded.Remove(assetToUnload);
+        }
+    }
+
+    // For Engine.Reset: the data statics back to the start (cached assets dropped, bundles unloaded, one unnamed scene).
+    internal static class DataReset
+    {
+        internal static void Reset()
+        {
+            Resources.ClearCache();
+            AssetBundle.UnloadAllAssetBundles(false);
+            SceneManagement.SceneManager.ResetScenes();
         }
     }
 

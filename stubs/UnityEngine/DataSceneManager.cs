@@ -136,10 +136,11 @@ namespace UnityEngine.SceneManagement
             activeSceneChanged?.Invoke(new Scene(old), new Scene(scene));
         }
 
-        // The live root objects of the game (not DontDestroyOnLoad, not prefabs) that no scene owns yet go to the active one.
+        // The live root objects of the game (not DontDestroyOnLoad, not prefabs), inactive ones included.
+        // Those no scene owns yet go to the active one.
         static IEnumerable<GameObject> LiveRoots()
         {
-            return Engine.FindAll(typeof(GameObject)).Cast<GameObject>()
+            return Engine.AllGameObjects()
                 .Where(go => go.transform.parent == null && !go._dontDestroyOnLoad && !go._isAsset);
         }
 

@@ -82,11 +82,15 @@ namespace UnityEngine
             return true;
         }
 
-        // Destroys every object at once and starts the clock again.
+        // Destroys every object at once (and any that an OnDestroy creates meanwhile) and starts the clock again.
         public static void Reset()
         {
-            foreach (var go in Objects.ToArray())
-                if (!go._destroyed && go._transform._parent == null) DestroyNow(go);
+            for (bool again = true; again; )
+            {
+                again = false;
+                foreach (var go in Objects.ToArray())
+                    if (!go._destroyed && go._transform._parent == null) { DestroyNow(go); again = true; }
+            }
             Objects.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
@@ -96,6 +100,7 @@ namespace UnityEngine
             Time.timeScale = 1f;
             frameTime = DefaultFrameTime;
             _inFrame = _inEndOfFrame = false;
+            DataReset.Reset();
         }
 
         // An asset GameObject (a prefab): no messages, no frames, not found by FindObjectOfType; Instantiate makes live copies.
@@ -147,6 +152,13 @@ namespace UnityEngine
         {
             var m = c as MonoBehaviour;
             if (m != null) foreach (var co in CoroutinesOf(m)) co.Stop();
+        }
+
+        // Every live GameObject, inactive ones included.
+        internal static IEnumerable<GameObject> AllGameObjects()
+        {
+            foreach (var go in Objects.ToArray())
+                if (!go._destroyed) yield return go;
         }
 
         internal static IEnumerable<Object> FindAll(Type type)

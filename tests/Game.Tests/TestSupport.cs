@@ -48,11 +48,9 @@ namespace Game.Tests
 
         static string FindRoot()
         {
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                if (File.Exists(Path.Combine(d.FullName, "Game.sln"))) return d.FullName;
-            for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); d != null; d = d.Parent)
-                if (File.Exists(Path.Combine(d.FullName, "Game.sln"))) return d.FullName;
-            throw new DirectoryNotFoundException("Game.sln");
+            foreach (var a in typeof(TestSupport).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
+                if (a.Key == "RepoRoot") return Path.GetFullPath(a.Value);
+            throw new DirectoryNotFoundException("RepoRoot");
         }
     }
 }

@@ -6,9 +6,9 @@ namespace SoltaVex.Core
 {
     /// <summary>
     /// Serves the assets of the A/B test variants the player is in. Each test bundle overrides the
-    /// assets of the same name in the regular bundles. LoadAllAssets loads every asset of the added
-    /// test bundles; before that, or for a name no test bundle holds, lookups return null and the
-    /// regular bundles are used.
+    /// assets of the same name in the regular bundles. LoadAllAssets loads every asset of the test
+    /// bundles (the game puts none in the list, so there are none yet); before that, or for a name
+    /// no test bundle holds, lookups return null and the regular bundles are used.
     /// </summary>
     public class ABTestManager
     {
@@ -30,11 +30,6 @@ namespace SoltaVex.Core
         private readonly Dictionary<string, KeyValuePair<AssetBundle, string>> _assetPaths = new Dictionary<string, KeyValuePair<AssetBundle, string>>();
 
         private ABTestManager() {}
-
-        public void AddTestBundle(AssetBundle bundle)
-        {
-            _testBundles.Add(bundle);
-        }
 
         /// <summary>
         /// Loads the test bundles' assets one at a time, keyed by each asset's name. A later bundle

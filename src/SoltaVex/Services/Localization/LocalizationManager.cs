@@ -3,8 +3,9 @@ using System;
 namespace SoltaVex.Services.Localization {
 
 	/// <summary>
-	/// Holds the current library. Init creates the instance once; calling it again only replaces the
-	/// meta data, so listeners of onLocalizationChanged stay subscribed across reloads.
+	/// Holds the current library. Init creates the instance once; calling it again keeps it, so
+	/// listeners of onLocalizationChanged stay subscribed across reloads. The meta data lists the
+	/// bundle's languages, but the game picks its library by name, so nothing of it is kept.
 	/// </summary>
 	public class LocalizationManager {
 
@@ -20,12 +21,7 @@ namespace SoltaVex.Services.Localization {
 
 		public event Action<LocalizationLibrary> onLocalizationChanged;
 
-		LocalizationMetaData _metaData;
 		LocalizationLibrary _library;
-
-		public LocalizationMetaData metaData {
-			get { return _metaData; }
-		}
 
 		LocalizationManager () {
 		}
@@ -34,7 +30,6 @@ namespace SoltaVex.Services.Localization {
 			if (_instance == null) {
 				_instance = new LocalizationManager ();
 			}
-			_instance._metaData = metaData;
 		}
 
 		public void SetLibrary (LocalizationLibrary library) {

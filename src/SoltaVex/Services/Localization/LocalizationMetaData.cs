@@ -12,10 +12,6 @@ namespace SoltaVex.Services.Localization {
 		[SerializeField]
 		List<string> _languages = new List<string> ();
 
-		public List<string> languages {
-			get { return _languages; }
-		}
-
 	}
 
 }
