@@ -18,6 +18,8 @@ namespace Player
     {
         public static void Build(string sourceFolder, string contentFolder)
         {
+            // Built afresh each time: what the source no longer holds is no longer offered.
+            if (Directory.Exists(contentFolder)) Directory.Delete(contentFolder, true);
             Directory.CreateDirectory(Path.Combine(contentFolder, "bundles"));
 
             string dataFolder = Path.Combine(sourceFolder, "data");
@@ -36,9 +38,7 @@ namespace Player
             foreach (string bundleFolder in Directory.GetDirectories(Path.Combine(sourceFolder, "bundles")).OrderBy(f => f, StringComparer.Ordinal))
             {
                 string name = Path.GetFileName(bundleFolder);
-                string zip = Path.Combine(contentFolder, "bundles", name);
-                if (File.Exists(zip)) File.Delete(zip);
-                ZipFile.CreateFromDirectory(bundleFolder, zip);
+                ZipFile.CreateFromDirectory(bundleFolder, Path.Combine(contentFolder, "bundles", name));
                 bundles.Add(new JObject { ["bundleName"] = name, ["path"] = "bundles/" + name, ["timestamp"] = Timestamp(Directory.GetFiles(bundleFolder, "*", SearchOption.AllDirectories)) });
             }
 
