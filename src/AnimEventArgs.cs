@@ -5,12 +5,10 @@ using System;
 /// </summary>
 public class AnimEventArgs : EventArgs
 {
-    private string _msg;
-    public string msg {
-        get { return _msg; }
+    public AnimEventArgs(string msg)
+    {
+        this.msg = msg;
     }
 
-    public AnimEventArgs(string msg) {
-        _msg = msg;
-    }
+    public string msg { get; private set; }
 }

@@ -24,10 +24,6 @@ public class ContentManager
     private ContentManifest _localManifestCache;
     private ContentManifest _remoteManifestCache;
 
-    public ContentManager()
-    {
-    }
-
     #region Paths
 
     private static string contentRoot { get { return Path.Combine(Application.persistentDataPath, ContentFolder); } }

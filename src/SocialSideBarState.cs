@@ -1,10 +1,7 @@
-using System;
-
 /// <summary>
 /// Sidebar state that outlives the sidebar object, so the chosen tab is still selected when the
 /// sidebar is created again.
 /// </summary>
-[Serializable]
 public class SocialSideBarState
 {
 	private static SocialSideBarState _instance;

@@ -26,7 +26,8 @@ namespace GameServer
             server.Stop();
         }
 
-        static string Setting(string[] args, string option, string environmentVariable, string defaultValue)
+        /// <summary>The value after option on the command line, else the environment variable, else the default.</summary>
+        public static string Setting(string[] args, string option, string environmentVariable, string defaultValue)
         {
             var index = Array.IndexOf(args, option);
             if (index >= 0 && index + 1 < args.Length) return args[index + 1];

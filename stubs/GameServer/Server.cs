@@ -61,14 +61,7 @@ namespace GameServer
         /// <summary>Starts listening on 127.0.0.1:port (0 picks a free port). Users and saves survive Stop and a new Start.</summary>
         public void Start(int port, string contentFolder, string secret)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-
+            if (port == 0) port = FreePort();
             _contentFolder = contentFolder;
             _secret = secret ?? "";
             Url = "http://127.0.0.1:" + port;
@@ -78,6 +71,16 @@ namespace GameServer
 
             var listener = _listener;
             new Thread(() => Listen(listener)) { IsBackground = true, Name = "GameServer" }.Start();
+        }
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Stop()

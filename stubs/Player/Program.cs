@@ -17,14 +17,13 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using SoltaVex.Services.Localization;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
+using static GameServer.Program;
 
 namespace Player
 {
@@ -66,7 +65,7 @@ namespace Player
             bool ownServer = serverUrl == null;
             if (ownServer)
             {
-                if (port == 0) port = FreePort();
+                if (port == 0) port = GameServer.Server.FreePort();
                 serverUrl = "http://127.0.0.1:" + port;
             }
             serverUrl = serverUrl.TrimEnd('/');
@@ -104,7 +103,7 @@ namespace Player
                 bool prompted = false;
                 var clock = Stopwatch.StartNew();
                 TimeSpan? reachedAt = null;
-                while (clock.Elapsed.TotalSeconds < timeLimit && !Application.isQuitting)
+                while (clock.Elapsed.TotalSeconds < timeLimit)
                 {
                     var frameStart = clock.Elapsed;
                     Engine.Frame();
@@ -177,22 +176,6 @@ namespace Player
                 while ((line = Console.ReadLine()) != null) lines.Enqueue(line);
             }) { IsBackground = true, Name = "Player input" }.Start();
             return lines;
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        static string Setting(string[] args, string option, string environmentVariable, string defaultValue)
-        {
-            int index = Array.IndexOf(args, option);
-            if (index >= 0 && index + 1 < args.Length) return args[index + 1];
-            return Environment.GetEnvironmentVariable(environmentVariable) ?? defaultValue;
         }
     }
 }

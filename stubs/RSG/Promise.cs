@@ -9,17 +9,10 @@ namespace RSG
 {
     public interface IPromise
     {
-        IPromise WithName(string name);
         void Done(Action onResolved, Action<Exception> onRejected);
-        void Done(Action onResolved);
-        void Done();
         IPromise Catch(Action<Exception> onRejected);
-        IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved);
         IPromise Then(Func<IPromise> onResolved);
         IPromise Then(Action onResolved);
-        IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved, Action<Exception> onRejected);
-        IPromise Then(Func<IPromise> onResolved, Action<Exception> onRejected);
-        IPromise Then(Action onResolved, Action<Exception> onRejected);
     }
 
     public class Promise : IPromise, IPendingPromise, IPromiseInfo
@@ -78,13 +71,6 @@ namespace RSG
             return next;
         }
 
-        private IPromise<ConvertedT> Chain<ConvertedT>(Func<IPromise<ConvertedT>> onResolved, Func<Exception, IPromise<ConvertedT>> onRejected)
-        {
-            var next = new Promise<ConvertedT>();
-            OnSettled(() => Promise<ConvertedT>.Follow(onResolved, next), ex => Promise<ConvertedT>.Follow(() => onRejected(ex), next));
-            return next;
-        }
-
         internal static void Follow(Func<IPromise> handler, Promise next)
         {
             IPromise result;
@@ -99,16 +85,10 @@ namespace RSG
             return ex => { if (onRejected != null) onRejected(ex); return rejected(ex); };
         }
 
-        public IPromise WithName(string name) { Name = name; return this; }
-
         public void Done(Action onResolved, Action<Exception> onRejected)
         {
             OnSettled(() => Guard(onResolved), ex => Guard(() => { if (onRejected != null) onRejected(ex); else ReportUnhandled(ex); }));
         }
-
-        public void Done(Action onResolved) { Done(onResolved, null); }
-
-        public void Done() { Done(null, null); }
 
         internal static void Guard(Action handler)
         {
@@ -118,23 +98,9 @@ namespace RSG
 
         public IPromise Catch(Action<Exception> onRejected) { return Chain(Resolved, PassOn(onRejected, Rejected)); }
 
-        public IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved) { return Then(onResolved, null); }
+        public IPromise Then(Func<IPromise> onResolved) { return Chain(onResolved, Rejected); }
 
-        public IPromise Then(Func<IPromise> onResolved) { return Then(onResolved, null); }
-
-        public IPromise Then(Action onResolved) { return Then(onResolved, null); }
-
-        public IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved, Action<Exception> onRejected)
-        {
-            return Chain(onResolved, PassOn(onRejected, Promise<ConvertedT>.Rejected));
-        }
-
-        public IPromise Then(Func<IPromise> onResolved, Action<Exception> onRejected) { return Chain(onResolved, PassOn(onRejected, Rejected)); }
-
-        public IPromise Then(Action onResolved, Action<Exception> onRejected)
-        {
-            return Chain(() => { if (onResolved != null) onResolved(); return Resolved(); }, PassOn(onRejected, Rejected));
-        }
+        public IPromise Then(Action onResolved) { return Chain(() => { if (onResolved != null) onResolved(); return Resolved(); }, Rejected); }
 
         /// <summary>Resolves once every promise has resolved; rejects with the first rejection.</summary>
         public static IPromise All(IEnumerable<IPromise> promises)
@@ -150,8 +116,6 @@ namespace RSG
             }
             return result;
         }
-
-        public static IPromise All(params IPromise[] promises) { return All((IEnumerable<IPromise>)promises); }
 
         /// <summary>Settles as the first of the promises to settle.</summary>
         internal static IPromise Race(IEnumerable<IPromise> promises)
@@ -179,12 +143,6 @@ namespace RSG
         public PromiseState CurState { get; private set; }
 
         public Promise() { Id = Promise.NextId(); }
-
-        public Promise(Action<Action<PromisedT>, Action<Exception>> resolver) : this()
-        {
-            try { resolver(Resolve, Reject); }
-            catch (Exception ex) { if (CurState == PromiseState.Pending) Reject(ex); }
-        }
 
         internal static IPromise<PromisedT> Resolved(PromisedT value) { var p = new Promise<PromisedT>(); p.Resolve(value); return p; }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity coroutine helper Task / TaskManager: coroutines run on a hidden host object that survives scene loads,
-// start on the next frame (MultiTaskTracker's loop relies on no task ending inside Start) and can be stopped, paused and watched.
+// start on the next frame (MultiTaskTracker's loop relies on no task ending inside Start) and can be stopped and watched.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -14,7 +14,6 @@ public class Task
     private readonly TaskManager.TaskState _task;
 
     public bool Running { get { return _task.Running; } }
-    public bool Paused { get { return _task.Paused; } }
 
     public Task(IEnumerator c, bool autoStart = true)
     {
@@ -25,8 +24,6 @@ public class Task
 
     public void Start() { _task.Start(); }
     public void Stop() { _task.Stop(); }
-    public void Pause() { _task.Pause(); }
-    public void Unpause() { _task.Unpause(); }
 }
 
 public class TaskManager : MonoBehaviour
@@ -39,7 +36,6 @@ public class TaskManager : MonoBehaviour
         private bool _stopped;
 
         public bool Running { get; private set; }
-        public bool Paused { get; private set; }
 
         public TaskState(IEnumerator c) { _coroutine = c; }
 
@@ -50,15 +46,12 @@ public class TaskManager : MonoBehaviour
         }
 
         public void Stop() { _stopped = true; Running = false; }
-        public void Pause() { Paused = true; }
-        public void Unpause() { Paused = false; }
 
         private IEnumerator CallWrapper()
         {
             yield return null;
             while (Running)
             {
-                if (Paused) { yield return null; continue; }
                 bool more;
                 try { more = _coroutine != null && _coroutine.MoveNext(); }
                 catch (Exception ex) { Debug.LogException(ex); more = false; }

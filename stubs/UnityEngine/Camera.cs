@@ -23,13 +23,7 @@ namespace UnityEngine
         /// <summary>The camera rendering now: none, since nothing renders here.</summary>
         public static Camera current => null;
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
 
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;

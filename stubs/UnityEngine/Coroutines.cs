@@ -58,40 +58,13 @@ namespace UnityEngine
         }
     }
 
-    // Work that finishes later (scene loads, web requests). Subclasses override isDone/progress or set them; setting
-    // isDone to true raises completed (a handler added after that is called at once).
+    // Work that finishes later (scene loads, web requests). Subclasses override isDone/progress or set them.
     public class AsyncOperation : YieldInstruction
     {
-        bool _isDone;
-        Action<AsyncOperation> _completed;
-
-        public virtual bool isDone
-        {
-            get { return _isDone; }
-            set
-            {
-                if (_isDone == value) return;
-                _isDone = value;
-                if (value) InvokeCompleted();
-            }
-        }
+        public virtual bool isDone { get; set; }
 
         public virtual float progress { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else _completed += value; }
-            remove { _completed -= value; }
-        }
-
-        protected void InvokeCompleted()
-        {
-            var c = _completed;
-            _completed = null;
-            if (c != null) c(this);
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -99,8 +72,6 @@ namespace UnityEngine
         enum Wait { Frame, Seconds, EndOfFrame, Coroutine, Async }
 
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator routine;
-        internal readonly string methodName;
         internal bool done;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         readonly List<Coroutine> _waiters = new List<Coroutine>();
@@ -110,11 +81,9 @@ namespace UnityEngine
         Coroutine _waitOn;
         AsyncOperation _op;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
-            this.methodName = methodName;
             _stack.Push(routine);
         }
 

@@ -11,21 +11,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
-    }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
-        Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian,
-        Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
-        Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = Hugarian,
-    }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
     public static class Application
     {
@@ -74,16 +62,9 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.example.game";
-        public static string bundleIdentifier { get { return identifier; } }
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Company";
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static NetworkReachability internetReachability
         {
@@ -100,17 +81,6 @@ namespace UnityEngine
             Debug.Log("Application.OpenURL: " + url);
         }
 
-        // Set by Quit, for the Player to stop running frames.
-        public static bool isQuitting { get; private set; }
-        public static event Action quitting;
-
-        public static void Quit()
-        {
-            if (isQuitting) return;
-            isQuitting = true;
-            quitting?.Invoke();
-            Engine.SendMessageToAll("OnApplicationQuit");
-        }
 
         public static event LogCallback logMessageReceived;
 

@@ -37,8 +37,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static AssetBundle LoadFromMemory(byte[] binary) { return LoadFromMemory(binary, ""); }
-
         internal static AssetBundle LoadFromMemory(byte[] binary, string bundleName)
         {
             try
@@ -70,7 +68,6 @@ namespace UnityEngine
             return bundle;
         }
 
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return Loaded.ToArray(); }
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in Loaded.ToArray()) b.Unload(unloadAllObjects); }
 
         public string[] GetAllAssetNames() { return _entries.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
@@ -98,14 +95,12 @@ namespace UnityEngine
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { var a = LoadAsset<T>(name); return a == null ? new T[0] : new[] { a }; }
 
         public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-        public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets(Type type) { return _entries.Keys.Where(AssetFormat.IsAsset).Select(k => Load(k, type)).Where(a => a != null).ToArray(); }
 
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
         public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type) { var a = LoadAsset(name, type); return new AssetBundleRequest(a, a == null ? new Object[0] : new[] { a }); }
         public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
-        public AssetBundleRequest LoadAllAssetsAsync<T>() { return LoadAllAssetsAsync(typeof(T)); }
         public AssetBundleRequest LoadAllAssetsAsync(Type type) { var all = LoadAllAssets(type); return new AssetBundleRequest(all.FirstOrDefault(), all); }
 
         Object Load(string key, Type type)

@@ -20,7 +20,6 @@ namespace UnityEngine
 
         static string Root { get { return Path.Combine(Application.dataPath, "Resources"); } }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -29,7 +28,6 @@ namespace UnityEngine
             return file == null ? null : LoadFile(file, systemTypeInstance);
         }
 
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 
         // Every asset of the type in the folder and its subfolders.

@@ -24,18 +24,12 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneManager.SceneData data) { this.data = data; }
 
         public string name { get { return data == null ? null : data.name; } }
-        public string path { get { return data == null ? "" : data.name; } }
         public bool isLoaded { get { return data != null && data.loaded; } }
-        public int buildIndex { get { return data == null ? -1 : data.buildIndex; } }
         public int handle { get { return data == null ? 0 : data.handle; } }
-        public bool IsValid() { return data != null; }
-        public GameObject[] GetRootGameObjects() { return SceneManager.RootsOf(data).ToArray(); }
 
         public bool Equals(Scene other) { return data == other.data; }
         public override bool Equals(object other) { return other is Scene && Equals((Scene)other); }
         public override int GetHashCode() { return handle; }
-        public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
-        public static bool operator !=(Scene a, Scene b) { return a.data != b.data; }
     }
 
     public static class SceneManager
@@ -82,20 +76,10 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, mode); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return new SceneLoadOperation(sceneName, mode); }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            return Unload(scene.data) ? new AsyncOperation { progress = 1f, isDone = true } : null;
-        }
 
         [Obsolete("Use UnloadSceneAsync.")]
         public static bool UnloadScene(string sceneName) { return Unload(GetSceneByName(sceneName).data); }
-        [Obsolete("Use UnloadSceneAsync.")]
-        public static bool UnloadScene(Scene scene) { return Unload(scene.data); }
 
         internal static void Load(string sceneName, LoadSceneMode mode)
         {

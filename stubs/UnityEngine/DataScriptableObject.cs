@@ -8,12 +8,6 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            var type = AssetFormat.FindType(className);
-            return type == null ? null : CreateInstance(type);
-        }
-
         // Like Unity: the constructor (field initializers) runs, then Awake and OnEnable.
         public static ScriptableObject CreateInstance(Type type)
         {
@@ -51,7 +45,6 @@ namespace UnityEngine
         {
             get { int bom = _bytes.Length >= 3 && _bytes[0] == 0xEF && _bytes[1] == 0xBB && _bytes[2] == 0xBF ? 3 : 0; return Encoding.UTF8.GetString(_bytes, bom, _bytes.Length - bom); }
         }
-        public byte[] bytes { get { return _bytes; } }
         public override string ToString() { return text; }
     }
 }

@@ -1,10 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine): Debug (log to stdout; every message also goes to
-// Application.logMessageReceived through Application.CallLogCallback) and LogType; UnityEngine.Assertions.Assert.
+// Application.logMessageReceived through Application.CallLogCallback) and LogType; UnityEngine.Assertions, which src imports
+// and calls nothing of.
 using System;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
@@ -14,15 +15,8 @@ namespace UnityEngine
         public static bool isDebugBuild { get; set; }
 
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         public static void LogException(Exception exception)
         {
@@ -30,7 +24,7 @@ namespace UnityEngine
             Application.CallLogCallback(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
         }
 
-        internal static void Write(LogType type, object message)
+        static void Write(LogType type, object message)
         {
             string text = message == null ? "Null" : message.ToString();
             lock (Lock) Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
@@ -43,9 +37,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.Write(LogType.Assert, "Assertion failed. " + (message ?? "Value was False"));
-        }
     }
 }

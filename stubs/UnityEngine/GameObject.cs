@@ -162,23 +162,13 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Component[] GetComponents(Type type) { return Collect<Component>(this, type, true, false, false).ToArray(); }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             var found = Collect<T>(this, typeof(T), includeInactive, true, true);
             return found.Count > 0 ? found[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            var found = Collect<Component>(this, type, includeInactive, true, true);
-            return found.Count > 0 ? found[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(this, typeof(T), includeInactive, false, true).ToArray(); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect<Component>(this, type, includeInactive, false, true).ToArray(); }
 
         public T GetComponentInParent<T>(bool includeInactive = false)
         {
@@ -187,16 +177,6 @@ namespace UnityEngine
                     foreach (var c in t._gameObject._components)
                         if (c is T) return (T)(object)c;
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = _transform; t != null; t = t._parent)
-                if (includeInactive || t._gameObject.activeInTree)
-                    foreach (var c in t._gameObject._components)
-                        if (c is T) list.Add((T)(object)c);
-            return list.ToArray();
         }
 
         // Components of the type on go (and, with children, down the tree depth first in sibling order).
@@ -223,11 +203,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { m_Mask = value }; }
 
         // The built-in layers; any other name is not a layer (-1), as in a project with no user layers.
         public static int NameToLayer(string layerName)

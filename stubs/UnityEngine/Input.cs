@@ -7,13 +7,12 @@ namespace UnityEngine
 {
     public enum KeyCode { None = 0, Escape = 27, RightControl = 305, LeftControl = 306 }
 
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+    public enum TouchPhase { Began = 0, Moved = 1, Ended = 3, Canceled = 4 }
 
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -34,13 +33,10 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-        public static bool anyKey => keysHeld.Count > 0 || Array.IndexOf(mouseButtonsHeld, true) >= 0;
-        public static bool anyKeyDown => keysDown.Count > 0 || Array.IndexOf(mouseButtonsDown, true) >= 0;
 
         public static float GetAxisRaw(string axisName) { float v; return axes.TryGetValue(axisName, out v) ? v : 0f; }
 
         public static Touch[] touches => new Touch[0];
         public static int touchCount => 0;
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
     }
 }

@@ -43,8 +43,6 @@ namespace UnityEngine
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
@@ -64,54 +62,6 @@ namespace UnityEngine
         {
             get => (Keyframe[])curve.Clone();
             set => m_Curve = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
-        }
-
-        public Keyframe this[int index] => curve[index];
-        public int length => curve.Length;
-
-        public WrapMode preWrapMode { get => ToWrapMode(m_PreInfinity); set => m_PreInfinity = ToInternal(value); }
-        public WrapMode postWrapMode { get => ToWrapMode(m_PostInfinity); set => m_PostInfinity = ToInternal(value); }
-
-        static WrapMode ToWrapMode(int i) => i == 0 ? WrapMode.PingPong : i == 1 ? WrapMode.Loop : WrapMode.ClampForever;
-        static int ToInternal(WrapMode m) => m == WrapMode.PingPong ? 0 : m == WrapMode.Loop ? 1 : 2;
-
-        public int AddKey(float time, float value)
-        {
-            // The new key keeps the curve's slope at that time.
-            const float h = 1e-4f;
-            float slope = length > 1 ? (Evaluate(time + h) - Evaluate(time - h)) / (2f * h) : 0f;
-            return AddKey(new Keyframe(time, value, slope, slope));
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            var list = new List<Keyframe>(curve);
-            int i = 0;
-            while (i < list.Count && list[i].time < key.time) i++;
-            if (i < list.Count && list[i].time == key.time) return -1;
-            list.Insert(i, key);
-            m_Curve = list.ToArray();
-            return i;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            int i = AddKey(key);
-            if (i >= 0) return i;
-            // A key already sits at that time: replace it, as Unity does.
-            var list = new List<Keyframe>(curve);
-            i = list.FindIndex(k => k.time == key.time);
-            list[i] = key;
-            m_Curve = list.ToArray();
-            return i;
-        }
-
-        public void RemoveKey(int index)
-        {
-            var list = new List<Keyframe>(curve);
-            list.RemoveAt(index);
-            m_Curve = list.ToArray();
         }
 
         public float Evaluate(float time)

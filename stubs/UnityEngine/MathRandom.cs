@@ -22,35 +22,5 @@ namespace UnityEngine
             if (minInclusive > maxExclusive) return (int)(minInclusive - _rng.NextInt64((long)minInclusive - maxExclusive));
             return minInclusive;
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector2 p;
-                do p = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (p.sqrMagnitude > 1f);
-                return p;
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 p;
-                do p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (p.sqrMagnitude > 1f);
-                return p;
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                Vector3 p;
-                do p = insideUnitSphere; while (p.sqrMagnitude < 1e-6f);
-                return p.normalized;
-            }
-        }
     }
 }

@@ -38,8 +38,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public int timeout { get; set; }
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -59,16 +57,8 @@ namespace UnityEngine.Networking
             return r;
         }
 
-        // Like Unity, the string is escaped as form data and sent as application/x-www-form-urlencoded.
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var body = string.IsNullOrEmpty(postData) ? null : WWWTranscoder.DataEncode(Encoding.UTF8.GetBytes(postData));
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(body) { contentType = "application/x-www-form-urlencoded" });
-        }
-
         public void SetRequestHeader(string name, string value) { _requestHeaders[name] = value; }
         public string GetResponseHeader(string name) { return isDone && _responseHeaders.TryGetValue(name, out var v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { return isDone && _status != null ? new Dictionary<string, string>(_responseHeaders) : null; }
 
         [Obsolete("Use SendWebRequest.")]
         public UnityWebRequestAsyncOperation Send() { return SendWebRequest(); }
@@ -162,7 +152,6 @@ namespace UnityEngine.Networking
 
         public bool isDone { get { return Poll(); } }
         public bool isNetworkError { get { return isDone && _networkError != null; } }
-        public bool isHttpError { get { return isDone && _networkError == null && _responseCode >= 400; } }
         [Obsolete("Use isNetworkError.")]
         public bool isError { get { return isNetworkError; } }
         public long responseCode { get { return isDone ? _responseCode : 0; } }
@@ -187,8 +176,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public float uploadProgress { get { return !_started ? -1f : (_status != null || isDone ? 1f : 0f); } }
-
         public void Abort()
         {
             if (!_started || _done) return;
@@ -208,7 +195,6 @@ namespace UnityEngine.Networking
             if (uploadHandler != null) uploadHandler.Dispose();
         }
 
-        internal string statusLine { get { return _status; } }
         internal float operationProgress { get { return downloadProgress < 0 ? 0 : downloadProgress; } }
     }
 
@@ -225,10 +211,8 @@ namespace UnityEngine.Networking
     {
         public bool isDone { get; private set; }
         public byte[] data { get { return GetData(); } }
-        public string text { get { return GetText(); } }
 
         protected virtual byte[] GetData() { return null; }
-        protected virtual string GetText() { var d = GetData(); return d == null ? null : Encoding.UTF8.GetString(d); }
         protected virtual bool ReceiveData(byte[] data, int dataLength) { return true; }
         protected virtual void ReceiveContentLength(int contentLength) { }
         protected virtual void CompleteContent() { }
@@ -345,7 +329,6 @@ namespace UnityEngine
         public string url { get { return _request.url; } }
         public bool isDone { get { return _request.isDone; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public float progress { get { return Math.Max(0f, _request.downloadProgress); } }
 
         public string error
         {
@@ -358,18 +341,6 @@ namespace UnityEngine
         }
 
         public byte[] bytes { get { return isDone ? _request.downloadHandler.data : new byte[0]; } }
-        public string text { get { return isDone ? _request.downloadHandler.text : ""; } }
-
-        public Dictionary<string, string> responseHeaders
-        {
-            get
-            {
-                var h = isDone ? _request.GetResponseHeaders() : null;
-                if (h == null) return new Dictionary<string, string>();
-                h["STATUS"] = _request.statusLine;
-                return h;
-            }
-        }
 
         public AssetBundle assetBundle
         {

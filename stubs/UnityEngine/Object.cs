@@ -13,11 +13,7 @@ using System.Threading;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags
-    {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61,
-    }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -56,30 +52,15 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return Instantiate(original, null, false, null, null);
+            return Instantiate(original, null, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return Instantiate(original, parent, false, null, null);
+            return Instantiate(original, parent, false);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            return Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return Instantiate(original, null, false, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return Instantiate(original, parent, false, position, rotation);
-        }
-
-        static T Instantiate<T>(T original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) where T : Object
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -99,9 +80,7 @@ namespace UnityEngine
             root.name = go.name + "(Clone)";
             foreach (var pair in map)
                 if (pair.Key is Component) CopyComponent((Component)pair.Key, (Component)pair.Value, map);
-            if (parent != null) root.transform.SetParent(parent, worldStays);
-            if (position.HasValue) root.transform.position = position.Value;
-            if (rotation.HasValue) root.transform.rotation = rotation.Value;
+            if (parent != null) root.transform.SetParent(parent, instantiateInWorldSpace);
             root.Register();
             if (root.activeInHierarchy) Engine.Activate(root);
             return (T)map[original];
@@ -264,8 +243,6 @@ namespace UnityEngine
             foreach (var o in Engine.FindAll(typeof(T))) list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Engine.FindAll(type)).ToArray(); }
 
         public static void DontDestroyOnLoad(Object target)
         {

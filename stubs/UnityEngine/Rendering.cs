@@ -13,27 +13,16 @@ namespace UnityEngine
         private static List<string> s_Names = new List<string> { "Default" };
         public static string[] layerNames { get { return s_Names.ToArray(); } set { s_Names = new List<string>(value ?? new string[0]); } }
 
-        private int m_Id;
-        public int id { get { return m_Id; } }
-        public string name { get { return IDToName(m_Id); } }
-        public int value { get { return GetLayerValueFromID(m_Id); } }
-        public static SortingLayer[] layers
-        {
-            get { var a = new SortingLayer[s_Names.Count]; for (int i = 0; i < a.Length; i++) a[i].m_Id = i; return a; }
-        }
         public static bool IsValid(int id) { return id >= 0 && id < s_Names.Count; }
         public static int NameToID(string name) { int i = s_Names.IndexOf(name); return i < 0 ? 0 : i; }
         public static string IDToName(int id) { return IsValid(id) ? s_Names[id] : "<unknown layer>"; }
         public static int GetLayerValueFromID(int id) { return IsValid(id) ? id : 0; }
-        public static int GetLayerValueFromName(string name) { return NameToID(name); }
     }
 
     public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
         private static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
-        public int renderQueue = 2000;
-        public bool isSupported { get { return true; } }
 
         /// <summary>Every shader name is available: the first Find makes it, later ones return the same shader.</summary>
         public static Shader Find(string name)
@@ -69,35 +58,18 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { Set(nameID, value); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return Get<float>(nameID); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { Set(nameID, value); }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { var v = Get(nameID); return v is Vector4 ? (Color)(Vector4)v : Get<Color>(nameID); }
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { Set(nameID, value); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { var v = Get(nameID); return v is Color ? (Vector4)(Color)v : Get<Vector4>(nameID); }
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { Set(nameID, value); }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
-        /// <summary>With no shader source, a property exists once a value was set for it.</summary>
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return Props.Exists(e => e.id == nameID); }
         internal void CopyProperties(ShaderProperties from) { foreach (var e in from.Props) Set(e.id, e.value); }
     }
 
     public class Material : ShaderProperties
     {
         [SerializeField] private Shader m_Shader;
-        [SerializeField] private int m_RenderQueue = -1;
-        [SerializeField] private List<string> m_Keywords = new List<string>();
         // The renderer that made this copy through Renderer.material(s); a cloned renderer makes its own.
         [NonSerialized] internal Renderer m_Owner;
 
@@ -105,84 +77,42 @@ namespace UnityEngine
         public Material(Material source)
         {
             m_Shader = source.m_Shader;
-            m_RenderQueue = source.m_RenderQueue;
             CopyProperties(source);
-            m_Keywords = new List<string>(source.m_Keywords);
             name = source.name;
         }
 
         public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public int renderQueue { get { return m_RenderQueue >= 0 ? m_RenderQueue : m_Shader != null ? m_Shader.renderQueue : 2000; } set { m_RenderQueue = value; } }
-        public string[] shaderKeywords { get { return m_Keywords.ToArray(); } set { m_Keywords = new List<string>(value ?? new string[0]); } }
-        public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-        public void CopyPropertiesFromMaterial(Material mat) { CopyProperties(mat); }
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal readonly Dictionary<int, object> m_Props = new Dictionary<int, object>();
-        public bool isEmpty { get { return m_Props.Count == 0; } }
         public void Clear() { m_Props.Clear(); }
-        private T Get<T>(int id) { object v; return m_Props.TryGetValue(id, out v) && v is T ? (T)v : default(T); }
         public void SetFloat(string name, float value) { m_Props[Shader.PropertyToID(name)] = value; }
-        public void SetFloat(int nameID, float value) { m_Props[nameID] = value; }
-        public float GetFloat(string name) { return Get<float>(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return Get<float>(nameID); }
-        public void SetColor(string name, Color value) { m_Props[Shader.PropertyToID(name)] = value; }
-        public void SetColor(int nameID, Color value) { m_Props[nameID] = value; }
-        public Color GetColor(string name) { return Get<Color>(Shader.PropertyToID(name)); }
-        public Color GetColor(int nameID) { return Get<Color>(nameID); }
         public void SetVector(string name, Vector4 value) { m_Props[Shader.PropertyToID(name)] = value; }
-        public void SetVector(int nameID, Vector4 value) { m_Props[nameID] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return Get<Vector4>(nameID); }
-        public void SetTexture(string name, Texture value) { m_Props[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(int nameID, Texture value) { m_Props[nameID] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
         internal void CopyFrom(MaterialPropertyBlock other) { foreach (var kv in other.m_Props) m_Props[kv.Key] = kv.Value; }
     }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
 
     public class Texture : Object
     {
         [SerializeField] protected int m_Width, m_Height;
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode;
-        public int anisoLevel = 1;
     }
 
     /// <summary>A pixel holder: blank (clear) until pixels are set. ReadPixels reads the screen, which is black here.</summary>
     public class Texture2D : Texture
     {
-        private static Texture2D s_White;
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                if (s_White == null) { s_White = new Texture2D(4, 4) { name = "UnityWhite" }; s_White.SetPixels(Filled(16, Color.white)); }
-                return s_White;
-            }
-        }
-
         [NonSerialized] private Color[] m_Pixels;
         public TextureFormat format { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { m_Width = width; m_Height = height; format = textureFormat; }
 
-        private static Color[] Filled(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
         private Color[] Pixels { get { if (m_Pixels == null || m_Pixels.Length != m_Width * m_Height) m_Pixels = new Color[Math.Max(0, m_Width * m_Height)]; return m_Pixels; } }
 
         public Color GetPixel(int x, int y)
@@ -191,10 +121,7 @@ namespace UnityEngine
             return Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
         }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Pixels[y * m_Width + x] = color; }
-        public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-        public void SetPixels(Color[] colors) { Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length)); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             for (int y = 0; y < (int)source.height; y++)
@@ -249,19 +176,12 @@ namespace UnityEngine
         [SerializeField] private Rect m_Rect = new Rect(0, 0, 100, 100);
         [SerializeField] private Vector2 m_Pivot = new Vector2(50, 50);
         [SerializeField] private float m_PixelsPerUnit = 100f;
-        [SerializeField] private Vector4 m_Border;
 
         public Texture2D texture
         {
             get { if (m_Texture == null) m_Texture = new Texture2D(Mathf.CeilToInt(m_Rect.xMax), Mathf.CeilToInt(m_Rect.yMax)) { name = name }; return m_Texture; }
         }
-        public Rect rect { get { return m_Rect; } }
         public Rect textureRect { get { return m_Rect; } }
-        public Vector2 textureRectOffset { get { return Vector2.zero; } }
-        public Vector2 pivot { get { return m_Pivot; } }
-        public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
-        public Vector4 border { get { return m_Border; } }
-        public bool packed { get { return false; } }
         public Bounds bounds
         {
             get
@@ -278,18 +198,9 @@ namespace UnityEngine
             return new Sprite
             {
                 m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                m_PixelsPerUnit = pixelsPerUnit, m_Border = border, name = texture != null ? texture.name : "Sprite"
+                m_PixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "Sprite"
             };
         }
-    }
-
-    public class Font : Object
-    {
-        public Material material;
-        public int fontSize;
-        public bool dynamic = true;
-        public Font() { }
-        public Font(string name) { this.name = name; }
     }
 
     public class Renderer : Component
@@ -302,7 +213,6 @@ namespace UnityEngine
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public Material sharedMaterial
@@ -330,7 +240,6 @@ namespace UnityEngine
             set { sharedMaterial = value; if (value != null) value.m_Owner = this; }
         }
 
-        public bool HasPropertyBlock() { return m_Block != null && !m_Block.isEmpty; }
         public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.Clear(); if (m_Block != null) properties.CopyFrom(m_Block); }
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
@@ -351,29 +260,21 @@ namespace UnityEngine
         }
 
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Vector2 m_Size;
         public Color color = Color.white;
-        public bool flipX, flipY;
-        public SpriteDrawMode drawMode;
 
         public SpriteRenderer() { sharedMaterial = defaultSpriteMaterial; }
 
-        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; if (value != null && drawMode == SpriteDrawMode.Simple) m_Size = value.bounds.size; } }
-        public Vector2 size { get { return m_Size; } set { m_Size = value; } }
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 
-        /// <summary>The sprite's bounds (or the set size when sliced or tiled) placed by the transform.</summary>
+        /// <summary>The sprite's bounds placed by the transform.</summary>
         public override Bounds bounds
         {
             get
             {
                 if (m_Sprite == null) return new Bounds(transform.position, Vector3.zero);
                 var local = m_Sprite.bounds;
-                Vector3 size = drawMode == SpriteDrawMode.Simple ? local.size : new Vector3(m_Size.x, m_Size.y, 0f);
-                var c = local.center;
-                if (flipX) c.x = -c.x;
-                if (flipY) c.y = -c.y;
-                var s = transform.lossyScale;
-                return new Bounds(transform.TransformPoint(c), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)));
+                Vector3 size = local.size, s = transform.lossyScale;
+                return new Bounds(transform.TransformPoint(local.center), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)));
             }
         }
     }

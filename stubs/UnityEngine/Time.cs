@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public static float time { get { return (float)_time; } }
         public static float deltaTime { get { return Engine.frameTime * timeScale; } }
-        public static float unscaledTime { get { return (float)_unscaledTime; } }
         public static float unscaledDeltaTime { get { return Engine.frameTime; } }
         public static float realtimeSinceStartup { get { return (float)_unscaledTime; } }
         public static float timeScale { get; set; } = 1f;

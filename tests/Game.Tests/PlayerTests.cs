@@ -1,7 +1,13 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using SoltaVex.Services.Localization;
 using SoltaVex.Services.Mentor;
 using SoltaVex.Services.VideoAds;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -27,6 +33,66 @@ namespace Game.Tests
             FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(args));
             Assert.False(PlayerProgress.instance.isFirstSession);
+        }
+
+        // Offline start: after a first start online has written the save, a start with the server unreachable fails to open a
+        // session, goes through StartGameOffline and plays from the local save.
+        [Fact]
+        public void StartWithTheServerUnreachablePlaysFromTheLocalSave()
+        {
+            string data = TestSupport.Begin();
+            FreshProcess();
+            Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--port", "0", "--time-limit", "60" }));
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string unreachable = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            FreshProcess();
+            Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", unreachable, "--time-limit", "60" }));
+            Assert.False(Main.instance.backendManager.isAlive);
+            Assert.False(PlayerProgress.instance.isFirstSession);
+        }
+
+        // The settings dialog's paths after a start: ReloadGame reads the save again in a new session; ResetProgress empties the
+        // local and the server save and starts again with defaults. Each comes back to the launch flow's screen.
+        [Fact]
+        public void ReloadGameReadsTheSaveAgainAndResetProgressStartsAfresh()
+        {
+            string data = TestSupport.Begin();
+            var server = new GameServer.Server();
+            server.Start(0, Path.Combine(data, "server-content"), "secret");
+            try
+            {
+                FreshProcess();
+                Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", server.Url, "--time-limit", "60" }));
+                // The intro egg hatched: the intro is seen and the move home saves it.
+                Main.instance.GoToHomeScreen(true, true);
+                Assert.Equal("Home", RunUntilBackOnScreen());
+
+                Main.instance.ReloadGame();
+                Assert.Equal("Home", RunUntilBackOnScreen());
+                Assert.True(PlayerProgress.instance.hasSeenIntro);
+                Assert.False(PlayerProgress.instance.isFirstSession);
+
+                Main.instance.ResetProgress();
+                Assert.Equal("Game", RunUntilBackOnScreen());
+                Assert.False(PlayerProgress.instance.hasSeenIntro);
+            }
+            finally { server.Stop(); }
+        }
+
+        // Frames paced in real time (web calls complete on real threads) until a screen's scene is loaded and the loading screen is
+        // gone; returns the scene.
+        static string RunUntilBackOnScreen()
+        {
+            string loaded = null;
+            UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => loaded = scene.name;
+            var loading = Object.FindObjectOfType<LoadingDisplay>();
+            SceneManager.sceneLoaded += onLoaded;
+            try { Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return loaded != null && !loading.isActive; }, 20000)); }
+            finally { SceneManager.sceneLoaded -= onLoaded; }
+            return loaded;
         }
 
         // Each start of the app is a new process: the statics the launch fills (other tests fill them too) start empty.

@@ -18,12 +18,6 @@ namespace SoltaVex.Core
 
         private Dictionary<TKey, TValue> _dictionary = new Dictionary<TKey, TValue>();
 
-        public TValue this[TKey key]
-        {
-            get { return _dictionary[key]; }
-            set { _dictionary[key] = value; }
-        }
-
         public Dictionary<TKey, TValue>.ValueCollection Values
         {
             get { return _dictionary.Values; }

@@ -4,7 +4,6 @@ namespace SoltaVex.Core
 {
     /// <summary>
     /// Two stacks of objects shown in turn: the on objects while isOn, the off objects otherwise.
-    /// onSwitched fires when the value changes.
     /// </summary>
     public class SwitchStack : MonoBehaviour
     {
@@ -15,20 +14,13 @@ namespace SoltaVex.Core
         [SerializeField]
         private bool _isOn;
 
-        public event SwitchStackSwitched onSwitched;
-
         public bool isOn
         {
             get { return _isOn; }
             set
             {
-                bool changed = _isOn != value;
                 _isOn = value;
                 UpdateObjects();
-                if (changed && onSwitched != null)
-                {
-                    onSwitched(this, value);
-                }
             }
         }
 
