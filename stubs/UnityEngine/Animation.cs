@@ -54,7 +54,6 @@ namespace UnityEngine
 
         [SerializeField] internal List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
-        public float length { get { return defaultLength; } }
         public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); m_Events.Sort((a, b) => a.time.CompareTo(b.time)); }
     }
 

@@ -20,9 +20,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The camera rendering now: none, since nothing renders here.</summary>
-        public static Camera current => null;
-
         public float orthographicSize { get; set; } = 5f;
 
         public int pixelWidth => Screen.width;

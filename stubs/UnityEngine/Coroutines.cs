@@ -64,7 +64,6 @@ namespace UnityEngine
         public virtual bool isDone { get; set; }
 
         public virtual float progress { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public sealed class Coroutine : YieldInstruction

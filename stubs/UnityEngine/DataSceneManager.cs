@@ -4,9 +4,9 @@
 //   DontDestroyOnLoad objects and prefabs belong to no scene.
 // - LoadScene(name) (Single) destroys at once every root object not kept by DontDestroyOnLoad, unloads the other scenes,
 //   makes the new scene the only and active one, then sends OnLevelWasLoaded(buildIndex) to every script. Additive adds it.
-// - LoadSceneAsync does the same on the first poll of isDone in a later frame (and only once allowSceneActivation is true;
-//   progress stays 0.9 until then), as a coroutine waiting on it polls each frame.
-// - UnloadSceneAsync/UnloadScene destroy the scene's root objects at once; the last loaded scene cannot be unloaded.
+// - LoadSceneAsync does the same on the first poll of isDone in a later frame (progress stays 0.9 until then), as a
+//   coroutine waiting on it polls each frame.
+// - UnloadScene destroys the scene's root objects at once; the last loaded scene cannot be unloaded.
 // buildIndex is the order in which scene names were first loaded. At start one unnamed scene is loaded and active.
 using System;
 using System.Collections.Generic;
@@ -152,7 +152,7 @@ namespace UnityEngine.SceneManagement
             {
                 get
                 {
-                    if (!base.isDone && allowSceneActivation && Time.frameCount > _frame)
+                    if (!base.isDone && Time.frameCount > _frame)
                     {
                         Load(_name, _mode);
                         progress = 1f;

@@ -36,8 +36,7 @@ namespace UnityEngine
     {
         readonly byte[] _bytes;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        public TextAsset() { _bytes = new byte[0]; }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         // A UTF-8 byte order mark is not part of the text.

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Input with no touch screen and no device. Mouse buttons, keys and axes read
 // the public state below, which only a test (or the Player) sets; "Down"/"Up" stay set until the caller clears them.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,23 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine): AnimationCurve and Keyframe, evaluated as Unity does
-// (cubic Hermite between keys, tangents scaled by the segment's duration; clamp, loop or ping-pong outside the keys).
-// Serialized field names follow Unity's JSON form of a curve: m_Curve [{time, value, inSlope, outSlope}], m_PreInfinity, m_PostInfinity
-// (0 ping-pong, 1 loop, 2 clamp).
+// (cubic Hermite between keys, tangents scaled by the segment's duration; clamped outside the keys, the default wrap mode,
+// which nothing here changes). Serialized field names follow Unity's JSON form of a curve: m_Curve [{time, value, inSlope, outSlope}].
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Default = 0,
-        Once = 1,
-        Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8,
-    }
-
     [Serializable]
     public struct Keyframe
     {
@@ -37,8 +25,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         [SerializeField] Keyframe[] m_Curve = new Keyframe[0];
-        [SerializeField] int m_PreInfinity = 2;
-        [SerializeField] int m_PostInfinity = 2;
 
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
@@ -70,14 +56,8 @@ namespace UnityEngine
             int n = k.Length;
             if (n == 0) return 0f;
             if (n == 1) return k[0].value;
-            float start = k[0].time, end = k[n - 1].time, span = end - start;
-            if (time < start || time > end)
-            {
-                int mode = time < start ? m_PreInfinity : m_PostInfinity;
-                if (mode == 1 && span > 0f) time = start + Mathf.Repeat(time - start, span);
-                else if (mode == 0 && span > 0f) time = start + Mathf.PingPong(time - start, span);
-                else return time < start ? k[0].value : k[n - 1].value;
-            }
+            if (time < k[0].time) return k[0].value;
+            if (time > k[n - 1].time) return k[n - 1].value;
             int i = 0;
             while (i < n - 2 && time > k[i + 1].time) i++;
             Keyframe a = k[i], b = k[i + 1];

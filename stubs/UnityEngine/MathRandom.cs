@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine): Random, a seedable generator over System.Random (InitState for repeatable runs).
-using System;
-
 namespace UnityEngine
 {
     public static class Random

@@ -3,7 +3,7 @@
 // The HTTP exchange runs on a worker thread and reads the whole body into memory; the download handler is then fed
 // (ReceiveContentLength, ReceiveData in chunks, CompleteContent) on the main thread, the first time isDone is polled after the
 // exchange finished. Errors read like Unity's: "Cannot connect to destination host", "Cannot resolve destination host",
-// "Request timeout", "Request aborted" (network errors), "HTTP/1.1 404 Not Found" (HTTP errors).
+// "Request aborted" (network errors), "HTTP/1.1 404 Not Found" (HTTP errors).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,9 +26,8 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, string> _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         CancellationTokenSource _cts;
-        UnityWebRequestAsyncOperation _operation;
         volatile bool _exchangeDone;
-        bool _started, _done, _aborted, _disposed;
+        bool _started, _done, _disposed;
         string _status, _networkError;
         byte[] _body;
         long _contentLength = -1, _downloaded, _responseCode;
@@ -37,11 +36,8 @@ namespace UnityEngine.Networking
         public string method { get; set; } = kHttpVerbGET;
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public int timeout { get; set; }
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
@@ -67,9 +63,7 @@ namespace UnityEngine.Networking
         {
             if (_started) throw new InvalidOperationException("UnityWebRequest has already been sent; its parameters cannot be modified");
             _started = true;
-            _operation = new UnityWebRequestAsyncOperation(this);
             _cts = new CancellationTokenSource();
-            if (timeout > 0) _cts.CancelAfter(TimeSpan.FromSeconds(timeout));
             var upload = uploadHandler != null ? uploadHandler.data : null;
             var headers = _requestHeaders.ToList();
             var contentType = uploadHandler != null ? uploadHandler.contentType : null;
@@ -110,7 +104,7 @@ namespace UnityEngine.Networking
                         _body = body.ToArray();
                     }
                 }
-                catch (OperationCanceledException) { _networkError = _aborted ? "Request aborted" : "Request timeout"; }
+                catch (OperationCanceledException) { _networkError = "Request aborted"; }
                 catch (HttpRequestException e)
                 {
                     _networkError = e.HttpRequestError == HttpRequestError.NameResolutionError ? "Cannot resolve destination host"
@@ -120,7 +114,7 @@ namespace UnityEngine.Networking
                 _exchangeDone = true;
                 Engine.AsyncWorkEnded();
             });
-            return _operation;
+            return new UnityWebRequestAsyncOperation(this);
         }
 
         // Runs on the thread that polls: hands the finished exchange to the download handler once.
@@ -146,7 +140,6 @@ namespace UnityEngine.Networking
             }
             catch (Exception e) { Debug.LogException(e); }
             _body = null;
-            _operation.Finish();
             return true;
         }
 
@@ -179,18 +172,16 @@ namespace UnityEngine.Networking
         public void Abort()
         {
             if (!_started || _done) return;
-            _aborted = true;
             _cts.Cancel();
             _networkError = "Request aborted";
             _done = true;
-            _operation.Finish();
         }
 
         public void Dispose()
         {
             if (_disposed) return;
             _disposed = true;
-            if (_started && !_done) { _aborted = true; _cts.Cancel(); }
+            if (_started && !_done) _cts.Cancel();
             if (downloadHandler != null) downloadHandler.Dispose();
             if (uploadHandler != null) uploadHandler.Dispose();
         }
@@ -204,7 +195,6 @@ namespace UnityEngine.Networking
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
         public override bool isDone { get { return webRequest.isDone; } }
         public override float progress { get { return webRequest.operationProgress; } }
-        internal void Finish() { base.isDone = true; }
     }
 
     public abstract class DownloadHandler : IDisposable
@@ -233,7 +223,6 @@ namespace UnityEngine.Networking
     public class DownloadHandlerScript : DownloadHandler
     {
         public DownloadHandlerScript() { }
-        public DownloadHandlerScript(byte[] preallocatedBuffer) { }
     }
 
     public abstract class UploadHandler : IDisposable
@@ -309,8 +298,6 @@ namespace UnityEngine
         AssetBundle _assetBundle;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {

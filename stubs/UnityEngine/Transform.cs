@@ -42,8 +42,6 @@ namespace UnityEngine
         // As Unity's, exact without rotated parents (scale taken axis by axis).
         public Vector3 lossyScale { get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); } }
 
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-
         public Matrix4x4 localToWorldMatrix
         {
             get

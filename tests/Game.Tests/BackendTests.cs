@@ -29,23 +29,15 @@ namespace Game.Tests
             Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
             Directory.CreateDirectory(Application.streamingAssetsPath);
             File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "streamingAssetsCatalogue.txt"), "");
-            foreach (var type in new[] { typeof(ContentManager), typeof(PersistentStore), typeof(PlayerProgress), typeof(Inventory) })
-                TestSupport.Set(type, "_instance", null);
-            TestSupport.Set(typeof(StreamingAssetsCatalogue), "_mainCache", null);
-            foreach (var cache in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" })
-                TestSupport.Set(typeof(Campaign), cache, null);
+            TestSupport.FreshProcess();
 
             contentFolder = Path.Combine(persistent, "server");
             Directory.CreateDirectory(contentFolder);
             server.Start(0, contentFolder, Secret);
 
-            var go = new GameObject("Main");
-            go.SetActive(false);
-            main = go.AddComponent<Main>();
-            TestSupport.Set(typeof(Main), "_instance", main);
-            TestSupport.Set(main, "_backendSettings", Settings(server.Url, Secret));
-            TestSupport.Set(main, "_contentSettings", ScriptableObject.CreateInstance<ContentSettings>());
-            TestSupport.Set(main, "_saveGameSettings", ScriptableObject.CreateInstance<SaveGameSettings>());
+            main = WorldStage.MakeMain();
+            GameScene.Set(main, "_backendSettings", Settings(server.Url, Secret), "_contentSettings", ScriptableObject.CreateInstance<ContentSettings>(),
+                "_saveGameSettings", ScriptableObject.CreateInstance<SaveGameSettings>());
         }
 
         public void Dispose()
@@ -53,7 +45,8 @@ namespace Game.Tests
             server.Stop();
         }
 
-        protected static BackendSettings Settings(string url, string secret)
+        /// <summary>BackendSettings pointing at a game server stand-in with every route the client calls.</summary>
+        public static BackendSettings Settings(string url, string secret)
         {
             var settings = ScriptableObject.CreateInstance<BackendSettings>();
             JsonUtility.FromJsonOverwrite("{\"_secondsBetweenConnectionPolling\":0.2,\"_defaultEnvironmentSettings\":{\"_serverURL\":\"" + url

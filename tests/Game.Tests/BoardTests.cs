@@ -37,11 +37,7 @@ namespace Game.Tests
             string data = TestSupport.Begin();
             Application.dataPath = Path.Combine(data, "Assets");
             UnityEngine.Random.InitState(3);
-            foreach (var t in new[] { typeof(UISettings), typeof(PlayerProgress), typeof(Inventory), typeof(PersistentStore), typeof(ContentManager), typeof(LeaderboardManager) })
-                TestSupport.Set(t, "_instance", null);
-            TestSupport.Set(typeof(GameSettings), "_mainCache", null);
-            foreach (var cache in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" }) TestSupport.Set(typeof(Campaign), cache, null);
-            JSONSettingsProxy.ClearLoadedSettings();
+            TestSupport.FreshProcess();
             Asset<ItemMergeSettings>("Data/Common/Settings/ItemMergeSettings", "{\"_slideDuration\":0.1,\"_gemScalingDuration\":0.1,\"_delayBeforeSilhouette\":0.05,\"_shimmerDuration\":0.1}");
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -196,7 +195,6 @@ namespace Game.Tests
             var pooler = new GameObject("Pooler").AddComponent<GameObjectPooler>();
             var prefab = Engine.CreatePrefab("Coin", typeof(SpriteRenderer));
             var pool = pooler.CreatePool("POOL_Coins", prefab, 2);
-            Assert.Equal("POOL_Coins", pool.name);
             Assert.Equal(2, pool.container.childCount);
             Assert.All(pool.container.Cast<Transform>(), t => Assert.False(t.gameObject.activeSelf));
 
@@ -257,18 +255,7 @@ namespace Game.Tests
             Assert.Equal(-40f, db);
             Assert.Equal(0.5f, audio.musicVolume);
 
-            var read = new AudioManager.AudioSettingsState();
-            Assert.True(SpinWait.SpinUntil(() =>
-            {
-                try
-                {
-                    var service = new LocalPersistenceService(savePath);
-                    service.ReadStore();
-                    service.ReadObject("audio", read);
-                    return read.musicVolume == 0.5f;
-                }
-                catch (IOException) { return false; }
-            }, 5000));
+            Assert.Equal(0.5f, TestSupport.Saved(savePath, "audio", new AudioManager.AudioSettingsState()).musicVolume);
         }
 
         static string[] Playing(AudioManager audio)

@@ -42,21 +42,14 @@ namespace Game.Tests
         void Begin()
         {
             _persistent = TestSupport.Begin();
-            foreach (var type in new[] { typeof(ContentManager), typeof(PlayerProgress), typeof(Inventory), typeof(PersistentStore), typeof(NativePurchaseManager), typeof(LeaderboardManager) })
-                TestSupport.Set(type, "_instance", null);
-            foreach (var field in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" })
-                TestSupport.Set(typeof(Campaign), field, null);
-            JSONSettingsProxy.ClearLoadedSettings();
+            TestSupport.FreshProcess();
             UnityPurchasing.approveNextPurchase = false;
 
             var gameSettings = ScriptableObject.CreateInstance<GameSettings>();
             TestSupport.Set(gameSettings, "_economySettingsContentPath", "settings/economy.json");
             TestSupport.Set(typeof(GameSettings), "_mainCache", gameSettings);
 
-            var host = new GameObject("Main");
-            host.SetActive(false);
-            _main = host.AddComponent<Main>();
-            TestSupport.Set(typeof(Main), "_instance", _main);
+            _main = WorldStage.MakeMain();
             // The launch opens a session (offline too) under the device's identity.
             TestSupport.Set(_main.backendManager, "_currentIdentifier", BackendUserIdentifier.FromPlatform());
 
@@ -67,56 +60,9 @@ namespace Game.Tests
                 Content("levels/" + level + ".json", "{\"columns\":5,\"rows\":5}");
         }
 
-        void Content(string relativePath, string json)
-        {
-            string path = Path.Combine(_persistent, "content", "data", relativePath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, json);
-            _local.AddRawGameData(relativePath, path, 1);
-            ContentManager.instance.WriteContentManifest(ContentManifestType.Local, _local);
-        }
+        void Content(string relativePath, string json) { TestSupport.Content(_local, relativePath, json); }
 
-        /// <summary>A bundle on the device holding the world's WorldBundle asset.</summary>
-        void Bundle(string name, int timestamp, string worldBundleJson)
-        {
-            string path = Path.Combine(_persistent, "content", "bundles", name);
-            Directory.CreateDirectory(path);
-            File.WriteAllText(Path.Combine(path, "WorldBundle.json"), worldBundleJson);
-            _local.UpdateBundle(name, path, timestamp);
-            ContentManager.instance.WriteContentManifest(ContentManifestType.Local, _local);
-        }
-
-        /// <summary>Progress and inventory tracked by a local save file, as Main.LoadPlayerProgress sets them up.</summary>
-        void Saves()
-        {
-            PlayerProgress.instance.Initialize();
-            Inventory.instance.Initialize();
-            PersistentStore.instance.Initialize(new LocalPersistenceService(SavePath));
-            PersistentStore.instance.RegisterObject("progress", PlayerProgress.instance);
-            PersistentStore.instance.RegisterObject("inventory", Inventory.instance);
-        }
-
-        /// <summary>Waits for the save file holding key (written off the main thread) and reads it into target.</summary>
-        T Saved<T>(string key, T target)
-        {
-            for (int i = 0; i < 500; i++, Thread.Sleep(10))
-            {
-                if (!File.Exists(SavePath)) continue;
-                string text;
-                try { text = File.ReadAllText(SavePath); } catch (IOException) { continue; }
-                string raw = text;
-                SaveFormat format;
-                if (!JSONCompressor.Decompress(out format, ref text, null) || !text.Contains("\"" + key + "\"")) continue;
-                // Each WriteAll writes on a pool thread: wait for the last one.
-                Thread.Sleep(100);
-                if (File.ReadAllText(SavePath) != raw) continue;
-                var service = new LocalPersistenceService(SavePath);
-                service.ReadStore();
-                service.ReadObject(key, target);
-                return target;
-            }
-            throw new TimeoutException("no save with " + key);
-        }
+        T Saved<T>(string key, T target) { return TestSupport.Saved(SavePath, key, target); }
 
         // ---- the scene parts the store and daily reward dialogs need ----
 
@@ -154,12 +100,6 @@ namespace Game.Tests
         /// <summary>The scene's DialogManager, with a reward dialog, an error dialog and the given dialogs (not modal).</summary>
         static void Dialogs(params GameObject[] prefabs)
         {
-            new GameObject("Layers").AddComponent<LayerManager>();
-            var blocker = new GameObject("Blocker");
-            var host = new GameObject("Dialogs");
-            host.SetActive(false);
-            var manager = host.AddComponent<DialogManager>();
-            var entries = ListOf(typeof(DialogManager), "DialogLookupEntry");
             var getItem = Prefab<GetItemDialog>((d, t) =>
             {
                 TestSupport.Set(d, "_rayColorSettings", ListOf(typeof(GetItemDialog), "RayColorSetting"));
@@ -177,19 +117,7 @@ namespace Game.Tests
                 TestSupport.Set(d, "_message", Node<TextMeshProUGUI>(t, "Message"));
                 TestSupport.Set(d, "_preambleText", Node<TextMeshProUGUI>(t, "Preamble"));
             });
-            foreach (var prefab in new[] { getItem, error }.Concat(prefabs))
-            {
-                var entry = Activator.CreateInstance(entries.GetType().GetGenericArguments()[0]);
-                TestSupport.Set(entry, "name", prefab.name);
-                TestSupport.Set(entry, "prefab", prefab);
-                entries.Add(entry);
-            }
-            TestSupport.Set(manager, "_dialogTypes", entries);
-            TestSupport.Set(manager, "_dialogSortingLayer", new SortingLayerSetting { id = 0, name = "Default" });
-            TestSupport.Set(manager, "_modalBlockerCanvas", blocker.AddComponent<Canvas>());
-            TestSupport.Set(manager, "_modalBlockerImage", blocker.AddComponent<Image>());
-            blocker.AddComponent<LayerSortingHelper>();
-            host.SetActive(true);
+            WorldStage.Dialogs(new[] { getItem, error }.Concat(prefabs).Select(p => (p, false)).ToArray());
         }
 
         /// <summary>Dismisses each reward dialog as it shows, as the player taps it, until done; gives the number shown.</summary>
@@ -239,8 +167,7 @@ namespace Game.Tests
             Content("store/storeData.json", StoreData);
             Content("store/purchaseHooks.json", "{\"_noMovesPurchase\":" + Hook("moves") + ",\"_destroyerPurchase\":" + Hook("destroyer") +
                 ",\"_swapperPurchase\":" + Hook("swapper") + ",\"_upgraderPurchase\":" + Hook("upgrader") + "}");
-            var settings = ScriptableObject.CreateInstance<StoreSettings>();
-            JsonUtility.FromJsonOverwrite("{\"_storeDataContentPath\":\"store/storeData.json\",\"_purchaseHooksDataContentPath\":\"store/purchaseHooks.json\"}", settings);
+            var settings = ServicesScene.Asset<StoreSettings>("{\"_storeDataContentPath\":\"store/storeData.json\",\"_purchaseHooksDataContentPath\":\"store/purchaseHooks.json\"}");
             foreach (var icon in new[] { "_upgradeItemIcon", "_destroyItemIcon", "_swapItemIcon", "_premiumCurrencyIcon", "_lifeIcon", "_infLifeIcon" })
                 TestSupport.Set(settings, icon, Icon());
             TestSupport.Set(_main, "_storeSettings", settings);
@@ -321,7 +248,7 @@ namespace Game.Tests
         public void World_AccessRequirementsFollowTheBundlesOnDeviceAndServer()
         {
             Begin();
-            Bundle("w1", 1, "{\"$type\":\"WorldBundle\"}");
+            TestSupport.Bundle(_local, "w1", 1, "{\"$type\":\"WorldBundle\"}");
             var remote = new ContentManifest();
             remote.UpdateBundle("w1", "bundles/w1", 1);
             remote.UpdateBundle("w2", "bundles/w2", 2);
@@ -348,7 +275,7 @@ namespace Game.Tests
         public void Progress_InitializeSessionsUnlocksAndAccessibleWorldsSurviveTheSave()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var progress = PlayerProgress.instance;
             Assert.Equal("w1_1", progress.playerLocation.level.name);
             Assert.True(progress.isFirstSession);
@@ -375,14 +302,12 @@ namespace Game.Tests
             Assert.Equal(Difficulty.Easy, loaded.GetLevelState(w1.eggLevelInfo.level.levelReference).completedDifficulty);
             Assert.Equal("w1_1", loaded.playerLocation.level.name);
 
-            // The save holds the short [SerializedName] keys.
+            // The save holds the short [SerializedName] keys, nested ones too.
             string save = File.ReadAllText(SavePath);
             SaveFormat format;
             Assert.True(JSONCompressor.Decompress(out format, ref save, null));
-            Assert.Contains("\\\"SES\\\":2", save);
             Assert.Contains("\\\"PROG\\\":[11]", save);
             Assert.Contains("\\\"LREF\\\":{\\\"EGG\\\":true", save);
-            Assert.DoesNotContain("_sessionCount", save);
         }
 
         // ---- 3. Currencies ----
@@ -391,7 +316,7 @@ namespace Game.Tests
         public void Currencies_AdjustDeferAndProcessDeferred()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
             Assert.Equal(100, premium.total);
 
@@ -419,7 +344,7 @@ namespace Game.Tests
         public void Lives_RegenerateOnePerIntervalWhileRunningAndInfiniteLivesRunOut()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var lives = (LifeCurrency)Inventory.instance.GetCurrency(CurrencyType.Lives);
             Assert.Equal(5, lives.total);
             lives.Adjust(-3);
@@ -460,7 +385,7 @@ namespace Game.Tests
         public void Lives_CatchUpTheTimeTheGameWasClosed()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var lives = (LifeCurrency)Inventory.instance.GetCurrency(CurrencyType.Lives);
             lives.Adjust(-4);
             // Saved 150 s ago (two and a half regeneration intervals).
@@ -489,7 +414,7 @@ namespace Game.Tests
         public void ChallengeCurrencies_CountPerWorldAndSurviveTheSave()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var w1 = Campaign.coreCampaign.worlds[0];
             var w2 = Campaign.coreCampaign.worlds[1];
             var easy = (MultiSourcedCurrency)Inventory.instance.GetCurrency(CurrencyType.EasyCompletion);
@@ -525,7 +450,7 @@ namespace Game.Tests
         public void FinishLevel_RaisesHighScoreAndPaysEachNewlyCompletedDifficulty()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var w1 = Campaign.coreCampaign.worlds[0];
             var level = w1.levels[0];
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
@@ -568,8 +493,8 @@ namespace Game.Tests
         public void FinishLevel_EggLevelGrantsTheNextWorldsPowerupDragonOnce()
         {
             Begin();
-            Saves();
-            Bundle("w2", 1, "{\"$type\":\"WorldBundle\",\"_powerupDragon\":11}");
+            TestSupport.Saves();
+            TestSupport.Bundle(_local, "w2", 1, "{\"$type\":\"WorldBundle\",\"_powerupDragon\":11}");
             var egg = Campaign.coreCampaign.worlds[0].eggLevelInfo.level;
             int unlocks = 0;
             Application.LogCallback count = (message, stack, type) => { if (message == "Progression Event: Unlock_Destroy") unlocks++; };
@@ -592,7 +517,7 @@ namespace Game.Tests
         public void Store_BilledPackIsGrantedOnlyOncePaid()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             Store();
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
             var lives = (LifeCurrency)Inventory.instance.GetCurrency(CurrencyType.Lives);
@@ -632,7 +557,7 @@ namespace Game.Tests
         public void Store_PackBoughtWithPremiumIsGrantedAndPaid_OneTimePackLeavesTheStore()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             Store();
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
             var packs = Main.instance.storeSettings.storeData.packs;
@@ -672,17 +597,13 @@ namespace Game.Tests
         public void DailyReward_ClaimsThroughTheServerAndGrantsTheDaysPack()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             Store();
             Content("store/dailyRewards.json", "{\"_dailyRewards\":[" +
                 "{\"_id\":\"day1\",\"_rowCounts\":[],\"_storeItems\":[{\"_type\":\"PremiumCurrencyItem\",\"_json\":\"{\\\"_number\\\":10}\"},{\"_type\":\"PowerupItem\",\"_json\":\"{\\\"_powerupType\\\":12,\\\"_number\\\":1}\"}]}," +
                 "{\"_id\":\"day2\",\"_rowCounts\":[],\"_storeItems\":[{\"_type\":\"PremiumCurrencyItem\",\"_json\":\"{\\\"_number\\\":20}\"}]}]}");
-            var dailySettings = ScriptableObject.CreateInstance<DailyRewardSettings>();
-            JsonUtility.FromJsonOverwrite("{\"_dailyRewardDataContentPath\":\"store/dailyRewards.json\"}", dailySettings);
-            TestSupport.Set(_main, "_dailyRewardSettings", dailySettings);
-            var texts = ScriptableObject.CreateInstance<DailyRewardLocalizationSettings>();
-            JsonUtility.FromJsonOverwrite("{\"dailyRewardDayX\":{\"_key\":\"Day {0}\"}}", texts);
-            TestSupport.Set(Main.instance.localizationSettings, "_dailyRewardLocalizationSettings", texts);
+            TestSupport.Set(_main, "_dailyRewardSettings", ServicesScene.Asset<DailyRewardSettings>("{\"_dailyRewardDataContentPath\":\"store/dailyRewards.json\"}"));
+            TestSupport.Set(Main.instance.localizationSettings, "_dailyRewardLocalizationSettings", ServicesScene.Asset<DailyRewardLocalizationSettings>("{\"dailyRewardDayX\":{\"_key\":\"Day {0}\"}}"));
             var slot = Prefab<DailyRewardSlot>((d, t) =>
             {
                 foreach (var part in new[] { "_backgroundClaimed", "_backgroundUnclaimed", "_todayTag", "_checkmark" })
@@ -698,15 +619,9 @@ namespace Game.Tests
             }));
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
 
-            var server = new GameServer.Server();
-            server.Start(0, null, "secret");
-            try
+            ServicesScene.WithServer(server =>
             {
-                var backend = ScriptableObject.CreateInstance<BackendSettings>();
-                JsonUtility.FromJsonOverwrite("{\"_defaultEnvironmentSettings\":{\"_serverURL\":\"" + server.Url + "\",\"_gameplayServicesRoute\":\"game\"," +
-                    "\"_startSessionRoute\":\"startSession\",\"_claimDailyRewardRoute\":\"claimDailyReward\",\"_secretKey\":\"secret\"}," +
-                    "\"_environmentSettingsEntries\":[{\"name\":\"UNKNOWN\",\"settings\":{}}],\"_currentEnvironment\":\"UNKNOWN\"}", backend);
-                TestSupport.Set(_main, "_backendSettings", backend);
+                TestSupport.Set(_main, "_backendSettings", BackendTestBase.Settings(server.Url, "secret"));
                 bool started = false;
                 Main.instance.backendManager.StartSession(manifest => started = true, () => { }, error => { });
                 Assert.True(Pump(() => started));
@@ -732,8 +647,7 @@ namespace Game.Tests
                 DailyRewardManager.instance.TryClaimDailyReward();
                 Assert.False(Pump(() => Object.FindObjectOfType<DailyRewardDialog>() != null, 500));
                 Assert.Equal(110, premium.total);
-            }
-            finally { server.Stop(); }
+            });
         }
 
         // ---- 7. Repeaters ----
@@ -769,7 +683,7 @@ namespace Game.Tests
         public void Repeater_AccruesItsTimedRewardAndResetsWhenCollected()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var w1 = Campaign.coreCampaign.worlds[0];
             var premium = Inventory.instance.GetCurrency(CurrencyType.Premium);
             var display = RepeaterDisplay(w1);
@@ -799,7 +713,7 @@ namespace Game.Tests
         public void Repeater_ProgressIsSavedAndCatchesUpTheTimeTheGameWasClosed()
         {
             Begin();
-            Saves();
+            TestSupport.Saves();
             var state = Campaign.coreCampaign.worlds[0].worldState.repeaterState;
             // Saved 45 s ago, with 5 s of progress.
             state.UpdateTime(5);

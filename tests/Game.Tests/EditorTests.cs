@@ -26,11 +26,10 @@ namespace Game.Tests
 
         readonly string _cwd = Directory.GetCurrentDirectory();
         public readonly string Project, Data;
-        public readonly List<string> Errors = new List<string>();
+        public List<string> Errors { get { return GameScene.Errors; } }
         readonly List<ContentManifest.RawGameDataInfo> _files = new List<ContentManifest.RawGameDataInfo>();
         public LevelEditor levels;
         public CampaignEditor campaigns;
-        readonly Application.LogCallback _log;
 
         /// <summary>A fresh engine and project; or (begin false) the project of the running game, next to its scenes.</summary>
         public EditorScene(bool begin = true)
@@ -39,18 +38,16 @@ namespace Game.Tests
             {
                 Application.dataPath = Path.Combine(TestSupport.Begin(), "project", "Assets");
                 ClearStatics();
+                Errors.Clear();
             }
             Project = Path.GetDirectoryName(Application.dataPath);
             Data = Path.Combine(Project, "Assets", "Resources", "Data", "Features", "Data");
             Directory.CreateDirectory(Data);
             Directory.SetCurrentDirectory(Project);
-            _log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) Errors.Add(text + "\n" + stack); };
-            Application.logMessageReceived += _log;
         }
 
         public void Dispose()
         {
-            Application.logMessageReceived -= _log;
             Directory.SetCurrentDirectory(_cwd);
             ClearStatics();
         }
@@ -63,9 +60,7 @@ namespace Game.Tests
             TestSupport.Set(typeof(Level), "_loadedLevels", null);
             TestSupport.Set(typeof(World), "_loadedWorlds", null);
             TestSupport.Set(typeof(LevelSlot), "thumbnails", null);
-            TestSupport.Set(typeof(ContentManager), "_instance", null);
-            foreach (var cache in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" })
-                TestSupport.Set(typeof(Campaign), cache, null);
+            TestSupport.FreshProcess();
         }
 
         /// <summary>A content file (campaigns/x.json, worlds/x.json, levels/x.json) in the project, served by ContentManager.</summary>
@@ -89,8 +84,8 @@ namespace Game.Tests
             campaigns = Bare<CampaignEditor>(root.transform, "CampaignEditor");
             levels = Part<LevelEditor>(root.transform, "LevelEditor", e => Set(e, "_campaignEditor", campaigns,
                 "_itemSprites", Enumerable.Range(0, 12).Select(i => (ItemSpriteSet)Make(typeof(ItemSpriteSet), null, "", 0)).ToArray(),
-                "_itemDropWeights", Json<ItemDropWeightTable>("{\"_weightsPerItem\":[5,3,2,1,1,1,1,1,1,1,1,1]}"),
-                "_itemScoring", Json<ItemScoreSettings>("{\"_scoreForValue\":[10,20,30,40,50,60,70,80,90,100,110,120],\"_scoreForObjective\":7,"
+                "_itemDropWeights", ServicesScene.Asset<ItemDropWeightTable>("{\"_weightsPerItem\":[5,3,2,1,1,1,1,1,1,1,1,1]}"),
+                "_itemScoring", ServicesScene.Asset<ItemScoreSettings>("{\"_scoreForValue\":[10,20,30,40,50,60,70,80,90,100,110,120],\"_scoreForObjective\":7,"
                     + "\"_scoreForMechanic\":[{\"_type\":100,\"_pointsForDurabilityLevel\":[15,25,35]}]}"),
                 "_levelTypeMovesToggle", Part<Toggle>(root.transform, "ToggleMoves"), "_levelTypeTimedToggle", Part<Toggle>(root.transform, "ToggleTimed"),
                 "_itemPrefab", Prefab<EditorBoardItem>(), "_mechanicPrefab", Prefab<EditorBoardMechanic>(), "_regionPrefab", Prefab<EditorBoardRegion>(),
@@ -174,17 +169,7 @@ namespace Game.Tests
 
         public static T Get<T>(object target, string field) { return TestSupport.Get<T>(target, field); }
 
-        static void Set(object target, params object[] fieldsAndValues)
-        {
-            for (int i = 0; i < fieldsAndValues.Length; i += 2) TestSupport.Set(target, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
-        }
-
-        static T Json<T>(string json) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            JsonUtility.FromJsonOverwrite(json, asset);
-            return asset;
-        }
+        static void Set(object target, params object[] fieldsAndValues) { GameScene.Set(target, fieldsAndValues); }
 
         /// <summary>A scene object of T under parent: setup sets what matters, blank objects fill the other references.</summary>
         static T Part<T>(Transform parent, string name, Action<T> setup = null) where T : Component
@@ -429,14 +414,7 @@ namespace Game.Tests
                 Assert.Same(World.editorWorld, EditorScene.Get<Level>(game.gc, "_levelData").world);
 
                 // Three 1s merge into the 2 the objective asks for: the game is won and the editor comes back.
-                foreach (var col in new[] { 0, 2 })
-                {
-                    var space = board.GetSpaceAt(col, 4);
-                    space.OnPointerDown(null);
-                    space.OnPointerUp(null);
-                    space.OnMouseUpAsButton();
-                    Engine.Frame();
-                }
+                foreach (var col in new[] { 0, 2 }) game.Tap(col, 4);
                 game.Run(() => game.gc == null);
                 Assert.True(EditorScene.Get<GameObject>(s.levels, "_container").activeSelf);
                 Assert.False(SceneManager.GetSceneByName("Game").isLoaded);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using SoltaVex.Services.Localization;
@@ -39,8 +38,7 @@ namespace Game.Tests
         public Level level;
         public Recorder del = new Recorder();
         public bool egg;
-        string _data;
-        ContentManifest _local = new ContentManifest();
+        readonly ContentManifest _local = new ContentManifest();
 
         public int score { get { return TestSupport.Get<int>(gc, "_score"); } }
         public int movesUsed { get { return TestSupport.Get<int>(gc, "_movesUsed"); } }
@@ -56,42 +54,39 @@ namespace Game.Tests
             level.objectives = objectives.Select(o => o.Split(' ')).Select(o => new LevelObjective { spaceType = (MechanicType)Enum.Parse(typeof(MechanicType), o[0]), detail = int.Parse(o[1]), amount = int.Parse(o[2]) }).ToList();
         }
 
-        /// <summary>Builds the content and the scene, starts the level as Main does and runs it to the first turn; before runs just ahead of Initialize.</summary>
-        public Play Start(Action before = null)
+        /// <summary>
+        /// The content (core campaign w1, w2 with the level, or with egg the egg level, in w1; the editor campaign w1; the intro),
+        /// Main (more sets its prefab further), progress on a local save, the scene's singletons and a DialogManager with the dialogs given.
+        /// </summary>
+        public Main Scene(Action<Main> more, Func<object[][]> dialogs)
         {
             Begin();
-            _data = Application.persistentDataPath;
-            Content("campaigns/core.json", "{\"_name\":\"core\",\"_worldIdentifiers\":[\"w1\",\"w2\"]}");
-            Content("campaigns/special.json", "{\"_worldIdentifiers\":[\"intro\"]}");
+            TestSupport.Content(_local, "campaigns/core.json", "{\"_name\":\"core\",\"_worldIdentifiers\":[\"w1\",\"w2\"]}");
+            TestSupport.Content(_local, "campaigns/editor.json", "{\"_worldIdentifiers\":[\"w1\"]}");
+            TestSupport.Content(_local, "campaigns/special.json", "{\"_worldIdentifiers\":[\"intro\"]}");
             foreach (var w in new[] { "w1", "w2", "intro" })
-                Content("worlds/" + w + ".json", "{\"_levelIdentifiers\":[\"" + w + "l\"],\"_eggLevelInfo\":{\"_levelIdentifier\":\"" + w + "egg\"},\"_bundleName\":\"" + w + "\"}");
-            Content("levels/w1l.json", egg ? "{}" : JsonUtility.ToJson(level));
-            Content("levels/w1egg.json", egg ? JsonUtility.ToJson(level) : "{}");
-            Content("settings/economy.json", "{\"_livesCap\":5,\"_livesRegenRate\":60,\"_premiumRewardEasyStar\":10,\"_premiumRewardMediumStar\":20,\"_premiumRewardHardStar\":30}");
-            Content("settings/ftue.json", "{\"_movesThreshold\":-1}");
-            Content("settings/hooks.json", "{\"_noMovesPurchase\":{\"_premiumCurrencyCost\":9},\"_destroyerPurchase\":{\"_premiumCurrencyCost\":9},\"_swapperPurchase\":{\"_premiumCurrencyCost\":9},\"_upgraderPurchase\":{\"_premiumCurrencyCost\":9}}");
+                TestSupport.Content(_local, "worlds/" + w + ".json", "{\"_levelIdentifiers\":[\"" + w + "l\"],\"_eggLevelInfo\":{\"_levelIdentifier\":\"" + w + "egg\"},\"_bundleName\":\"" + w + "\"}");
+            TestSupport.Content(_local, "levels/w1l.json", egg ? "{}" : JsonUtility.ToJson(level));
+            TestSupport.Content(_local, "levels/w1egg.json", egg ? JsonUtility.ToJson(level) : "{}");
+            TestSupport.Content(_local, "settings/economy.json", "{\"_livesCap\":5,\"_livesRegenRate\":60,\"_premiumRewardEasyStar\":10,\"_premiumRewardMediumStar\":20,\"_premiumRewardHardStar\":30}");
+            TestSupport.Content(_local, "settings/ftue.json", "{\"_movesThreshold\":-1}");
+            TestSupport.Content(_local, "settings/hooks.json", "{\"_noMovesPurchase\":{\"_premiumCurrencyCost\":9},\"_destroyerPurchase\":{\"_premiumCurrencyCost\":9},\"_swapperPurchase\":{\"_premiumCurrencyCost\":9},\"_upgraderPurchase\":{\"_premiumCurrencyCost\":9}}");
             foreach (var w in new[] { "w1", "w2" })
-            {
-                string bundle = Path.Combine(_data, "content", "bundles", w);
-                Directory.CreateDirectory(bundle);
-                File.WriteAllText(Path.Combine(bundle, "WorldBundle.json"), "{\"$type\":\"WorldBundle\",\"_powerupDragon\":" + (w == "w2" ? 11 : 0) + "}");
-                _local.UpdateBundle(w, bundle, 1);
-            }
-            ContentManager.instance.WriteContentManifest(ContentManifestType.Local, _local);
+                TestSupport.Bundle(_local, w, 1, "{\"$type\":\"WorldBundle\",\"_powerupDragon\":" + (w == "w2" ? 11 : 0) + "}");
             var settings = ScriptableObject.CreateInstance<GameSettings>();
             Set(settings, "_economySettingsContentPath", "settings/economy.json", "_ftueSettingsContentPath", "settings/ftue.json");
             TestSupport.Set(typeof(GameSettings), "_mainCache", settings);
             Asset<UISettings>("Data/Common/Settings/UISettings", "{\"_spaceMechanicSprites\":[" + string.Join(",", new[] { 100, 101, 103, 105, 108, 400 }.Select(t => "{\"_type\":" + t + ",\"_sprites\":[null,null,null,null]}")) + "]}");
 
-            GameScene.Main(m => Set(m, "_assetLookup", Lookup(), "_localizationSettings", Localization(),
-                "_storeSettings", Asset<StoreSettings>("Data/Store", "{\"_purchaseHooksDataContentPath\":\"settings/hooks.json\"}")));
+            var main = GameScene.Main(m =>
+            {
+                Set(m, "_assetLookup", Lookup(), "_localizationSettings", Localization(),
+                    "_storeSettings", Asset<StoreSettings>("Data/Store", "{\"_purchaseHooksDataContentPath\":\"settings/hooks.json\"}"));
+                if (more != null) more(m);
+            });
             // The launch starts a backend session (offline here: requests time out) under the device's id.
             TestSupport.Set(Main.instance.backendManager, "_currentIdentifier", BackendUserIdentifier.FromPlatform());
-            PlayerProgress.instance.Initialize();
-            Inventory.instance.Initialize();
-            PersistentStore.instance.Initialize(new LocalPersistenceService(Path.Combine(_data, "save.dat")));
-            PersistentStore.instance.RegisterObject("progress", PlayerProgress.instance);
-            PersistentStore.instance.RegisterObject("inventory", Inventory.instance);
+            TestSupport.Saves();
             Config(c => Set(c, "_bigMatchTrailPrefab", Trail(), "_objectiveCompletePrefab", Trail(), "_newGemTrailPrefab", Trail(),
                 "_introGoalSettings", Asset<IntroGoalSettings>("Data/Game/IntroGoal", "{\"_settings\":[{\"_type\":401,\"_text\":{\"_key\":\"Make {0} of {1}\"}}],\"_secondsBeforeAutoClose\":0.5}"),
                 "_failHintSettings", Asset<FailHintSettings>("Data/Game/FailHints", "{\"_settings\":[{\"_type\":0,\"_hints\":[\"hint\"]}]}")));
@@ -100,16 +95,38 @@ namespace Game.Tests
             Set(GameplayConfig.instance.powerupSettings, "_takeoffEffectsPrefab", Prefab<Animator>().gameObject,
                 "_destroyTileBurnPrefab", Prefab<AnimEventHandler>(b => Clips(b.GetComponent<Animator>(), Clip("Burn", "ReceiveEvent", "destroy")), typeof(Animator)).gameObject);
             Live<MentorManager>();
-            Live<DialogManager>(d =>
-            {
-                Set(d, "_modalBlockerCanvas", Prefab<LayerSortingHelper>(null, typeof(Canvas)).GetComponent<Canvas>(), "_dialogTypes", Entries(typeof(DialogManager), "DialogLookupEntry",
-                    new object[] { "name", "won", "isModal", true, "prefab", Prefab<GameWonDialog>(null, typeof(LayerSortingHelper)).gameObject },
-                    new object[] { "name", "lost", "isModal", true, "prefab", Prefab<GameLostDialog>(null, typeof(LayerSortingHelper)).gameObject },
-                    new object[] { "name", "nomoves", "isModal", true, "prefab", Prefab<NoMovesDialog>(null, typeof(LayerSortingHelper)).gameObject }));
-            });
-            board = GameScene.Board();
+            Live<DialogManager>(d => Set(d, "_modalBlockerCanvas", Prefab<LayerSortingHelper>(null, typeof(Canvas)).GetComponent<Canvas>(),
+                "_dialogTypes", Entries(typeof(DialogManager), "DialogLookupEntry", dialogs())));
+            return main;
+        }
 
-            gc = Live<GameController>(g =>
+        /// <summary>Builds the content and the scene, starts the level as Main does and runs it to the first turn; before runs just ahead of Initialize.</summary>
+        public Play Start(Action before = null)
+        {
+            Scene(null, () => new[] { new object[] { "name", "won", "isModal", true, "prefab", Prefab<GameWonDialog>(null, typeof(LayerSortingHelper)).gameObject },
+                new object[] { "name", "lost", "isModal", true, "prefab", Prefab<GameLostDialog>(null, typeof(LayerSortingHelper)).gameObject },
+                new object[] { "name", "nomoves", "isModal", true, "prefab", Prefab<NoMovesDialog>(null, typeof(LayerSortingHelper)).gameObject } });
+            board = GameScene.Board();
+            gc = Controller(board, g =>
+            {
+                var noMatch = Add<CanvasGroup>(g.gameObject).gameObject;
+                noMatch.SetActive(false);
+                var hatch = Prefab<EggHatchSequence>();
+                TestSupport.Get<GameObject>(hatch, "_dragonMarker").SetActive(false);
+                Set(g, "_background", Add<GameBackground>(g.gameObject, b => Set(b, "_eggHatchSequencePrefab", hatch.gameObject)), "_noMatchDialog", noMatch);
+            });
+            gc.InitializeDelegate(del);
+            if (before != null) before();
+            gc.Initialize(PlayerProgress.instance.GetLevelState((egg ? World.firstWorld.eggLevelInfo.level : World.firstWorld.levels[0]).levelReference));
+            gc.StartGameplay();
+            Run(() => state == GameState.PlayersTurn);
+            return this;
+        }
+
+        /// <summary>The GameController on its HUD (power-up buttons and dragons, gem legend, objectives, mud effects) playing on board; more sets the rest.</summary>
+        public static GameController Controller(Board board, Action<GameController> more = null)
+        {
+            return Live<GameController>(g =>
             {
                 var hud = g.gameObject;
                 var mappings = new[] { GameHUDElement.BillyBody, GameHUDElement.BillyFace, GameHUDElement.PowerupDragons, GameHUDElement.PowerupHighlights, GameHUDElement.PowerupButtons }
@@ -125,27 +142,10 @@ namespace Game.Tests
                 var legend = Add<GemLegend>(hud);
                 for (int i = 0; i < 12; i++) legend.gems.Add(Add<Image>(legend.gameObject));
                 var mud = Prefab<ParticleSystem>().gameObject;
-                var noMatch = Add<CanvasGroup>(hud).gameObject;
-                noMatch.SetActive(false);
-                var hatch = Prefab<EggHatchSequence>();
-                TestSupport.Get<GameObject>(hatch, "_dragonMarker").SetActive(false);
-                Set(g, "_board", board, "_background", Add<GameBackground>(hud, b => Set(b, "_eggHatchSequencePrefab", hatch.gameObject)), "_hudMappings", mappings, "_powerupContainer", powerups, "_gemLegend", legend, "_objectiveDisplayPrefab", Prefab<ObjectiveDisplay>().gameObject,
-                    "_mudParticles1Prefab", mud, "_mudParticles2Prefab", mud, "_mudParticles3Prefab", mud, "_noMatchDialog", noMatch);
+                Set(g, "_board", board, "_hudMappings", mappings, "_powerupContainer", powerups, "_gemLegend", legend, "_objectiveDisplayPrefab", Prefab<ObjectiveDisplay>().gameObject,
+                    "_mudParticles1Prefab", mud, "_mudParticles2Prefab", mud, "_mudParticles3Prefab", mud);
+                if (more != null) more(g);
             });
-            gc.InitializeDelegate(del);
-            if (before != null) before();
-            gc.Initialize(PlayerProgress.instance.GetLevelState((egg ? World.firstWorld.eggLevelInfo.level : World.firstWorld.levels[0]).levelReference));
-            gc.StartGameplay();
-            Run(() => state == GameState.PlayersTurn);
-            return this;
-        }
-
-        void Content(string relativePath, string json)
-        {
-            string path = Path.Combine(_data, "content", "data", relativePath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, json);
-            _local.AddRawGameData(relativePath, path, 1);
         }
 
         static T Add<T>(GameObject parent, Action<T> setup = null) where T : Component
@@ -162,35 +162,20 @@ namespace Game.Tests
         static IList Entries(Type owner, string nested, params object[][] entries)
         {
             var type = owner.GetNestedType(nested, BindingFlags.NonPublic);
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
-            foreach (var values in entries)
-            {
-                var e = Activator.CreateInstance(type, true);
-                GameScene.Set(e, values);
-                list.Add(e);
-            }
-            return list;
+            return WorldStage.ListOf(type, entries.Select(e => WorldStage.Make(type, e)).ToArray());
         }
 
         static AssetLookup Lookup()
         {
-            var lookup = ScriptableObject.CreateInstance<AssetLookup>();
             // The dragons' clips send the events that do the work: the swap out and in during a flyby, the upgrade on landing.
             Func<GameObject> dragon = () => Prefab<PowerupDragon>(d => Set(d, "_anim", Clips(d.GetComponent<Animator>(), Clip("Takeoff"),
                 Clip("Flyby", "ReceiveEvent", "swap_out", "swap_in"), Clip("Flyby2", "ReceiveEvent", "swap_out", "swap_in"), Clip("Land", "ReceiveEvent", "upgrade"))),
                 typeof(Animator), typeof(AnimEventHandler), typeof(LayerSortingHelper)).gameObject;
             var body = Prefab<RoostDragon>(r => Set(r, "_anim", r.GetComponent<Animator>()), typeof(Animator), typeof(AnimationReskin), typeof(AnimatorOffset), typeof(LayerSortingHelper));
             var face = Prefab<AnimEventHandler>(f => new GameObject("BarfMarker").transform.SetParent(f.transform, false), typeof(Animator), typeof(AnimationReskin), typeof(AnimatorOffset), typeof(LayerSortingHelper));
-            var entries = new List<object[]>
-            {
-                new object[] { "_lookupID", "DestroyerDragon", "_asset", dragon() }, new object[] { "_lookupID", "SwapperDragon", "_asset", dragon() },
-                new object[] { "_lookupID", "UpgraderDragon", "_asset", dragon() },
-                new object[] { "_lookupID", "RoostDragonBody", "_asset", body.gameObject }, new object[] { "_lookupID", "RoostDragonFace", "_asset", face.gameObject },
-            };
-            foreach (var id in new[] { "EggHatch_Rainbow", "RoostDragon_FX", "TakeoffDust", "TakeoffRainbow" })
-                entries.Add(new object[] { "_lookupID", id, "_asset", Prefab<Animator>().gameObject });
-            Set(lookup, "_assetEntries", Entries(typeof(AssetLookup), "AssetEntry", entries.ToArray()));
-            return lookup;
+            Func<GameObject> fx = () => Prefab<Animator>().gameObject;
+            return WorldStage.Lookup("DestroyerDragon", dragon(), "SwapperDragon", dragon(), "UpgraderDragon", dragon(), "RoostDragonBody", body.gameObject, "RoostDragonFace", face.gameObject,
+                "EggHatch_Rainbow", fx(), "RoostDragon_FX", fx(), "TakeoffDust", fx(), "TakeoffRainbow", fx());
         }
 
         /// <summary>Every text a key that reads as itself, e.g. "nMovesRemainingPlural {0}".</summary>
@@ -211,7 +196,7 @@ namespace Game.Tests
 
         public void Run(Func<bool> until, int frames = 3000)
         {
-            Assert.True(Engine.RunUntil(until, frames), "gave up waiting; state " + state + "\n" + string.Join("\n", Errors));
+            Assert.True(Engine.RunUntil(until, frames), "gave up waiting; state " + (gc == null ? "-" : state.ToString()) + "\n" + string.Join("\n", Errors));
         }
 
         /// <summary>A player's press, release and tap on a space.</summary>

@@ -2,9 +2,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using SoltaVex.Services.Localization;
-using SoltaVex.Services.Mentor;
-using SoltaVex.Services.VideoAds;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -22,7 +19,7 @@ namespace Game.Tests
             string data = TestSupport.Begin();
             string[] args = { "--play", "--data", data, "--port", "0", "--time-limit", "60" };
 
-            FreshProcess();
+            TestSupport.FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(args));
             Assert.False(string.IsNullOrEmpty(Main.instance.backendManager.uid));
             Assert.True(File.Exists(Path.Combine(data, "content", "data", "levels", "intro_01.json")));
@@ -30,7 +27,7 @@ namespace Game.Tests
             Assert.True(PlayerProgress.instance.isFirstSession);
             Assert.False(PlayerProgress.instance.hasSeenIntro);
 
-            FreshProcess();
+            TestSupport.FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(args));
             Assert.False(PlayerProgress.instance.isFirstSession);
         }
@@ -41,14 +38,14 @@ namespace Game.Tests
         public void StartWithTheServerUnreachablePlaysFromTheLocalSave()
         {
             string data = TestSupport.Begin();
-            FreshProcess();
+            TestSupport.FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--port", "0", "--time-limit", "60" }));
 
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             string unreachable = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            FreshProcess();
+            TestSupport.FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", unreachable, "--time-limit", "60" }));
             Assert.False(Main.instance.backendManager.isAlive);
             Assert.False(PlayerProgress.instance.isFirstSession);
@@ -64,7 +61,7 @@ namespace Game.Tests
             server.Start(0, Path.Combine(data, "server-content"), "secret");
             try
             {
-                FreshProcess();
+                TestSupport.FreshProcess();
                 Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", server.Url, "--time-limit", "60" }));
                 // The intro egg hatched: the intro is seen and the move home saves it.
                 Main.instance.GoToHomeScreen(true, true);
@@ -93,19 +90,6 @@ namespace Game.Tests
             try { Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return loaded != null && !loading.isActive; }, 20000)); }
             finally { SceneManager.sceneLoaded -= onLoaded; }
             return loaded;
-        }
-
-        // Each start of the app is a new process: the statics the launch fills (other tests fill them too) start empty.
-        static void FreshProcess()
-        {
-            foreach (var type in new[] { typeof(ContentManager), typeof(PersistentStore), typeof(PlayerProgress), typeof(Inventory), typeof(FacebookService),
-                typeof(TimeController), typeof(DailyRewardManager), typeof(LeaderboardManager), typeof(UISettings), typeof(VideoAds), typeof(Mentor), typeof(LocalizationManager) })
-                TestSupport.Set(type, "_instance", null);
-            foreach (var cache in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" })
-                TestSupport.Set(typeof(Campaign), cache, null);
-            TestSupport.Set(typeof(GameSettings), "_mainCache", null);
-            TestSupport.Set(typeof(StreamingAssetsCatalogue), "_mainCache", null);
-            JSONSettingsProxy.ClearLoadedSettings();
         }
     }
 }

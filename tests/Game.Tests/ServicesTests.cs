@@ -18,37 +18,18 @@ namespace Game.Tests
     /// <summary>The scene objects the services hang on, set up as the Main scene holds them.</summary>
     internal static class ServicesScene
     {
-        /// <summary>Clears the statics the services keep between runs (the game restarts with a fresh process).</summary>
-        public static void ResetServices()
-        {
-            TestSupport.Set(typeof(LocalizationManager), "_instance", null);
-            TestSupport.Set(typeof(ContentManager), "_instance", null);
-            TestSupport.Set(typeof(Mentor), "_instance", null);
-            foreach (var e in new[] { "onApplicatePause", "onApplicateResume", "onApplicateQuit" })
-                TestSupport.Set(typeof(Main), e, null);
-            TestSupport.Set(typeof(NativeBlocker), "_count", 0);
-        }
-
-        /// <summary>A Main with its splash screen and localization settings, enabled (OnEnable sets Main.instance) and
-        /// then put aside, so its Start (the launch, another job) does not run here.</summary>
+        /// <summary>The Main a scene holds (WorldStage.MakeMain) with its splash screen and ad texts, enabled (OnEnable sets Main.instance)
+        /// and then put aside, so its Start (the launch, another job) does not run here.</summary>
         public static Main NewMain(BackendSettings backendSettings = null)
         {
             var splash = new GameObject("Splash").AddComponent<SplashScreen>();
             splash.gameObject.SetActive(false);
-            var settings = new Main.LocalizationSettings();
-            TestSupport.Set(settings, "_systemLocalizationSettings", Asset<SystemLocalizationSettings>(
-                "{\"okButton\":{\"_key\":\"ok\"},\"generalMessageTitle\":{\"_key\":\"title\"}}"));
-            TestSupport.Set(settings, "_adLocalizationSettings", Asset<AdLocalizationSettings>(
+            var main = WorldStage.MakeMain();
+            GameScene.Set(main, "_splashScreen", splash, "_backendSettings", backendSettings);
+            TestSupport.Set(main.localizationSettings, "_adLocalizationSettings", Asset<AdLocalizationSettings>(
                 "{\"adWatchComplete\":{\"_key\":\"ad.complete\"},\"adWatchFailed\":{\"_key\":\"ad.failed\"}}"));
-
-            var go = new GameObject("Main");
-            go.SetActive(false);
-            var main = go.AddComponent<Main>();
-            TestSupport.Set(main, "_splashScreen", splash);
-            TestSupport.Set(main, "_localizationSettings", settings);
-            TestSupport.Set(main, "_backendSettings", backendSettings);
-            go.SetActive(true);
-            go.SetActive(false);
+            main.gameObject.SetActive(true);
+            main.gameObject.SetActive(false);
             return main;
         }
 
@@ -64,14 +45,6 @@ namespace Game.Tests
             var m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
             try { return m.Invoke(target, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
-        }
-
-        /// <summary>BackendSettings pointing at the game server stand-in.</summary>
-        public static BackendSettings ServerSettings(string url)
-        {
-            return Asset<BackendSettings>("{\"_defaultEnvironmentSettings\":{\"_serverURL\":\"" + url + "\",\"_contentServerBaseURL\":\"" + url
-                + "/content\",\"_gameplayServicesRoute\":\"game\",\"_startSessionRoute\":\"startSession\",\"_secretKey\":\"secret\"},"
-                + "\"_environmentSettingsEntries\":[{\"name\":\"UNKNOWN\",\"settings\":{}}],\"_currentEnvironment\":\"UNKNOWN\"}");
         }
 
         /// <summary>Runs a game server stand-in (serving an empty content folder) while run runs.</summary>
@@ -126,7 +99,7 @@ namespace Game.Tests
         public void Localization_MainLoadsLibraryFromBundle_LaterLibraryChangesLabels()
         {
             string root = TestSupport.Begin();
-            ServicesScene.ResetServices();
+            TestSupport.FreshProcess();
             string bundle = WriteLocalizationBundle(root, "Hello");
             ContentManager.instance.WriteContentManifest(ContentManifestType.Local, new ContentManifest(null,
                 new[] { new ContentManifest.BundleInfo { bundleName = "localization", path = bundle, timestamp = 1 } }));
@@ -157,10 +130,10 @@ namespace Game.Tests
         public void Analytics_EventsHeldUntilUID_PauseAndResumeSendSessionEvents()
         {
             TestSupport.Begin();
-            ServicesScene.ResetServices();
+            TestSupport.FreshProcess();
             ServicesScene.WithServer(server => ServicesScene.CaptureMentorEvents(events =>
             {
-                var main = ServicesScene.NewMain(ServicesScene.ServerSettings(server.Url));
+                var main = ServicesScene.NewMain(BackendTestBase.Settings(server.Url, "secret"));
                 new GameObject("MentorManager").AddComponent<MentorManager>();
                 MentorManager.instance.SendActionEvent("tap_play");
                 Assert.Empty(events);
@@ -185,56 +158,6 @@ namespace Game.Tests
             }));
         }
 
-        static RectTransform NewDialogManager()
-        {
-            var go = new GameObject("Dialogs");
-            go.SetActive(false);
-            go.AddComponent<LayerManager>();
-            var manager = go.AddComponent<DialogManager>();
-            var holder = new GameObject("Holder", typeof(RectTransform)).GetComponent<RectTransform>();
-            holder.SetParent(go.transform, false);
-            var blocker = new GameObject("Blocker", typeof(LayerSortingHelper));
-            blocker.transform.SetParent(go.transform, false);
-
-            var entryType = typeof(DialogManager).GetNestedType("DialogLookupEntry", BindingFlags.NonPublic);
-            var entries = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(entryType));
-            foreach (var prefab in new[] { Engine.CreatePrefab("NativeBlocker", typeof(RectTransform), typeof(LayerSortingHelper), typeof(NativeBlocker)), SimpleDialogPrefab() })
-            {
-                var entry = Activator.CreateInstance(entryType, true);
-                TestSupport.Set(entry, "name", prefab.name);
-                TestSupport.Set(entry, "prefab", prefab);
-                TestSupport.Set(entry, "isModal", true);
-                entries.Add(entry);
-            }
-            TestSupport.Set(manager, "_dialogTypes", entries);
-            TestSupport.Set(manager, "_dialogSortingLayer", new SortingLayerSetting());
-            TestSupport.Set(manager, "_dialogHolderMatchHeight", holder);
-            TestSupport.Set(manager, "_modalBlockerCanvas", blocker.AddComponent<Canvas>());
-            TestSupport.Set(manager, "_modalBlockerImage", blocker.AddComponent<Image>());
-            go.SetActive(true);
-            Engine.Frame();
-            return holder;
-        }
-
-        static GameObject SimpleDialogPrefab()
-        {
-            var prefab = Engine.CreatePrefab("SimpleDialog", typeof(RectTransform), typeof(LayerSortingHelper), typeof(SimpleDialog));
-            Func<string, Transform, GameObject> child = (name, parent) =>
-            {
-                var c = new GameObject(name, typeof(RectTransform));
-                c.transform.SetParent(parent, false);
-                return c;
-            };
-            var button = child("Button", prefab.transform);
-            button.AddComponent<Button>();
-            child("Label", button.transform).AddComponent<TextMeshProUGUI>();
-            button.SetActive(false);
-            TestSupport.Set(prefab.GetComponent<SimpleDialog>(), "_buttonTemplate", button);
-            TestSupport.Set(prefab.GetComponent<SimpleDialog>(), "_title", child("Title", prefab.transform).AddComponent<TextMeshProUGUI>());
-            TestSupport.Set(prefab.GetComponent<SimpleDialog>(), "_message", child("Message", prefab.transform).AddComponent<TextMeshProUGUI>());
-            return prefab;
-        }
-
         static SimpleDialog OpenDialog()
         {
             return UnityEngine.Object.FindObjectOfType<SimpleDialog>();
@@ -254,9 +177,9 @@ namespace Game.Tests
         public void RewardedAd_WatchedSkippedFailed_BlockerPushedAndPopped()
         {
             TestSupport.Begin();
-            ServicesScene.ResetServices();
+            TestSupport.FreshProcess();
             ServicesScene.NewMain();
-            var holder = NewDialogManager();
+            var holder = WorldStage.Dialogs(new[] { typeof(NativeBlocker), typeof(SimpleDialog) }).matchHeight;
             AdManager.Initialize();
             int watched = 0, cancelled = 0;
 

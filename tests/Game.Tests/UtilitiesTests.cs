@@ -19,10 +19,10 @@ namespace Game.Tests
         public void Promise_MainDownloadFailurePassesInnerCatchToLaterCatch()
         {
             TestSupport.Begin();
-            ServicesScene.ResetServices();
+            TestSupport.FreshProcess();
             ServicesScene.WithServer(server =>
             {
-                var main = ServicesScene.NewMain(ServicesScene.ServerSettings(server.Url));
+                var main = ServicesScene.NewMain(BackendTestBase.Settings(server.Url, "secret"));
                 new GameObject("MentorManager").AddComponent<MentorManager>();
                 ContentManager.instance.WriteContentManifest(ContentManifestType.Local, new ContentManifest());
                 ContentManager.instance.WriteContentManifest(ContentManifestType.Remote,   // newer baked data the server lacks
@@ -176,16 +176,6 @@ namespace Game.Tests
                 Assert.Equal(new[] { 1, 1, 2 }, Enumerable.Range(0, 3).Select(i => initial.GetItem().value).OrderBy(v => v));
             }
             Assert.Equal(new[] { 2, 1 }, initial.entrySettings.Select(e => e.weight));
-        }
-
-        class VecEq : IEqualityComparer<Vector2>, IEqualityComparer<Vector3>
-        {
-            readonly float _tolerance;
-            public VecEq(float tolerance) { _tolerance = tolerance; }
-            public bool Equals(Vector2 a, Vector2 b) { return (a - b).magnitude <= _tolerance; }
-            public bool Equals(Vector3 a, Vector3 b) { return (a - b).magnitude <= _tolerance; }
-            public int GetHashCode(Vector2 v) { return 0; }
-            public int GetHashCode(Vector3 v) { return 0; }
         }
     }
 }

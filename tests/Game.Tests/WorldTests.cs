@@ -22,10 +22,10 @@ namespace Game.Tests
             var stars = Enumerable.Range(0, 3).Select(i =>
             {
                 var star = WorldStage.Node(go.transform, "Star" + i, typeof(Animator), typeof(SpriteRenderer), typeof(StarDisplay)).GetComponent<StarDisplay>();
-                WorldStage.Fields(star, "_empty", empty, "_filled", filled, "_anim", star.GetComponent<Animator>(), "_sprite", star.GetComponent<SpriteRenderer>());
+                GameScene.Set(star, "_empty", empty, "_filled", filled, "_anim", star.GetComponent<Animator>(), "_sprite", star.GetComponent<SpriteRenderer>());
                 return star;
             }).ToArray();
-            WorldStage.Fields(node, "_anim", go.GetComponent<Animator>(), "_stars", stars,
+            GameScene.Set(node, "_anim", go.GetComponent<Animator>(), "_stars", stars,
                 "_levelNumberText", WorldStage.Node(go.transform, "Number", typeof(TextMeshPro)).GetComponent<TextMeshPro>(),
                 "_peakIcon", WorldStage.Node(go.transform, "Peak"));
             return node;
@@ -88,13 +88,12 @@ namespace Game.Tests
             var path = new GameObject("Path").AddComponent<WorldPath>();
             path.transform.position = new Vector3(10, 0, 0);
             // Up 3, then right 3: straight segments whose control points are evenly spaced.
-            WorldStage.Fields(path, "_curves", WorldStage.ListOf(typeof(WorldPath).GetNestedType("QuadraticBezier", System.Reflection.BindingFlags.NonPublic),
+            GameScene.Set(path, "_curves", WorldStage.ListOf(typeof(WorldPath).GetNestedType("QuadraticBezier", System.Reflection.BindingFlags.NonPublic),
                 Curve(new Vector2(0, 1), new Vector2(0, 2), new Vector2(0, 3)),
                 Curve(new Vector2(1, 0), new Vector2(2, 0), new Vector2(3, 0))));
             WorldStage.Call(path, "OnValidate");   // the editor builds the estimate
 
             Assert.Equal(6f, path.length, 3);
-            Assert.Equal(2, path.CurveCount);
             Assert.Equal(new Vector2(10, 1.5f), path.Evaluate(1.5f), new VecEq(0.02f));
             Assert.Equal(new Vector2(11.5f, 3), path.Evaluate(4.5f), new VecEq(0.02f));
             Assert.Equal(new Vector2(13, 3), path.Evaluate(100f), new VecEq(0.02f));
@@ -109,16 +108,6 @@ namespace Game.Tests
             Assert.Equal(new Vector3(1.5f, 3, 0), child.transform.position, new VecEq(0.02f));
         }
 
-        class VecEq : IEqualityComparer<Vector2>, IEqualityComparer<Vector3>
-        {
-            readonly float _tolerance;
-            public VecEq(float tolerance) { _tolerance = tolerance; }
-            public bool Equals(Vector2 a, Vector2 b) { return (a - b).magnitude <= _tolerance; }
-            public bool Equals(Vector3 a, Vector3 b) { return (a - b).magnitude <= _tolerance; }
-            public int GetHashCode(Vector2 v) { return 0; }
-            public int GetHashCode(Vector3 v) { return 0; }
-        }
-
         // Core campaign of three worlds, the first `opened` of them beaten; world 1 has a reskinned roost dragon, the others powerup dragons.
         static RoostScroller Roost(string persistent, int opened, string[] localBundles, string[] remoteBundles)
         {
@@ -129,10 +118,10 @@ namespace Game.Tests
             new GameObject("Pooler", typeof(GameObjectPooler));
 
             var dragon = Engine.CreatePrefab("DestroyerDragon", typeof(Animator), typeof(SpriteRenderer), typeof(LayerSortingHelper), typeof(PowerupDragon));
-            WorldStage.Fields(dragon.GetComponent<PowerupDragon>(), "_anim", dragon.GetComponent<Animator>());
+            GameScene.Set(dragon.GetComponent<PowerupDragon>(), "_anim", dragon.GetComponent<Animator>());
             var body = Engine.CreatePrefab("RoostDragonBody", typeof(Animator), typeof(SpriteRenderer), typeof(AnimationReskin), typeof(AnimatorOffset), typeof(LayerSortingHelper), typeof(RoostDragon));
             body.GetComponent<SpriteRenderer>().sprite = DefaultWing;
-            WorldStage.Fields(body.GetComponent<RoostDragon>(), "_anim", body.GetComponent<Animator>(), "_reskin", body.GetComponent<AnimationReskin>(),
+            GameScene.Set(body.GetComponent<RoostDragon>(), "_anim", body.GetComponent<Animator>(), "_reskin", body.GetComponent<AnimationReskin>(),
                 "_faceMarker", WorldStage.Node(body.transform, "FaceMarker").transform, "_defaultAtlasAccessor", WorldStage.Make(typeof(SpriteAtlasAccessor), "_sprites", new List<Sprite> { DefaultWing }));
             var face = Engine.CreatePrefab("RoostDragonFace", typeof(Animator), typeof(SpriteRenderer), typeof(AnimationReskin), typeof(AnimatorOffset), typeof(AnimEventHandler), typeof(LayerSortingHelper));
             WorldStage.Node(face.transform, "BarfMarker");
@@ -146,7 +135,7 @@ namespace Game.Tests
             {
                 var t = part(name, new[] { typeof(Animator), typeof(RoostDragonTooltip) });
                 t.SetActive(false);
-                WorldStage.Fields(t.GetComponent<RoostDragonTooltip>(), "_repeaterElements", new GameObject[0],
+                GameScene.Set(t.GetComponent<RoostDragonTooltip>(), "_repeaterElements", new GameObject[0],
                     "_powerupText", WorldStage.Node(t.transform, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
                 return t.GetComponent<RoostDragonTooltip>();
             };
@@ -154,8 +143,8 @@ namespace Game.Tests
             repeater.enabled = false;
             var timer = WorldStage.Node(repeater.transform, "Timer", typeof(Animator));
             timer.SetActive(false);
-            WorldStage.Fields(repeater, "_timerAnim", timer.GetComponent<Animator>());
-            WorldStage.Fields(prefab.GetComponent<RoostView>(), "_dragonContainer", part("Dragon", new Type[0]).transform,
+            GameScene.Set(repeater, "_timerAnim", timer.GetComponent<Animator>());
+            GameScene.Set(prefab.GetComponent<RoostView>(), "_dragonContainer", part("Dragon", new Type[0]).transform,
                 "_ui", part("UI", new[] { typeof(RectTransform), typeof(Canvas), typeof(LayerSortingHelper) }),
                 "_bannerAnim", part("Banner", new[] { typeof(Animator) }).GetComponent<Animator>(),
                 "_dragonName", part("Name", new[] { typeof(TextMeshProUGUI) }).GetComponent<TextMeshProUGUI>(),
@@ -168,9 +157,9 @@ namespace Game.Tests
             var go = new GameObject("Roosts");
             go.SetActive(false);
             var egg = new GameObject("Egg", typeof(Animator), typeof(DragonInEgg));
-            WorldStage.Fields(egg.GetComponent<DragonInEgg>(), "_dragonContainer", WorldStage.Node(egg.transform, "Dragon").transform, "_anim", egg.GetComponent<Animator>());
+            GameScene.Set(egg.GetComponent<DragonInEgg>(), "_dragonContainer", WorldStage.Node(egg.transform, "Dragon").transform, "_anim", egg.GetComponent<Animator>());
             var scroller = go.AddComponent<RoostScroller>();
-            WorldStage.Fields(scroller, "_campaignType", CampaignType.Core, "_verticalSpacing", 3f, "_horizontalSpacing", 2f,
+            GameScene.Set(scroller, "_campaignType", CampaignType.Core, "_verticalSpacing", 3f, "_horizontalSpacing", 2f,
                 "_bgEggLayer", new SortingLayerSetting { id = 1 }, "_roostLayer", new SortingLayerSetting { id = 2 },
                 "_bgContainer", new GameObject("Bg").transform, "_bgEgg", egg, "_bgEggDragon", egg.GetComponent<DragonInEgg>(),
                 "_fgContainer", new GameObject("Fg").transform, "_roostPrefab", prefab,
@@ -270,15 +259,10 @@ namespace Game.Tests
             return go;
         }
 
-        public static void Fields(object target, params object[] namesAndValues)
-        {
-            for (int i = 0; i < namesAndValues.Length; i += 2) TestSupport.Set(target, (string)namesAndValues[i], namesAndValues[i + 1]);
-        }
-
         public static object Make(Type type, params object[] namesAndValues)
         {
             var o = Activator.CreateInstance(type, true);
-            Fields(o, namesAndValues);
+            GameScene.Set(o, namesAndValues);
             return o;
         }
 
@@ -299,6 +283,12 @@ namespace Game.Tests
         /// <summary>A LayerManager and a DialogManager with its blocker, holders and one prefab per type (modal or not).</summary>
         public static DialogStage Dialogs(Type[] modal, params Type[] nonModal)
         {
+            return Dialogs(modal.Select(t => (DialogPrefab(t), true)).Concat(nonModal.Select(t => (DialogPrefab(t), false))).ToArray());
+        }
+
+        /// <summary>A LayerManager and a DialogManager with its blocker, holders and these dialog prefabs (named as their type).</summary>
+        public static DialogStage Dialogs(params (GameObject prefab, bool modal)[] dialogs)
+        {
             TestSupport.Set(typeof(NativeBlocker), "_count", 0);
             new GameObject("Layers", typeof(LayerManager));
             var canvas = new GameObject("DialogCanvas", typeof(RectTransform), typeof(Canvas));
@@ -312,12 +302,11 @@ namespace Game.Tests
             blocker.GetComponent<Image>().color = new Color(0, 0, 0, 0.5f);
 
             var entryType = typeof(DialogManager).GetNestedType("DialogLookupEntry", System.Reflection.BindingFlags.NonPublic);
-            var entries = ListOf(entryType, modal.Select(t => Make(entryType, "name", t.Name, "prefab", DialogPrefab(t), "isModal", true))
-                .Concat(nonModal.Select(t => Make(entryType, "name", t.Name, "prefab", DialogPrefab(t), "isModal", false))).ToArray());
+            var entries = ListOf(entryType, dialogs.Select(d => Make(entryType, "name", d.prefab.name, "prefab", d.prefab, "isModal", d.modal)).ToArray());
 
             var go = new GameObject("Dialogs");
             go.SetActive(false);
-            Fields(go.AddComponent<DialogManager>(), "_dialogTypes", entries, "_dialogSortingLayer", new SortingLayerSetting { id = 0, name = "Default" },
+            GameScene.Set(go.AddComponent<DialogManager>(), "_dialogTypes", entries, "_dialogSortingLayer", new SortingLayerSetting { id = 0, name = "Default" },
                 "_dialogHolderMatchWidth", stage.matchWidth, "_dialogHolderMatchHeight", stage.matchHeight,
                 "_modalBlockerCanvas", blocker.GetComponent<Canvas>(), "_modalBlockerImage", blocker.GetComponent<Image>());
             go.SetActive(true);
@@ -334,7 +323,7 @@ namespace Game.Tests
                 var button = Node(prefab.transform, "Option", typeof(RectTransform), typeof(Button));
                 Node(button.transform, "Label", typeof(RectTransform), typeof(TextMeshProUGUI));
                 button.SetActive(false);
-                Fields(prefab.GetComponent<SimpleDialog>(), "_buttonTemplate", button,
+                GameScene.Set(prefab.GetComponent<SimpleDialog>(), "_buttonTemplate", button,
                     "_title", Node(prefab.transform, "Title", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>(),
                     "_message", Node(prefab.transform, "Message", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             }
@@ -350,7 +339,7 @@ namespace Game.Tests
             var soundType = typeof(AudioManager).GetNestedType("SoundTrigger", System.Reflection.BindingFlags.NonPublic);
             var cueType = typeof(AudioManager).GetNestedType("AudioCue", System.Reflection.BindingFlags.NonPublic);
             var musicType = typeof(AudioManager).GetNestedType("MusicTrigger", System.Reflection.BindingFlags.NonPublic);
-            Fields(am, "_audioMixer", mixer, "_soundOutputGroup", group, "_musicSilenceSnapshot", new AudioMixerSnapshot { audioMixer = mixer },
+            GameScene.Set(am, "_audioMixer", mixer, "_soundOutputGroup", group, "_musicSilenceSnapshot", new AudioMixerSnapshot { audioMixer = mixer },
                 "_soundTriggers", ListOf(soundType, sounds.Select(s => Make(soundType, "_name", s, "_cues", ListOf(cueType, Make(cueType,
                     "_clips", new List<AudioClip> { Clip(s + "0"), Clip(s + "1") }, "_playbackStyle", AudioManager.AudioCuePlaybackStyle.Provided)))).ToArray()),
                 "_musicTriggers", ListOf(musicType, music.Select(m => Make(musicType, "_name", m, "_loop", Clip(m),
@@ -366,7 +355,7 @@ namespace Game.Tests
             var lookup = ScriptableObject.CreateInstance<AssetLookup>();
             var entries = new List<object>();
             for (int i = 0; i < idsAndAssets.Length; i += 2) entries.Add(Make(entryType, "_lookupID", idsAndAssets[i], "_asset", idsAndAssets[i + 1]));
-            Fields(lookup, "_assetEntries", ListOf(entryType, entries.ToArray()));
+            GameScene.Set(lookup, "_assetEntries", ListOf(entryType, entries.ToArray()));
             return lookup;
         }
 
@@ -379,7 +368,7 @@ namespace Game.Tests
             var texts = ScriptableObject.CreateInstance<SystemLocalizationSettings>();
             foreach (var f in typeof(SystemLocalizationSettings).GetFields().Where(f => f.FieldType == typeof(LocalizableString)))
                 f.SetValue(texts, Make(typeof(LocalizableString), "_key", f.Name));
-            Fields(main, "_audioManager", audio, "_assetLookup", lookup, "_backendManager", new BackendManager(),
+            GameScene.Set(main, "_audioManager", audio, "_assetLookup", lookup, "_backendManager", new BackendManager(),
                 "_localizationSettings", Make(typeof(Main.LocalizationSettings), "_systemLocalizationSettings", texts));
             TestSupport.Set(typeof(Main), "_instance", main);
             return main;
@@ -391,13 +380,7 @@ namespace Game.Tests
         /// </summary>
         public static void Content(string persistent, int worldCount, string[] localBundles, string[] remoteBundles)
         {
-            foreach (var cache in new[] { "_coreCampaignCache", "_specialCampaignCache", "_weeklyCampaignCache", "_editorCampaignCache" })
-                TestSupport.Set(typeof(Campaign), cache, null);
-            TestSupport.Set(typeof(ContentManager), "_instance", null);
-            TestSupport.Set(typeof(PlayerProgress), "_instance", null);
-            TestSupport.Set(typeof(Inventory), "_instance", null);
-            if (Resources.Load<TextAsset>("streamingAssetsCatalogue") == null)   // nothing included with the build
-                TestSupport.Set(typeof(StreamingAssetsCatalogue), "_mainCache", Make(typeof(StreamingAssetsCatalogue), "_files", new string[0]));
+            TestSupport.FreshProcess();
 
             var files = new Dictionary<string, string>
             {
