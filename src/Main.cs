@@ -377,7 +377,7 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 		Inventory.instance.Initialize();
 
 		_localService = new LocalPersistenceService(_saveGameSettings.saveGameFullPath);
-		_backendService = new BackendPersistenceService();
+		_backendService = _backendService ?? new BackendPersistenceService();
 
 		Action initializePlaySession = () =>
 		{
