@@ -13,7 +13,7 @@ public class BackendUserIdentifier
     public const string IOSPlatform = "ios";
     public const string AndroidPlatform = "android";
 
-    public enum Platform { Android, IOS, Facebook }
+    public enum Platform { }
 
     [SerializeField] public string platformId;
     [SerializeField] public string platform;

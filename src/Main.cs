@@ -415,10 +415,9 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 		{
 			var combinedErrorMessage = errorType + "\n" + errorMessage;
 			Debug.LogWarning("Backend Data Error: " + combinedErrorMessage);
-			// NoData counts as a fresh player and starts with defaults. With the backend not alive
-			// (offline) there is no server save to read, so the local save decides. Any other error
-			// blocks play until the dialog is dismissed, and then rejects.
-			if (errorType == LoadError.NoData || !backendManager.isAlive)
+			// NoData counts as a fresh player and starts with defaults. Any other error blocks
+			// play until the dialog is dismissed, and then rejects.
+			if (errorType == LoadError.NoData)
 			{ // No data from the player? this means a new user.Probably.
 				initializePlaySession();
 			} else

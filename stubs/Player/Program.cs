@@ -83,9 +83,6 @@ namespace Player
             {
                 if (Array.IndexOf(ScreenScenes, scene.name) < 0) return;
                 reachedScene = scene.name;
-                if (scene.name == "Game" && !PlayerProgress.instance.hasSeenIntro)
-                    Debug.Log("Player: the intro is not seen yet, so HandleLaunchFlow went to HandleIntro: GoToGameScreen with the intro level \""
-                        + Level.introLevel.name + "\" of world \"" + World.introWorld.name + "\".");
                 Debug.Log("Player: scene \"" + scene.name + "\" loaded. Scenes are not part of this checkout: it holds none of its objects ("
                     + (scene.name == "Home" ? "RoostScroller" : scene.name == "World" ? "WorldController" : "GameController") + "), so the launch stops here.");
             };
@@ -95,6 +92,7 @@ namespace Player
             Action<LocalizationLibrary> onLocalizationChanged = library => Debug.Log("Player: localization reloaded: \"" + library.name
                 + "\" library (okButton = \"" + (string)SystemLocalizationSettings.main.okButton + "\").");
             bool localizationReported = false, progressReported = false;
+            GameObject reportedDialog = null;
 
             var input = autoPlay ? null : StartReadingInput();
             try
@@ -108,12 +106,12 @@ namespace Player
                     var frameStart = clock.Elapsed;
                     Engine.Frame();
 
-                    // LoadPlayerProgress has no log line of its own: right after the save is read, AudioManager.Initialize sets the
-                    // saved volumes on the (blank) mixer, which is when the Player reports the progress read.
+                    // LoadPlayerProgress has no log line of its own: right after the local and the server save are read,
+                    // AudioManager.Initialize sets the saved volumes on the (blank) mixer, which is when the Player reports the progress.
                     if (!progressReported && scene.mixer.GetFloat("MusicVolume", out _))
                     {
                         progressReported = true;
-                        Debug.Log("Player: progress loaded from " + global::Main.instance.saveGameSettings.saveGameFullPath + ": first session: "
+                        Debug.Log("Player: progress read: first session: "
                             + (PlayerProgress.instance.isFirstSession ? "yes" : "no") + ", intro seen: " + (PlayerProgress.instance.hasSeenIntro ? "yes" : "no")
                             + ", last scene: " + PlayerProgress.instance.lastSavedScene + ".");
                     }
@@ -123,6 +121,14 @@ namespace Player
                         localizationReported = true;
                         Debug.Log("Player: localization loaded from the localization bundle (okButton = \"" + (string)SystemLocalizationSettings.main.okButton + "\").");
                         LocalizationManager.Instance.onLocalizationChanged += onLocalizationChanged;
+                    }
+
+                    // A message dialog (SimpleDialog or ScrollableSimpleDialog) shows: the Player reports its texts once.
+                    var dialog = DialogManager.GetModalDialog<SimpleDialog>();
+                    if (dialog != null && dialog != reportedDialog)
+                    {
+                        reportedDialog = dialog;
+                        Debug.Log("Player: a dialog shows: \"" + string.Join("\" / \"", Array.ConvertAll(dialog.GetComponentsInChildren<TMPro.TextMeshProUGUI>(), t => t.text)) + "\".");
                     }
 
                     // The splash screen asks for an account: a line typed (or --play) presses Play.

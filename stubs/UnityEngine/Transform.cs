@@ -88,6 +88,8 @@ namespace UnityEngine
         {
             if ((object)p != null && p._destroyed) p = null;
             if (ReferenceEquals(p, _parent)) return;
+            // As in Unity, a transform does not go under itself or one of its children: the parent stays.
+            for (var t = p; t != null; t = t._parent) if (ReferenceEquals(t, this)) return;
             var go = _gameObject;
             bool was = go._registered && go.activeInHierarchy;
             Vector3 wp = position, ws = lossyScale;

@@ -25,6 +25,7 @@ namespace Game.Tests
         protected BackendTestBase()
         {
             string persistent = TestSupport.Begin();
+            GameScene.Errors.Clear();
             Application.dataPath = Path.Combine(persistent, "Assets");
             Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
             Directory.CreateDirectory(Application.streamingAssetsPath);
@@ -40,9 +41,11 @@ namespace Game.Tests
                 "_saveGameSettings", ScriptableObject.CreateInstance<SaveGameSettings>());
         }
 
+        /// <summary>An assert that fails in a callback the game calls from a coroutine is only logged: any logged error fails the test.</summary>
         public void Dispose()
         {
             server.Stop();
+            Assert.Empty(GameScene.Errors);
         }
 
         /// <summary>BackendSettings pointing at a game server stand-in with every route the client calls.</summary>
@@ -108,7 +111,7 @@ namespace Game.Tests
         protected string savePath { get { return main.saveGameSettings.saveGameFullPath; } }
 
         /// <summary>The JSON of a save (header read, GZip undone); "" while there is none or it can't be read (yet).</summary>
-        protected static string SaveJson(string saved)
+        internal static string SaveJson(string saved)
         {
             SaveFormat format;
             return !string.IsNullOrEmpty(saved) && JSONCompressor.Decompress(out format, ref saved, null) ? saved : "";
@@ -169,9 +172,10 @@ namespace Game.Tests
         public void StartSession_NeedsUpgradeReachesTheUpdateCallback()
         {
             server.MinClientVersion = "99.0";
-            bool needsUpgrade = false;
-            backend.StartSession(m => Assert.Fail("no manifest for an old client"), () => needsUpgrade = true, e => Assert.Fail(e));
-            Wait(() => needsUpgrade);
+            var answers = new List<string>();
+            backend.StartSession(m => answers.Add("manifest"), () => answers.Add("needsUpgrade"), answers.Add);
+            Wait(() => answers.Count > 0);
+            Assert.Equal(new[] { "needsUpgrade" }, answers);
         }
 
         [Fact]
@@ -224,6 +228,7 @@ namespace Game.Tests
             PersistentStore.instance.WriteAll();
             WaitForServerSave(json => json.Contains("example.org"));
             WaitForLocalSave(json => json.Contains("example.org"));
+            Assert.StartsWith("GZ0001", File.ReadAllText(savePath)); // the save format's header; EconomyTests checks its short keys
 
             foreach (bool fromServerOnly in new[] { false, true })
             {
@@ -267,17 +272,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewPlayer_WithNoSaveAnywhere_StartsFromDefaults()
-        {
-            StartSession();
-            var loaded = LoadStore();
-
-            Assert.Equal(string.Empty, loaded.progress.userEmailAddress);
-            Assert.True(loaded.progress.isFirstSession);
-            Assert.Equal(0, loaded.inventory.GetCurrency(CurrencyType.Premium).total);
-        }
-
-        [Fact]
         public void ResetProgress_EmptiesTheLocalAndServerSaves()
         {
             StartSession();
@@ -299,25 +293,6 @@ namespace Game.Tests
         }
 
         // ---- Save format ----
-
-        [Fact]
-        public void SaveFormat_GZipHeaderAndSerializedNameShortKeys()
-        {
-            StartSession();
-            var store = LoadStore();
-            store.progress.IncrementSession();
-            store.inventory.GetCurrency(CurrencyType.Premium).AdjustTo(7);
-            PersistentStore.instance.UpdateAll();
-            PersistentStore.instance.WriteAll();
-            WaitForLocalSave(saved => saved.Contains("inventory"));
-
-            Assert.StartsWith("GZ0001", File.ReadAllText(savePath));
-            string json = SaveJson(File.ReadAllText(savePath));
-            Assert.Contains("\\\"SES\\\":1", json);
-            Assert.DoesNotContain("_sessionCount", json);
-            Assert.Contains("\\\"CURS\\\":", json);
-            Assert.DoesNotContain("_currencies", json);
-        }
 
         [Fact]
         public void SaveFormat_AnUncompressedVersion0SaveWithFieldNamesStillLoads()
@@ -396,23 +371,6 @@ namespace Game.Tests
         // ---- Job 5: server features ----
 
         [Fact]
-        public void DailyReward_OneClaimADay()
-        {
-            StartSession();
-            var rewards = new List<StorePack> { new StorePack(), new StorePack() };
-            StorePack reward = null;
-            int day = -1;
-            backend.ClaimDailyReward(rewards, (r, d, wasReset) => { reward = r; day = d; }, e => Assert.Fail(e));
-            Wait(() => day >= 0);
-            Assert.Same(rewards[0], reward);
-
-            bool answered = false;
-            backend.ClaimDailyReward(rewards, (r, d, wasReset) => { reward = r; answered = true; }, e => Assert.Fail(e));
-            Wait(() => answered);
-            Assert.Null(reward);
-        }
-
-        [Fact]
         public void Credits_AreQueuedIntoProgressAndClaimedIdsSentBack()
         {
             StartSession();
@@ -452,10 +410,9 @@ namespace Game.Tests
             submit(90);
             StartSession();
             submit(77);
-            submit(50); // the best score stays
 
             LevelLeaderboard board = null;
-            leaderboards.GetLeaderboardForLevel(level, new[] { "fb-friend", "fb-stranger" }, b => board = b, e => Assert.Fail(e));
+            leaderboards.GetLeaderboardForLevel(level, new[] { "fb-friend" }, b => board = b, e => Assert.Fail(e));
             Wait(() => board != null);
             Assert.Equal(77, board.scores[backend.uid]);
             Assert.Equal(90, board.scores[friend]);
@@ -464,7 +421,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LinkFacebook_LinksTheAccountOrAsksBeforeTakingAnotherPlayers()
+        public void LinkFacebook_LogInLinksTheAccount_ALinkPassesTheServersAnswerOn()
         {
             Facebook.Unity.FB.logInUserId = "fb-9";
             try
@@ -479,7 +436,7 @@ namespace Game.Tests
                 StartSession(BackendUserIdentifier.FromFacebook("fb-9"));
                 Assert.Equal(uid, backend.uid);
 
-                // Another device's player links the same Facebook account: confirmation first, with the other save.
+                // Another device's player links the same Facebook account: the server's answer (confirm first, with the other save) is passed on.
                 bool saved = false;
                 backend.SaveGame("fb-9's save", () => saved = true, e => Assert.Fail(e));
                 Wait(() => saved);

@@ -69,9 +69,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Download_ReportsRepeatedBadChecksumsAndBundlesTheServerDoesNotOffer()
+        public void Download_ReportsCorruptBakedDataRepeatedBadChecksumsAndBundlesTheServerDoesNotOffer()
         {
             StartOnline();
+            File.WriteAllText(Path.Combine(contentFolder, "bakedGameData.txt"), "not baked data");
+            Assert.NotEqual("done", Download(true));
+            Assert.Empty(content.GetContentManifest(ContentManifestType.Local).rawGameData); // left as it was
+            Assert.True(content.DoesBakedGameDataNeedDownload());
+
             server.BadETagsToSend = 4;
             Assert.Equal("Checksum failed 3 times", Download(false, "localization"));
             Assert.Equal(BundleAccessRequiredAction.DownloadBakedContent, content.GetRequiredActionForBundle("localization"));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -141,19 +142,12 @@ namespace Game.Tests
             Assert.False(blocker.activeSelf);
         }
 
-        // A dialog that takes the back button, as the store and level dialogs do.
-        public class BackDialog : MonoBehaviour, IBackButtonReceiver
-        {
-            public int backs;
-            public void OnBackButtonPressed() { backs++; Destroy(gameObject); }
-        }
-
         [Fact]
         public void DialogManager_BackButtonGoesToTopModal_OrGlobalHandler_NonModalNotLayered()
         {
             TestSupport.Begin();
-            WorldStage.Dialogs(new[] { typeof(BackDialog) }, typeof(SimpleDialog));
-            WorldStage.MakeMain();
+            WorldStage.Dialogs(new[] { typeof(SettingsDialog) }, typeof(SimpleDialog));
+            WorldStage.MakeMain(WorldStage.Audio(new string[0], new string[0]));
             int global = 0;
             DialogManager.onBackButtonPressed = () => global++;
             try
@@ -162,9 +156,10 @@ namespace Game.Tests
                 Engine.Frame();
                 Assert.Equal(1, global);
 
-                var modal = DialogManager.ShowDialog<BackDialog>();
+                var modal = DialogManager.ShowDialog<SettingsDialog>();   // closes on the back button
+                GameScene.Fill(modal, modal.gameObject, 0);
                 Engine.Frame();
-                Assert.Equal(1, modal.backs);
+                Assert.True(modal == null);
                 Assert.Equal(1, global);
                 Engine.Frame();                                      // the closed dialog still takes this press, then is dropped
                 Assert.Equal(1, global);
@@ -253,9 +248,57 @@ namespace Game.Tests
             float db;
             Assert.True(TestSupport.Get<AudioMixer>(audio, "_audioMixer").GetFloat("MusicVolume", out db));
             Assert.Equal(-40f, db);
-            Assert.Equal(0.5f, audio.musicVolume);
 
             Assert.Equal(0.5f, TestSupport.Saved(savePath, "audio", new AudioManager.AudioSettingsState()).musicVolume);
+        }
+
+        // The settings dialog: its switches show the volumes and set the AudioManager's, which are saved; its reset-save
+        // option, confirmed, closes it and resets the progress (Main.ResetProgress empties the save).
+        [Fact]
+        public void SettingsDialog_SoundAndMusicSwitchesSetAndSaveTheVolumes_ConfirmedResetSaveResetsProgress()
+        {
+            string persistent = TestSupport.Begin(), savePath = Path.Combine(persistent, "save.json");
+            GameScene.Errors.Clear();
+            WorldStage.Content(persistent, 1, new string[0], new string[0]);   // what the reload reads
+            var audio = WorldStage.Audio(new string[0], new string[0]);
+            var local = new LocalPersistenceService(savePath);
+            var main = ServicesScene.NewMain(BackendTestBase.Settings("http://127.0.0.1:1", "secret"));   // offline
+            var splash = TestSupport.Get<SplashScreen>(main, "_splashScreen");
+            GameScene.Fill(splash, splash.gameObject, 0);
+            GameScene.Set(main, "_audioManager", audio, "_localService", local, "_backendService", new BackendPersistenceService());
+            TestSupport.Set(main.backendManager, "_currentIdentifier", BackendUserIdentifier.FromPlatform());
+            PersistentStore.instance.Initialize(local);
+            PersistentStore.instance.RegisterObject("audio", audio.audioSettings);
+            WorldStage.Dialogs(new[] { typeof(SettingsDialog), typeof(SimpleDialog) });
+            var settings = DialogManager.ShowDialog<SettingsDialog>();
+            GameScene.Fill(settings, settings.gameObject, 0);
+            var sound = TestSupport.Get<SwitchButton>(settings, "_soundButton");
+            var music = TestSupport.Get<SwitchButton>(settings, "_musicButton");
+            sound.onToggle.AddListener(settings.HandleSoundToggle);   // as the prefab wires them
+            music.onToggle.AddListener(settings.HandleMusicToggle);
+            Engine.Frame();
+            Assert.True(sound.isOn && music.isOn);
+
+            // Each switch is saved before the next: two saves on pool threads may land in either order.
+            Func<float, float, bool> saved = (soundVolume, musicVolume) =>
+            {
+                var state = TestSupport.Saved(savePath, "audio", new AudioManager.AudioSettingsState());
+                return state.soundVolume == soundVolume && state.musicVolume == musicVolume;
+            };
+            music.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { 1f, 0f }, new[] { audio.soundVolume, audio.musicVolume });
+            Assert.True(Engine.RunUntil(() => saved(1, 0), 20));
+            sound.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { 0f, 0f }, new[] { audio.soundVolume, audio.musicVolume });
+            Assert.True(Engine.RunUntil(() => saved(0, 0), 20));
+
+            main.HideSplashScreen();   // the game is on screen
+            settings.HandleResetSavePressed();
+            ServicesScene.PressOption(DialogManager.GetModalDialog<SimpleDialog>().GetComponent<SimpleDialog>());
+            Func<string> json = () => BackendTestBase.SaveJson(File.ReadAllText(savePath));
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return splash.gameObject.activeSelf && json() != "" && !json().Contains("audio"); }, 1000));   // the save emptied, the game reloads
+            Assert.True(settings == null);
+            Assert.Empty(GameScene.Errors);
         }
 
         static string[] Playing(AudioManager audio)

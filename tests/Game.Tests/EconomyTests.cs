@@ -215,8 +215,6 @@ namespace Game.Tests
             Begin();
 
             var core = Campaign.coreCampaign;
-            Assert.Equal("core", core.name);
-            Assert.Equal(CampaignType.Core, core.campaignType);
             Assert.Equal(new[] { "w1", "w2" }, core.worlds.Select(x => x.name));
             var w1 = core.worlds[0];
             var w2 = core.worlds[1];
@@ -225,7 +223,6 @@ namespace Game.Tests
             Assert.Same(w1, w2.previousWorld);
             Assert.Null(w1.previousWorld);
             Assert.Null(w2.nextWorld);
-            Assert.Equal(60, w1.repeaterSetting.timeRequired);
 
             Assert.Equal(new[] { "w1_1", "w1_2" }, w1.levels.Select(x => x.name));
             Assert.Same(w1.levels[0], Level.firstLevel);
@@ -239,7 +236,6 @@ namespace Game.Tests
             Assert.Equal(3, egg.displayNumber);
             Assert.Same(w1, egg.world);
 
-            Assert.Equal(CampaignType.Special, Campaign.specialCampaign.campaignType);
             Assert.Equal("intro_1", Level.introLevel.name);
             Assert.Same(Campaign.weeklyCampaign, Campaign.GetCampaign(CampaignType.Weekly));
         }

@@ -105,7 +105,8 @@ namespace Game.Tests
         {
             Scene(null, () => new[] { new object[] { "name", "won", "isModal", true, "prefab", Prefab<GameWonDialog>(null, typeof(LayerSortingHelper)).gameObject },
                 new object[] { "name", "lost", "isModal", true, "prefab", Prefab<GameLostDialog>(null, typeof(LayerSortingHelper)).gameObject },
-                new object[] { "name", "nomoves", "isModal", true, "prefab", Prefab<NoMovesDialog>(null, typeof(LayerSortingHelper)).gameObject } });
+                new object[] { "name", "nomoves", "isModal", true, "prefab", Prefab<NoMovesDialog>(null, typeof(LayerSortingHelper)).gameObject },
+                new object[] { "name", "pause", "isModal", true, "prefab", Prefab<PauseDialog>(null, typeof(LayerSortingHelper)).gameObject } });
             board = GameScene.Board();
             gc = Controller(board, g =>
             {
@@ -165,7 +166,7 @@ namespace Game.Tests
             return WorldStage.ListOf(type, entries.Select(e => WorldStage.Make(type, e)).ToArray());
         }
 
-        static AssetLookup Lookup()
+        internal static AssetLookup Lookup()
         {
             // The dragons' clips send the events that do the work: the swap out and in during a flyby, the upgrade on landing.
             Func<GameObject> dragon = () => Prefab<PowerupDragon>(d => Set(d, "_anim", Clips(d.GetComponent<Animator>(), Clip("Takeoff"),
@@ -189,7 +190,7 @@ namespace Game.Tests
         }
 
         /// <summary>A trail (DynamicEffectCurve) with one element flying a straight line in 0.1 s.</summary>
-        static GameObject Trail()
+        internal static GameObject Trail()
         {
             return Prefab<DynamicEffectCurve>(t => JsonUtility.FromJsonOverwrite("{\"_elements\":[{\"delay\":0}],\"_curveSettings\":[{\"minRangeAngle\":-1,\"duration\":0.1,\"scaleDuration\":false}]}", t)).gameObject;
         }
@@ -334,6 +335,42 @@ namespace Game.Tests
             Assert.Equal(GameState.Lost, game.state);
             Assert.Equal(1, World.firstWorld.levels[0].levelState.failCount);
             Assert.Equal(full - 1, lives.total);
+            Assert.Empty(Errors);
+        }
+
+        // The device's back button opens the pause dialog: the board takes no tap until Resume; Back to map ends the level,
+        // lost by PauseQuit.
+        [Fact]
+        public void Pause_ResumeGoesOnWithTheLevel_BackToMapEndsItAsAPauseQuitLoss()
+        {
+            var game = new Play(new[] { "34343", "43434", "34343", "43434", "11143" }, 10, new[] { "MakeItem 9 1" }).Start();
+            Func<PauseDialog> pause = () =>
+            {
+                Input.keysDown.Add(KeyCode.Escape);
+                try { Engine.Frame(); }
+                finally { Input.keysDown.Clear(); }
+                return DialogManager.GetModalDialog<PauseDialog>().GetComponent<PauseDialog>();
+            };
+
+            var dialog = pause();
+            Assert.Equal(0f, Time.timeScale);
+            game.Tap(0, 4);
+            Assert.Equal(0, TestSupport.Get<BoardSelection>(game.gc, "_selection").Count);
+            dialog.Resume();
+            Engine.Run(2);   // the dialog closes, then leaves the modal stack
+            Assert.Equal(1f, Time.timeScale);
+            game.Merge(2, 4, 0, 4);
+            Assert.Equal(1, game.movesUsed);
+
+            ServicesScene.CaptureMentorEvents(events =>
+            {
+                SoltaVex.Services.Mentor.Mentor.Instance.deferSendingEvents = false;   // as the backend's uid does
+                pause().BackToMap();
+                game.Run(() => DialogManager.HasModalDialog<GameLostDialog>());
+                Assert.Equal("PauseQuit", (string)events.Single(e => (string)e["event"] == "levelEnd")["data"]["reason"]);
+            });
+            Assert.Equal(GameState.Lost, game.state);
+            Assert.Equal(1, World.firstWorld.levels[0].levelState.failCount);
             Assert.Empty(Errors);
         }
 

@@ -1,10 +1,12 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -32,23 +34,43 @@ namespace Game.Tests
             Assert.False(PlayerProgress.instance.isFirstSession);
         }
 
-        // Offline start: after a first start online has written the save, a start with the server unreachable fails to open a
-        // session, goes through StartGameOffline and plays from the local save.
+        // Offline start (StartGameOnline's Catch): after a first start online has written the save, a start whose content download
+        // fails while the server answers plays from the saved progress; a start with the server unreachable cannot read the server
+        // save, shows the load-data error dialog and, on Continue, asks for an account again.
         [Fact]
-        public void StartWithTheServerUnreachablePlaysFromTheLocalSave()
+        public void ADownloadFailurePlaysFromTheSave_AnUnreachableServerShowsTheLoadErrorThenAsksAgain()
         {
             string data = TestSupport.Begin();
             TestSupport.FreshProcess();
             Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--port", "0", "--time-limit", "60" }));
+
+            // A server that offers newer baked data than the device holds, and cannot serve it.
+            string content = Path.Combine(data, "newer-content");
+            Directory.CreateDirectory(content);
+            File.WriteAllText(Path.Combine(content, "manifest.json"), "{\"bakedGameDataInfo\":{\"path\":\"bakedGameData.txt\",\"timestamp\":2000000000},\"bundlesInfo\":[]}");
+            var server = new GameServer.Server();
+            server.Start(0, content, "secret");
+            try
+            {
+                TestSupport.FreshProcess();
+                Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", server.Url, "--time-limit", "60" }));
+                Assert.True(Main.instance.backendManager.isAlive);
+                Assert.False(PlayerProgress.instance.isFirstSession);
+            }
+            finally { server.Stop(); }
 
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             string unreachable = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             TestSupport.FreshProcess();
-            Assert.Equal(0, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", unreachable, "--time-limit", "60" }));
-            Assert.False(Main.instance.backendManager.isAlive);
-            Assert.False(PlayerProgress.instance.isFirstSession);
+            Assert.Equal(1, global::Player.Program.Run(new[] { "--play", "--data", data, "--server", unreachable, "--time-limit", "2" }));
+            GameObject dialog = null;
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return (dialog = DialogManager.GetModalDialog<ScrollableSimpleDialog>()) != null; }, 5000));
+            var splash = Object.FindObjectOfType<SplashScreen>();
+            Assert.False(TestSupport.Get<GameObject>(splash, "_inputPanel").activeInHierarchy);
+            dialog.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => TestSupport.Get<GameObject>(splash, "_inputPanel").activeInHierarchy, 100));
         }
 
         // The settings dialog's paths after a start: ReloadGame reads the save again in a new session; ResetProgress empties the

@@ -47,6 +47,14 @@ namespace Game.Tests
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
+        /// <summary>Presses a simple dialog's first option.</summary>
+        public static void PressOption(SimpleDialog dialog)
+        {
+            foreach (var button in dialog.GetComponentsInChildren<Button>())
+                if (button.gameObject.activeSelf) { button.onClick.Invoke(); return; }
+            throw new InvalidOperationException("no option");
+        }
+
         /// <summary>Runs a game server stand-in (serving an empty content folder) while run runs.</summary>
         public static void WithServer(Action<GameServer.Server> run)
         {
@@ -138,9 +146,10 @@ namespace Game.Tests
                 MentorManager.instance.SendActionEvent("tap_play");
                 Assert.Empty(events);
 
-                bool started = false;
-                main.backendManager.StartSession(m => started = true, null, e => Assert.Fail(e));
-                Assert.True(Engine.RunUntil(() => started, 1200));
+                string answer = null;
+                main.backendManager.StartSession(m => answer = "started", null, e => answer = e);
+                Assert.True(Engine.RunUntil(() => answer != null, 1200));
+                Assert.Equal("started", answer);
                 string uid = main.backendManager.uid;
                 Assert.False(string.IsNullOrEmpty(uid));
                 Assert.Equal(new[] { "sessionBegin", "action" }, events.ConvertAll(e => (string)e["event"]));
@@ -161,13 +170,6 @@ namespace Game.Tests
         static SimpleDialog OpenDialog()
         {
             return UnityEngine.Object.FindObjectOfType<SimpleDialog>();
-        }
-
-        static void PressOption(SimpleDialog dialog)
-        {
-            foreach (var button in dialog.GetComponentsInChildren<Button>())
-                if (button.gameObject.activeSelf) { button.onClick.Invoke(); return; }
-            throw new InvalidOperationException("no option");
         }
 
         // Job 3: a rewarded ad played to the end shows the "watched" dialog, whose OK runs onWatched; a skipped ad
@@ -193,7 +195,7 @@ namespace Game.Tests
             var dialog = OpenDialog();
             Assert.Equal("ad.complete", TestSupport.Get<TextMeshProUGUI>(dialog, "_message").text);
             Assert.Equal(0, watched);
-            PressOption(dialog);
+            ServicesScene.PressOption(dialog);
             Engine.Frame();
             Assert.Equal(1, watched);
             Assert.Null(OpenDialog());
@@ -207,7 +209,7 @@ namespace Game.Tests
             AdManager.ShowAd(() => watched++, () => cancelled++);   // no ad ready: fails
             Engine.Frame();
             Assert.Equal("ad.failed", TestSupport.Get<TextMeshProUGUI>(OpenDialog(), "_message").text);
-            PressOption(OpenDialog());
+            ServicesScene.PressOption(OpenDialog());
             Engine.Frame();
             Assert.Equal(new[] { 1, 2 }, new[] { watched, cancelled });
             Assert.Null(UnityEngine.Object.FindObjectOfType<NativeBlocker>());

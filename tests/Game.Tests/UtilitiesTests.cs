@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
-using RSG;
 using UnityEngine;
 using Xunit;
 
@@ -13,79 +10,6 @@ namespace Game.Tests
 {
     public class UtilitiesTests
     {
-        // Promises, as Main's launch uses them: LoadProgressAndDownloadData's own Catch (which handles only a bad save)
-        // passes a download failure on, so StartGameOnline's later Catch can fall back to offline play.
-        [Fact]
-        public void Promise_MainDownloadFailurePassesInnerCatchToLaterCatch()
-        {
-            TestSupport.Begin();
-            TestSupport.FreshProcess();
-            ServicesScene.WithServer(server =>
-            {
-                var main = ServicesScene.NewMain(BackendTestBase.Settings(server.Url, "secret"));
-                new GameObject("MentorManager").AddComponent<MentorManager>();
-                ContentManager.instance.WriteContentManifest(ContentManifestType.Local, new ContentManifest());
-                ContentManager.instance.WriteContentManifest(ContentManifestType.Remote,   // newer baked data the server lacks
-                    new ContentManifest(new ContentManifest.BakedGameDataInfo { path = "bakedGameData.txt", timestamp = 5 }));
-
-                Exception caught = null;
-                bool resolved = false;
-                ((IPromise)ServicesScene.Call(main, "LoadProgressAndDownloadData"))
-                    .Then(() => resolved = true)
-                    .Catch(e => caught = e);
-                Assert.True(Engine.RunUntil(() => caught != null || resolved, 1200));
-                Assert.IsType<DownloadException>(caught);
-                Assert.False(resolved);
-            });
-        }
-
-        // Queue that "downloads" by copying a local file.
-        class CopyingQueue : ContentDownloadQueue
-        {
-            protected override void DownloadFile(string remotePath, string downloadPath, string contentId, Action onComplete, Action<string> onError, Action<float> onProgress)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(downloadPath));
-                File.Copy(remotePath, downloadPath);
-                onComplete();
-            }
-        }
-
-        static UnbakedGameData.BakedFileEntry Baked(string path, string text)
-        {
-            return new UnbakedGameData.BakedFileEntry { path = path, contentB64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(text)) };
-        }
-
-        // Bake/unbake and the Task helper under the content download: baked game data is unbaked into the raw files
-        // the game reads; a corrupt download reports an error and leaves the manifest as it was.
-        [Fact]
-        public void BakedGameData_DownloadUnbakesIntoRawFiles_CorruptDataReportsError()
-        {
-            string root = TestSupport.Begin();
-            string bakedPath = Path.Combine(root, "baked.txt");
-            File.WriteAllText(bakedPath, UnbakedGameData.Bake(new UnbakedGameData
-            {
-                bakedFiles = new List<UnbakedGameData.BakedFileEntry> { Baked("levels/a.json", "{\"rows\":7}"), Baked("settings/economy.json", "{}") }
-            }));
-            var local = new ContentManifest();
-            var remote = new ContentManifest(new ContentManifest.BakedGameDataInfo { path = bakedPath, timestamp = 7 });
-            bool done = false;
-            string error = null;
-            new MockContentManager().Test_Download(true, new string[0], () => done = true, e => error = e, p => { }, new CopyingQueue(), local, remote);
-            Assert.False(done);   // the queue's Task starts on the next frame
-            Assert.True(Engine.RunUntil(() => done || error != null, 100));
-            Assert.Null(error);
-            Assert.Equal(7, local.bakedGameData.timestamp);
-            Assert.Equal(new[] { "levels/a.json", "settings/economy.json" }, local.rawGameData.Select(r => r.relativePath));
-            Assert.Equal("{\"rows\":7}", File.ReadAllText(local.rawGameData.First().path));
-
-            File.WriteAllText(bakedPath, "not baked data");
-            remote.SetBakedGameData(bakedPath, 8);
-            new MockContentManager().Test_Download(true, new string[0], () => done = true, e => error = e, p => { }, new CopyingQueue(), local, remote);
-            Assert.True(Engine.RunUntil(() => error != null, 100));
-            Assert.Equal(7, local.bakedGameData.timestamp);
-            Assert.Equal(2, local.rawGameData.Count());
-        }
-
         // The world map's path: equal steps of distance give equally spaced points, however unevenly the curve's
         // own parameter runs (here a parabola, fast at one end and slow at the other).
         [Fact]

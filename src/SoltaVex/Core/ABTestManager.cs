@@ -1,14 +1,12 @@
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace SoltaVex.Core
 {
     /// <summary>
-    /// Serves the assets of the A/B test variants the player is in. Each test bundle overrides the
-    /// assets of the same name in the regular bundles. LoadAllAssets loads every asset of the test
-    /// bundles (the game puts none in the list, so there are none yet); before that, or for a name
-    /// no test bundle holds, lookups return null and the regular bundles are used.
+    /// Serves the assets of the A/B test variants the player is in, ahead of the regular bundles.
+    /// The game holds no test bundles, so there is nothing to load, a lookup finds nothing and the
+    /// regular bundles are used.
     /// </summary>
     public class ABTestManager
     {
@@ -25,59 +23,25 @@ namespace SoltaVex.Core
             }
         }
 
-        private readonly List<AssetBundle> _testBundles = new List<AssetBundle>();
-        private readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
-        private readonly Dictionary<string, KeyValuePair<AssetBundle, string>> _assetPaths = new Dictionary<string, KeyValuePair<AssetBundle, string>>();
-
         private ABTestManager() {}
 
-        /// <summary>
-        /// Loads the test bundles' assets one at a time, keyed by each asset's name. A later bundle
-        /// wins over an earlier one for the same name.
-        /// </summary>
         public IEnumerator LoadAllAssets()
         {
-            for (int i = 0; i < _testBundles.Count; i++)
-            {
-                AssetBundle bundle = _testBundles[i];
-                foreach (string path in bundle.GetAllAssetNames())
-                {
-                    AssetBundleRequest req = bundle.LoadAssetAsync(path);
-                    yield return req;
-                    if (req.asset != null)
-                    {
-                        _assets[req.asset.name] = req.asset;
-                        _assetPaths[req.asset.name] = new KeyValuePair<AssetBundle, string>(bundle, path);
-                    }
-                }
-            }
+            yield break;
         }
 
         public Object LoadFromABTest(string assetName)
         {
-            Object asset;
-            if (assetName != null && _assets.TryGetValue(assetName, out asset))
-            {
-                return asset;
-            }
             return null;
         }
 
         public T LoadFromABTest<T>(string assetName) where T : Object
         {
-            return LoadFromABTest(assetName) as T;
+            return null;
         }
 
-        /// <summary>
-        /// A load request from the test bundle holding the asset, or null when none holds it.
-        /// </summary>
         public AssetBundleRequest LoadFromABTestAsync<T>(string assetName) where T : Object
         {
-            KeyValuePair<AssetBundle, string> source;
-            if (assetName != null && _assetPaths.TryGetValue(assetName, out source) && _assets[assetName] is T)
-            {
-                return source.Key.LoadAssetAsync(source.Value);
-            }
             return null;
         }
     }
