@@ -138,21 +138,38 @@ namespace UnityEngine
             return asset;
         }
 
-        // A prefab: {"$type":"UnityEngine.GameObject","components":[{"$type":"<component type>", <its fields>}, ...]},
-        // one GameObject (no children) that Instantiate copies into the scene.
+        // A prefab: {"$type":"UnityEngine.GameObject","components":[{"$type":"<component type>", <its fields>}, ...],
+        // "children":[{"name":"<name>","components":[...]}, ...]}: one GameObject and its children, which Instantiate copies into
+        // the scene. A reference "./<child name>" names that child, or its component of the field's type.
         static GameObject Prefab(string json, Func<string, Type, Object> resolve)
         {
+            var root = JObject.Parse(json);
             var go = Engine.CreatePrefab("");
-            foreach (var c in JObject.Parse(json)["components"] as JArray ?? new JArray())
+            var parts = new List<KeyValuePair<GameObject, JToken>> { new KeyValuePair<GameObject, JToken>(go, root) };
+            foreach (var c in root["children"] as JArray ?? new JArray())
             {
-                var type = FindType(c.Value<string>("$type") ?? "");
-                if (type == null || !typeof(Component).IsAssignableFrom(type)) { Debug.LogError("Unknown component type in prefab: " + c.Value<string>("$type")); continue; }
-                var component = go.AddComponent(type);
-                var outer = JsonUtility.resolveInBundle;
-                JsonUtility.resolveInBundle = resolve;
-                try { JsonUtility.FromJsonOverwrite(c.ToString(), component); }
-                finally { JsonUtility.resolveInBundle = outer; }
+                var child = new GameObject(c.Value<string>("name"));
+                child.transform.SetParent(go.transform, false);
+                parts.Add(new KeyValuePair<GameObject, JToken>(child, c));
             }
+            Func<string, Type, Object> inPrefab = (path, t) =>
+            {
+                if (!path.StartsWith("./")) return resolve != null ? resolve(path, t) : null;
+                var child = go.transform.Find(path.Substring(2));
+                return child == null ? null : t == typeof(GameObject) ? child.gameObject : (Object)child.GetComponent(t);
+            };
+            parts.Reverse();   // the children's components first: the root's may refer to them
+            foreach (var part in parts)
+                foreach (var c in part.Value["components"] as JArray ?? new JArray())
+                {
+                    var type = FindType(c.Value<string>("$type") ?? "");
+                    if (type == null || !typeof(Component).IsAssignableFrom(type)) { Debug.LogError("Unknown component type in prefab: " + c.Value<string>("$type")); continue; }
+                    var component = part.Key.AddComponent(type);
+                    var outer = JsonUtility.resolveInBundle;
+                    JsonUtility.resolveInBundle = inPrefab;
+                    try { JsonUtility.FromJsonOverwrite(c.ToString(), component); }
+                    finally { JsonUtility.resolveInBundle = outer; }
+                }
             return go;
         }
 

@@ -169,19 +169,13 @@ namespace Game.Tests
             new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>().orthographicSize = 8f;
             Live<GameObjectPooler>();
             Live<LayerManager>();
-            FusionPools();
-            return main;
-        }
-
-        /// <summary>The merge effects' pools, of blank prefabs with the effect's parts (a particle system the effect refers to).</summary>
-        public static void FusionPools()
-        {
             var effect = typeof(Board).Assembly.GetType("ItemFusionEffect");
             var fusion = Prefab<LayerSortingHelper>(null, typeof(Animator), effect);
             var sparkles = TestSupport.Get<ParticleSystem>(fusion.GetComponent(effect), "_sparkles").emission;
             sparkles.burstCount = 1;
             GameObjectPooler.instance.CreatePool("POOL_ItemFusionFX", fusion.gameObject, 4);
             GameObjectPooler.instance.CreatePool("POOL_ItemFusionFlares", Prefab<LayerSortingHelper>(null, typeof(Animator)).gameObject, 4);
+            return main;
         }
 
         /// <summary>A blank clip of the default length (1 s); with a function, events spread over it that call it, one per msg (or one with none).</summary>

@@ -59,9 +59,6 @@ namespace Game.Tests
             var main = Player.MainScene.Create(backend);
             Set(Main.instance, "_assetLookup", Play.Lookup());
             Run(() => main.isAskingForAccount);
-            // The merge effects' prefabs are art with parts (a particle system) that the stand-in's prefab files cannot hold.
-            foreach (var pool in new[] { "POOL_ItemFusionFX", "POOL_ItemFusionFlares" }) GameObjectPooler.instance.DestroyPool(pool);
-            FusionPools();
             main.PressPlay();
             Run(() => games == 1 && state == GameState.PlayersTurn);
         }
