@@ -6,6 +6,8 @@ public class AdditiveImage : Image
     [SerializeField]
     private Color _additiveColor;
 
+    private Material _modifiedMaterial;
+
     public Color additiveColor
     {
         get
@@ -28,6 +30,25 @@ public class AdditiveImage : Image
         // _AdditiveColor value.
         var material = Instantiate(base.GetModifiedMaterial(baseMaterial));
         material.SetColor("_AdditiveColor", _additiveColor);
+        if (_modifiedMaterial != null)
+            DestroyMaterial(_modifiedMaterial);
+        _modifiedMaterial = material;
         return material;
+    }
+
+    protected override void OnDestroy()
+    {
+        if (_modifiedMaterial != null)
+            DestroyMaterial(_modifiedMaterial);
+        _modifiedMaterial = null;
+        base.OnDestroy();
+    }
+
+    private static void DestroyMaterial(Material material)
+    {
+        if (Application.isPlaying)
+            Destroy(material);
+        else
+            DestroyImmediate(material);
     }
 }
