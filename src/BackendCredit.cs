@@ -213,7 +213,7 @@ public class LevelProgressCreditItem : CreditItem
         {
             // Progress starts at the level after the furthest one reached, moving into the next
             // world when a world ends.
-            levelWindow = levelWindow.nextLevel ?? levelWindow.world.nextWorld.levels[0];
+            levelWindow = levelWindow.nextLevel ?? (levelWindow.world.nextWorld != null ? levelWindow.world.nextWorld.levels[0] : levelWindow);
         }
         IEnumerable<Level> levels;
         try
