@@ -663,7 +663,7 @@ public class BackendManager
         {
             // Validate ETag Checksum
             var s3md5Hash = webRequest.GetResponseHeader("ETag");
-            if(!string.IsNullOrEmpty(s3md5Hash))
+            if(!string.IsNullOrEmpty(s3md5Hash) && s3md5Hash.Trim('"').Length % 2 == 0 && s3md5Hash.Trim('"').All(Uri.IsHexDigit))
             {
                 s3md5Hash = s3md5Hash.Trim('"');
                 var hashBytesS3 = new byte[s3md5Hash.Length / 2];
