@@ -217,7 +217,7 @@ public class Campaign : DBItem
         // targetIndex is an insertion point counted before the removal. Moving forward subtracts
         // one because the removal shifts later items down. Example: moving index 1 to target 4
         // among five worlds places it at index 3, just before the world that was at 4.
-        if (targetIndex < worldIndex)
+        if (targetIndex <= worldIndex)
         {
             _worldIdentifiers.RemoveAt(worldIndex);
             _worldIdentifiers.Insert(targetIndex, movedWorldName);
