@@ -97,7 +97,7 @@ public class CampaignEditor : MonoBehaviour
     public void UpdateLevelSlot(string levelName) {
         LevelSlot slot = _levelsListing.GetSlot(s => (s as LevelSlot).level.name == levelName) as LevelSlot;
         if (slot == null) {
-            slot = _unassignedListing.GetSlot(s => (s as LevelSlot).level.name == levelName) as LevelSlot;
+            slot = _unassignedListing.GetSlot(s => s is LevelSlot && (s as LevelSlot).level.name == levelName) as LevelSlot;
         }
 
         if (slot != null) {
@@ -349,6 +349,7 @@ public class CampaignEditor : MonoBehaviour
 
     private void ListLocalUnassignedWorlds() {
         _unassignedListing.Show(true);
+        _unassignedListing.Clear();
         _unassignedListing.slotPrefab = _worldsListing.slotPrefab;
         _unassignedListingHeaderText.text = "UNASSIGNED WORLDS";
 
@@ -383,6 +384,7 @@ public class CampaignEditor : MonoBehaviour
         yield return null;
 
         _unassignedListing.Show(true);
+        _unassignedListing.Clear();
         _unassignedListing.slotPrefab = _levelsListing.slotPrefab;
         _unassignedListingHeaderText.text = "UNASSIGNED LEVELS";
 
