@@ -24,7 +24,7 @@ public class CheckContentRequest : PlayerRequest
     {
         this.clientVersion = Application.version;
         this.clientPlatform = "Android";
-        this.overrideContentSet = null;
+        this.overrideContentSet = overrideContentSet;
     }
 
     public override BackendRequestHTTPMethod httpMethod { get { return BackendRequestHTTPMethod.Post; } }
