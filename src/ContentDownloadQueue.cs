@@ -143,6 +143,7 @@ public class ContentDownloadQueue : IContentDownloadQueue
 
                 //if we fail, we want to clean up the downloaded files
                 DeleteTempFiles(downloadedFiles.Select(x => x.downloadLocation));
+                _contentDownloads.Clear();
                 // Handlers of entries that already succeeded are never called when a later entry
                 // fails.
                 yield break;
