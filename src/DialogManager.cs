@@ -335,7 +335,7 @@ public class DialogManager : MonoBehaviour
             // forward order does the same.
             for (var i = attachmentList.objectsAfter.Count - 1; i >= 0; --i)
             {
-                LayerManager.instance.InsertAfter(attachmentList.objectsAfter[i], dialog);
+                LayerManager.instance.InsertAfter(dialog, attachmentList.objectsAfter[i]);
             }
         }
     }

@@ -101,6 +101,10 @@ namespace Game.Tests
             Assert.False(DialogManager.isShowingModalDialog);
 
             var welcome = DialogManager.ShowDialog<BetaWelcomeDialog>();
+            // Attached above the welcome dialog, as LevelInfoDialog's dragon is: it stays above it as the dialogs reorder.
+            var attached = new GameObject("Attached", typeof(Canvas), typeof(LayerSortingHelper));
+            LayerManager.instance.InsertAfter(welcome.gameObject, attached, true);
+            DialogManager.instance.AttachToDialog(attached, welcome.gameObject);
             var simple = DialogManager.ShowDialog<SimpleDialog>();
             simple.SetMessage("Are you sure?", "Title");
             string picked = null;
@@ -131,6 +135,7 @@ namespace Game.Tests
             Assert.False(DialogManager.HasModalDialog<SimpleDialog>());
             Assert.Same(welcome.gameObject, DialogManager.GetModalDialog<BetaWelcomeDialog>());
             Assert.True(LayerManager.instance.IsBefore(blocker, welcome.gameObject));   // the one left is on top again
+            Assert.True(LayerManager.instance.IsBefore(welcome.gameObject, attached));
 
             bool closed = false;
             welcome.onClose = () => closed = true;
