@@ -7,7 +7,7 @@ using System.Linq;
 /// <summary>
 /// A <see cref="EditorBoardSpace"/> is one slot in the block-based grid that can be traversed by items and mechanics.
 /// </summary>
-public class EditorBoardSpace : LevelEditorComponent, IDragHandler, IDropHandler, IEndDragHandler, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler
+public class EditorBoardSpace : LevelEditorComponent, IDragHandler, IDropHandler, IEndDragHandler, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler
 {
 	public EventHandler<EditorBoardSpace, System.EventArgs> onLeftMouseDown;
 	public EventHandler<EditorBoardSpace, System.EventArgs> onLeftMouseUp;
