@@ -42,7 +42,7 @@ public class EditorItemObjectiveEntry : MonoBehaviour
         var rect = _itemObjectiveSelection.GetComponent<RectTransform>();
         // The image's centre in world space becomes a viewport point, used as both anchors so the
         // popup appears over the image.
-        Vector2 pivot = _itemObjectiveImage.rectTransform.localToWorldMatrix * _itemObjectiveImage.rectTransform.rect.center;
+        Vector2 pivot = _itemObjectiveImage.rectTransform.localToWorldMatrix.MultiplyPoint3x4(_itemObjectiveImage.rectTransform.rect.center);
         Vector2 anchor = Camera.main.WorldToViewportPoint(pivot);
         rect.anchorMin = anchor;
         rect.anchorMax = anchor;
