@@ -193,6 +193,9 @@ public class EggLevelNode : LevelNodeBase
 		PlayIdle(completedState);
 		
 		if (_countChanged){StartCoroutine(_anim.PlayToCompletion("UpdateCount", 1));}
+		
+		// A star gain that follows calls onComplete itself.
+		if (onComplete != null && level.levelState.previousCompletedDifficulty == level.levelState.completedDifficulty){onComplete();}
 	}
 	
 	protected override IEnumerator ShowGainStarFeedbackCoroutine(Action onComplete)
