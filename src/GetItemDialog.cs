@@ -192,8 +192,8 @@ public class GetItemDialog : AnimatedDialog
         if (collectionTarget != null)
         {
             // Waits until at least one sprite has started and all started ones have landed. With
-            // zero flying sprites this never ends, so the unpin and onComplete after it never run.
-            yield return new WaitWhile(() => completedFlyingSprites < startedFlyingSprites || startedFlyingSprites == 0);
+            // zero flying sprites it does not wait.
+            yield return new WaitWhile(() => completedFlyingSprites < startedFlyingSprites || (startedFlyingSprites == 0 && _numberOfFlyingSprites > 0));
             if (pinned != null)
             {
                 DialogManager.UnpinElementAboveUI(pinned);
