@@ -19,6 +19,10 @@ public abstract class JSONStoreService : IPersistenceService
 	private bool _isDirty;
   protected bool isDirty { get { return _isDirty; } }
 
+  private readonly object _writeLock = new object();
+  private long _writeSequence;
+  private long _writtenSequence;
+
   public event Action onDirtied;
 
   private void SetDirty()
@@ -166,18 +170,28 @@ public abstract class JSONStoreService : IPersistenceService
     // Snapshotted on the calling thread because Unity serialization must run there; compression
     // and the write run on a pool thread.
     string json = JsonUtility.ToJson(_store);
+    long sequence = Interlocked.Increment(ref _writeSequence);
     // Cleared before the write completes, so a failed write still leaves the store clean.
     _isDirty = false;
 
     ThreadPool.QueueUserWorkItem((object state) =>
     {
-      string tmp = json;
-      JSONCompressor.Compress(JSONCompressor.latestFormat, ref tmp);
+      lock(_writeLock) {
+        // A newer snapshot has already been written; it supersedes this one.
+        if(sequence < _writtenSequence) {
+          if(onComplete != null) onComplete();
+          return;
+        }
+        _writtenSequence = sequence;
 
-      // WriteToSource runs off the main thread; subclasses must not need Unity APIs there.
-      WriteToSource(tmp, 
-        onComplete ?? (() => { }),
-        onError ?? ((result) => { }));
+        string tmp = json;
+        JSONCompressor.Compress(JSONCompressor.latestFormat, ref tmp);
+
+        // WriteToSource runs off the main thread; subclasses must not need Unity APIs there.
+        WriteToSource(tmp, 
+          onComplete ?? (() => { }),
+          onError ?? ((result) => { }));
+      }
     });
   }
 
