@@ -168,7 +168,7 @@ public class Level : DBItem
     {
         Level cachedLevel;
         // Only refreshes a level that is already cached. Uncached names are ignored.
-        if (_loadedLevels.TryGetValue(level.name, out cachedLevel))
+        if (_loadedLevels != null && _loadedLevels.TryGetValue(level.name, out cachedLevel))
         {
             cachedLevel.ReplaceWith(level);
         }
@@ -217,10 +217,10 @@ public class Level : DBItem
 
     public string UserFriendlyName() {
         // Uses "?" for the world name when the level is not attached to a world.
-        return string.Format("{0}-{1}", world != null ? world.name : "?", displayNumber);
+        return string.Format("{0}-{1}", world != null ? world.name : "?", world != null ? displayNumber.ToString() : "?");
     }
 
     public override string ToString() {
-        return string.Format("Level {0}-{1}", world != null ? world.displayNumber : 0, displayNumber);
+        return string.Format("Level {0}-{1}", world != null ? world.displayNumber : 0, world != null ? displayNumber : 0);
     }
 }
