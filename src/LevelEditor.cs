@@ -529,7 +529,7 @@ public class LevelEditor : MonoBehaviour
 
 		// Saved drops are read positionally: entry i is the amount for item value i + 1, reading
 		// entries 0 to 10. Shorter or missing lists are regenerated from the weight table instead.
-		if (level.initialDrops == null || level.initialDrops.Count < 12) {
+		if (level.initialDrops == null || level.initialDrops.Count < 11) {
 			GenerateInitialDropWeights();
 		} else {
 			for (int i = 0; i <= 10; i++) {
@@ -852,6 +852,11 @@ public class LevelEditor : MonoBehaviour
 
 	public void ExportScreenshotsPressed()
 	{
+		if (_isDirty) {
+			WarnOfUnsavedChanges(ExportScreenshotsPressed);
+			return;
+		}
+
 		StartCoroutine(ExportScreenshots());
 	}
 
