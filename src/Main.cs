@@ -168,7 +168,10 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 	{
 		SelectAccount().Then((account) =>
 		{
-			return LogInToAccount(account);
+			return LogInToAccount(account).Catch((exception) =>
+			{
+				PromptForAccountAndStartOnline();
+			});
 		}).Then((selectedAccount) =>
 		{
             BackendUserIdentifier identifer = (selectedAccount == SplashScreenSelectedAccount.Facebook)
@@ -184,7 +187,7 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 		Promise<SplashScreenSelectedAccount> promise = new Promise<SplashScreenSelectedAccount>();
 		// This path runs for a Facebook choice, or for any choice when already logged in to
 		// Facebook. A session is opened with the platform identity before the Facebook login. If
-		// OpenSession rejects, this promise never settles.
+		// OpenSession rejects, this promise rejects with the same exception.
 		if (account == SplashScreenSelectedAccount.Facebook || FacebookService.instance.isLoggedIn)
 		{
 			OpenSession(BackendUserIdentifier.FromPlatform()).Then((contentManifest) =>
@@ -198,6 +201,9 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 					{ promise.Reject(new LogInFailedException(error));},
 					() =>
 					{ promise.Reject(new LogInCancelledException()); });
+			}).Catch((exception) =>
+			{
+				promise.Reject(exception);
 			});
 		}
 		else
@@ -1315,15 +1321,21 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 
 	IPromise IDeepLinkLoginFlowDelegate.StartGame(SplashScreenSelectedAccount account, HatchedScene overrideScene, Func<IPromise> firstTimeFlowHandler)
 	{
-		return LogInToAccount(account).Then((loggedInAccount) => 
+		return LogInToAccount(account).Catch((exception) =>
+		{
+			PromptForAccountAndStartOnline();
+		}).Then((loggedInAccount) => 
 		{
             BackendUserIdentifier identifier = (loggedInAccount == SplashScreenSelectedAccount.Facebook) 
                                                                 ? BackendUserIdentifier.FromFacebook(AccessToken.CurrentAccessToken.UserId)
                                                                 : BackendUserIdentifier.FromPlatform();
 
-            // The overrideScene and firstTimeFlowHandler arguments are not used here. The game
-            // always starts with HatchedScene.None.
-            return StartGameOnline(identifier, HatchedScene.None);
+            // The game starts at overrideScene, and firstTimeFlowHandler runs afterwards for a player
+            // who has not seen the intro.
+            return StartGameOnline(identifier, overrideScene).Then(() =>
+            {
+                return (firstTimeFlowHandler != null && !PlayerProgress.instance.hasSeenIntro) ? firstTimeFlowHandler() : Promise.Resolved();
+            });
 		});
 	}
 }

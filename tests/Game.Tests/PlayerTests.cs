@@ -36,7 +36,7 @@ namespace Game.Tests
 
         // Offline start (StartGameOnline's Catch): after a first start online has written the save, a start whose content download
         // fails while the server answers plays from the saved progress; a start with the server unreachable cannot read the server
-        // save, shows the load-data error dialog and, on Continue, asks for an account again.
+        // save, shows the load-data error dialog and, on Continue, asks for an account again; a failed Facebook login asks again too.
         [Fact]
         public void ADownloadFailurePlaysFromTheSave_AnUnreachableServerShowsTheLoadErrorThenAsksAgain()
         {
@@ -71,6 +71,15 @@ namespace Game.Tests
             Assert.False(TestSupport.Get<GameObject>(splash, "_inputPanel").activeInHierarchy);
             dialog.GetComponentsInChildren<Button>().Single().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => TestSupport.Get<GameObject>(splash, "_inputPanel").activeInHierarchy, 100));
+
+            // A player logged in to Facebook opens a session before the Facebook login; when that fails too, Play asks again.
+            Facebook.Unity.AccessToken.CurrentAccessToken = new Facebook.Unity.AccessToken("fb-1", new string[0]);
+            try
+            {
+                splash.OnPlayPressed();
+                Assert.True(Engine.RunUntil(() => { Thread.Sleep(1); return splash.onPlay != null; }, 5000));
+            }
+            finally { Facebook.Unity.AccessToken.CurrentAccessToken = null; }
         }
 
         // The settings dialog's paths after a start: ReloadGame reads the save again in a new session; ResetProgress empties the
