@@ -40,7 +40,7 @@ public class MultiSourcedCurrency : Currency, ISerializationCallbackReceiver
 	public override int total => GetTotalFromAllSources(); 
 
 	/// <summary>
-	/// The deferred sum is clamped by cap, which this class passes to the base as -1.
+	/// The deferred sum is not clamped, since this class has no cap.
 	/// </summary>
 	public override int totalIncludingDeferredAdjustments
 	{
@@ -50,7 +50,7 @@ public class MultiSourcedCurrency : Currency, ISerializationCallbackReceiver
 
 			int deferredSum = _deferredAdjustments.Sum(x => x.delta);
 
-			return Mathf.Min(total + deferredSum, cap);
+			return total + deferredSum;
 		}
 	}
 
