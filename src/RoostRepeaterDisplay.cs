@@ -202,7 +202,7 @@ public class RoostRepeaterDisplay : MonoBehaviour
                     
                     // The loop ends only after every coin has been released and has arrived, since
                     // unreleased icons are also inactive.
-                    if (!rewards.Any(x => x.activeSelf))
+                    if (latestActiveReward == rewards.Count - 1 && !rewards.Any(x => x.activeSelf))
                     {
                         allComplete = true;
                     }

@@ -703,6 +703,14 @@ namespace Game.Tests
             Assert.Equal(103, premium.total);
             Assert.False(state.isReadyToCollect);
             Assert.Equal(103, Saved("inventory", new Inventory()).GetCurrency(CurrencyType.Premium).total);
+
+            // Coins a frame apart, each reaching the wallet before the next one leaves, are all credited too.
+            TestSupport.Set(display, "_rewardFlowEndTime", 0.3f);
+            Assert.True(Engine.RunUntil(() => state.isReadyToCollect, 700));
+            collected = false;
+            display.OnCollectPressed();
+            Assert.True(Engine.RunUntil(() => collected, 600));
+            Assert.Equal(106, premium.total);
         }
 
         [Fact]
