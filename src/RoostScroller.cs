@@ -275,6 +275,9 @@ public class RoostScroller : MonoBehaviour
 
     private void Update()
     {
+        if (_roosts == null)
+            return;
+
         UpdateRoosts();
     
     }
@@ -377,13 +380,10 @@ public class RoostScroller : MonoBehaviour
     {
         // return early if the first hit of raycastresults is not a roost
         List<RaycastResult> raycastResults = EventSystem.current.GetObjectsUnderneath(touchID, touchPos);
-        // The drag is ignored unless every object under the touch has a RoostView.
-        for (int ii = 0; ii < raycastResults.Count; ii++)
+        // The drag is ignored unless the first object under the touch has a RoostView.
+        if (raycastResults.Count > 0 && raycastResults[0].gameObject.GetComponent<RoostView>() == null)
         {
-            if (raycastResults[ii].gameObject.GetComponent<RoostView>() == null)
-            {
-                return;
-            }
+            return;
         }
         
         // Only one finger drives the scroll. Other touches are ignored until that finger ends.
