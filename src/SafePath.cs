@@ -59,13 +59,13 @@ public class SafePath : IEquatable<SafePath>, IComparable
     }
 
     /// <summary>
-    /// A SafePath argument fails the string cast and becomes null here, so it sorts as smaller than
-    /// any path.
+    /// A SafePath argument is compared by its joined string form, the same as a string argument.
     /// </summary>
     public int CompareTo(object obj)
     {
         string first = this;
-        var second = obj as string;
+        var otherPath = obj as SafePath;
+        string second = otherPath != null ? (string)otherPath : obj as string;
         return first.CompareTo(second);
     }
 
