@@ -126,7 +126,7 @@ public class SequenceController : MonoBehaviour, IGameControllerDelegate, ISeque
                 _slotsCharacterAliases.Add(characterName, slotName);
             }
         }
-        else if (_slotsCharacterAliases.ContainsKey(characterName))
+        else if (characterName != null && _slotsCharacterAliases.ContainsKey(characterName))
         {
             _slotsCharacterAliases.Remove(characterName);
         }
