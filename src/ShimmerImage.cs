@@ -68,10 +68,17 @@ public class ShimmerImage : Image {
                 : Vector4.zero;
     }
 
+    private Material _modifiedMaterial;
+
     public override Material GetModifiedMaterial(Material baseMaterial) {
         // Creates a new material copy on every rebuild so images with different shimmer values do
         // not share one.
+        if (_modifiedMaterial != null) {
+            if (Application.isPlaying) Destroy(_modifiedMaterial);
+            else DestroyImmediate(_modifiedMaterial);
+        }
         Material mat = GameObject.Instantiate(base.GetModifiedMaterial(baseMaterial));
+        _modifiedMaterial = mat;
 		
         mat.SetVector("_Rect", CalculateSpriteRect());
         mat.SetFloat("_ShineLocation", _shimmerLocation);
