@@ -351,10 +351,14 @@ namespace SoltaVex.Core
                         // dictionary enumeration order.
                         if (!string.IsNullOrEmpty(Array.Find(bundle.GetAllAssetNames(), str => { return str.ToLower().Contains(assetName.ToLower()); })))
                         {
-                            return bundle.LoadAsset(assetName);
+                            UnityEngine.Object asset = bundle.LoadAsset(assetName);
+                            if (asset != null)
+                            {
+                                return asset;
+                            }
                         }
                     }
-                    // Reached only when no bundle matched. The method then returns the null
+                    // Reached only when no bundle returned the asset. The method then returns the null
                     // experiment result.
                     if (onError != null)
                     {
@@ -391,7 +395,11 @@ namespace SoltaVex.Core
                         {
                             if (!string.IsNullOrEmpty(Array.Find(bundle.GetAllAssetNames(), str => { return str.ToLower().Contains(assetName.ToLower()); })))
                             {
-                                return bundle.LoadAsset<T>(assetName);
+                                T asset = bundle.LoadAsset<T>(assetName);
+                                if (asset != null)
+                                {
+                                    return asset;
+                                }
                             }
                         }
                     }
@@ -572,9 +580,8 @@ namespace SoltaVex.Core
                 // lacks still produces a request, and onComplete then gets null.
                 if (req == null && IsBundleLoaded(bundleName))
                 {
-                    // This loads by name without a type filter. The cast below turns a mismatched
-                    // type into null.
-                    req = _loadedBundles[bundleName].LoadAssetAsync(assetName);
+                    // This loads by name filtered to type T, so a sub-asset of that type is found.
+                    req = _loadedBundles[bundleName].LoadAssetAsync<T>(assetName);
                 }
                 if (req != null)
                 {
