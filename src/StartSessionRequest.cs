@@ -23,7 +23,7 @@ public class StartSessionRequest : PlayerRequest
     {
         this.clientVersion = Application.version;
         this.clientPlatform = "Android";
-        this.overrideContentSet = null;
+        this.overrideContentSet = overrideContentSet;
     }
 
     public override BackendRequestHTTPMethod httpMethod { get { return BackendRequestHTTPMethod.Post; } }
