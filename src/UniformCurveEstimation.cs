@@ -41,9 +41,9 @@ public class UniformCurveEstimation
         // then corrects each step.
         var stepSize = (rangeEnd - rangeStart) / steps;
 
-        // Segments start at the origin, not at curveFunction(rangeStart), so the first segment
-        // reaches from zero to the first sample.
-        var rootPosition = Vector2.zero;
+        // Segments start at curveFunction(rangeStart), so the first segment
+        // reaches from the curve start to the first sample.
+        var rootPosition = curveFunction(rangeStart);
         for (var rangeCursor = rangeStart; rangeCursor < rangeEnd;)
         {
             var stepIteration = stepSize;
