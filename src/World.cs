@@ -324,15 +324,15 @@ public partial class World : DBItem {
             AddLevel(_eggLevelInfo.level.name);
             SetEggLevel(levelName);
         } else if (levelIndex == -1) {
-            var levelName = _levelIdentifiers[targetIndex];
-            AddLevelAt(targetIndex, _eggLevelInfo.level.name);
+            var levelName = _levelIdentifiers.ElementAtOrDefault(targetIndex);
+            _levelIdentifiers.Insert(targetIndex, _eggLevelInfo.level.name);
             SetEggLevel(_levelIdentifiers.Last());
             RemoveLevel(_levelIdentifiers.Count() - 1);
         } else {
             var identifier = _levelIdentifiers[levelIndex];
             // Moving down shifts later items left after RemoveAt, so the insert position is
             // targetIndex - 1.
-            if (targetIndex < levelIndex) {
+            if (targetIndex <= levelIndex) {
                 _levelIdentifiers.RemoveAt(levelIndex);
                 _levelIdentifiers.Insert(targetIndex, identifier);
             } else {
