@@ -24,7 +24,7 @@ public class WorldPathChild : MonoBehaviour {
 			var derivative = _path.EvaluateDerivative(_distance);
 			// Signed angle from up to the path tangent, so the sign tells which side the path
 			// turns.
-			return Vector2.Angle(Vector2.up, derivative) * Mathf.Sign(Vector3.Cross(Vector2.up, derivative).y);
+			return Vector2.Angle(Vector2.up, derivative) * Mathf.Sign(Vector3.Cross(Vector2.up, derivative).z);
 		}
 	}
 
