@@ -32,8 +32,8 @@ public class WorldPrefabInfo : MonoBehaviour {
 				var worldNodes = _path.GetComponentsInChildren<WorldPathChild>().ToList();
 
 				// Sorts by path distance, so the node order matches the world's level order by
-				// index; Sign keeps tiny differences from rounding to zero.
-				worldNodes.Sort((x, y) => (int)Mathf.Sign(x.distance - y.distance));
+				// index; CompareTo keeps tiny differences from rounding to zero.
+				worldNodes.Sort((x, y) => x.distance.CompareTo(y.distance));
 
 				_levelNodes = new List<LevelNode>(
 					worldNodes
