@@ -467,10 +467,10 @@ public class LevelEditor : MonoBehaviour
 		// toward the top-left. For example, 7 columns and 10 rows give an offset of (9-7)/2 = 1
 		// column and (12-10)/2 = 1 row.
 		int left = (9 - level.columns) / 2;
-		int right = (12 - level.rows) / 2;
+		int top = (12 - level.rows) / 2;
 
 		_topLeftBoundary.col = left;
-		_topLeftBoundary.row = right;
+		_topLeftBoundary.row = top;
 		// _boardSize holds the offset from the top-left space to the bottom-right space, not a
 		// count, so a 7x10 level is stored as (6, 9).
 		_boardSize.Set(level.columns - 1, level.rows - 1);
