@@ -113,7 +113,7 @@ public class GetItemDialog : AnimatedDialog
     {
         // Parented to the dialog's container, not the dialog, so trails survive the dialog
         // closing.
-        var effect = Instantiate(_trailPrefab, transform.parent) as GameObject;
+        var effect = Instantiate(_trailPrefab, transform.parent);
 
         var spriteRenderer = effect.GetComponentInChildren<SpriteRenderer>(true);
         spriteRenderer.sprite = _itemImage.sprite;

@@ -511,10 +511,6 @@ public class LevelEditor : MonoBehaviour
 				EditorBoardSpace space = _spaces.First(s => s.pos.Equals(editPos));
 				PlaceRegionOn(space);
 			}
-
-			if (_regionType == RegionType.Flowing) {
-				FlowRegion fRegion = level.regions[i].GetValue<FlowRegion>();
-			}
 		}
 
 		foreach (EditorMechanicDisplay mechDisplay in _mechanicDisplays) {

@@ -74,7 +74,7 @@ public class LevelInfoDialog : AnimatedDialog, IBackButtonReceiver
 		//Goal Icons...
 		foreach (LevelObjective goal in level.objectives)
 		{
-			GameObject obj = (GameObject)GameObject.Instantiate(_goalPrefab);
+			GameObject obj = GameObject.Instantiate(_goalPrefab);
 			obj.transform.SetParent(_goalIconsContainer.transform, false);
 			
 			UISettings.instance.SetSpriteForObjective(obj.transform.GetChild(0).GetComponent<Image>(), goal);
@@ -83,7 +83,7 @@ public class LevelInfoDialog : AnimatedDialog, IBackButtonReceiver
 		//If no goals, show single icon
 		if (level.objectives.Count == 0)
 		{
-			GameObject obj = (GameObject)GameObject.Instantiate(_goalPrefab);
+			GameObject obj = GameObject.Instantiate(_goalPrefab);
 			obj.transform.SetParent(_goalIconsContainer.transform, false);
 			
 			obj.transform.GetChild(0).GetComponent<Image>().sprite = UISettings.instance.scoreObjectiveIcon;
