@@ -93,7 +93,7 @@ public class LevelNode : LevelNodeBase {
 		if (_level.levelState.previousCompletedDifficulty == Difficulty.None) {
 			_anim.Play("Unlocked");
 		}
-		else if ((int)_level.levelState.previousCompletedDifficulty < 2) {
+		else if (_level.levelState.previousCompletedDifficulty < Difficulty.Hard) {
 			_anim.Play("PartiallyCompleted");
 		}
 		else {
