@@ -12,7 +12,7 @@ using UnityEngine;
 public class GoToAction : SequenceAction {
 
 	/// <summary>
-	/// One-based in storage; 0 and 1 both read back as index 0 through the property.
+	/// One-based in storage: a stored 1 reads back as index 0 and a stored 0 as -1; the setter stores at least 1.
 	/// </summary>
 	[SerializeField]
 	protected int _actionIndex;
