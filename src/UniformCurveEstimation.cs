@@ -35,7 +35,7 @@ public class UniformCurveEstimation
         // Rounding the count up keeps every segment at or below maxLineSegmentDistance; for length
         // 1.0 and max 0.25 this gives 5 segments of 0.2 each.
         var numberOfLines = (int)(_length / maxLineSegmentDistance) + 1;
-        _lineSegmentDistance = (double)_length / numberOfLines;
+        _lineSegmentDistance = _length / numberOfLines;
         var steps = _length / _lineSegmentDistance;
         // Assumes the curve has constant speed, so this is only the first guess; the inner loop
         // then corrects each step.

@@ -8,7 +8,6 @@ public static class WWWFormExtensions
     {
         string str = Encoding.UTF8.GetString( self.data );
         Regex pattern = new Regex( "%[a-fA-F0-9]{2}" );
-        var matches = pattern.Matches( str );
         // Only percent escapes change case: "%2f" becomes "%2F". All other text is left as it is.
         return Encoding.UTF8.GetBytes( pattern.Replace( str, ( match => match.Value.ToUpper() ) ) );
     } 

@@ -324,7 +324,6 @@ public partial class World : DBItem {
             AddLevel(_eggLevelInfo.level.name);
             SetEggLevel(levelName);
         } else if (levelIndex == -1) {
-            var levelName = _levelIdentifiers.ElementAtOrDefault(targetIndex);
             _levelIdentifiers.Insert(targetIndex, _eggLevelInfo.level.name);
             SetEggLevel(_levelIdentifiers.Last());
             RemoveLevel(_levelIdentifiers.Count() - 1);
