@@ -467,7 +467,7 @@ public class WorldController : MonoBehaviour {
 		// Waits until the target node has finished animating before moving.
 		yield return new WaitUntil(() => node.isAnimating == false);
 		
-		var level = node.GetComponentInParent<WorldPathChild>();
+		var target = node.GetComponentInParent<WorldPathChild>();
 
 		float t = 0f;
 
@@ -475,16 +475,16 @@ public class WorldController : MonoBehaviour {
 		// This is the travel time in seconds: the path gap divided by the speed. For example, a
 		// gap of 10 at speed 5 takes 2 s. A gap of zero makes it 0, which turns the step below
 		// into infinity, so the loop ends after one frame.
-		var totalDistance = Math.Abs(level.distance - _player.distance) / _worldMoveSpeed;
+		var travelTime = Math.Abs(target.distance - _player.distance) / _worldMoveSpeed;
 
 		// Only play travel sound if we move a significant distance
-		if (totalDistance > .1f)
+		if (travelTime > .1f)
 			AudioManager.instance.PlaySound("world_playerposition_update");
 
 		while (t < 1f) {
-			t += Time.deltaTime / totalDistance;
+			t += Time.deltaTime / travelTime;
 
-			_player.distance = Mathf.Lerp(originalPlayerDistance, level.distance, t);
+			_player.distance = Mathf.Lerp(originalPlayerDistance, target.distance, t);
 			yield return new WaitForEndOfFrame();
 		}
 
