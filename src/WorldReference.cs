@@ -53,8 +53,8 @@ public class WorldReference : ICurrencySource
     /// two fields.
     /// </summary>
     public override bool Equals(object obj) {
-        var cr = obj as WorldReference;
-        var result = cr != null && cr._worldIndex == this._worldIndex && cr._campaignReference.Equals(this._campaignReference);
+        var other = obj as WorldReference;
+        var result = other != null && other._worldIndex == this._worldIndex && other._campaignReference.Equals(this._campaignReference);
         return result;
     }
 

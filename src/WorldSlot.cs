@@ -23,11 +23,11 @@ public class WorldSlot : EditorListingSlot
     /// Worlds that do not belong to a campaign show no index. Both the index and the level count
     /// are zero-padded to two digits.
     /// </summary>
-    public void Initialize(World c)
+    public void Initialize(World world)
     {
-        _world = c;
+        _world = world;
 
-        _indexText.text = c.campaign != null ? _world.displayNumber.ZeroPad(2) : string.Empty;
+        _indexText.text = world.campaign != null ? _world.displayNumber.ZeroPad(2) : string.Empty;
         _nameText.text = _world.name;
         _levelCountText.text = _world.levels.Count.ZeroPad(2) + " Levels";
     }

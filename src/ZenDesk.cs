@@ -35,14 +35,14 @@ public class ZenDesk : MonoBehaviour {
 
 			ZendeskSDK.ZDKConfig.AuthenticateAnonymousIdentity(string.Empty, PlayerProgress.instance.userEmailAddress, PlayerID.GetUnhashedPlayerID());
 
-			int world = 24980148;
+			int playerId = 24980148;
 			int gameVersion = 25726578;
 			int deviceModel = 36922128;
 			int osVersion = 36927728;
 
 			// Keys are ticket custom-field IDs, as the SDK expects; the values fill those fields.
 			Hashtable customFields = new Hashtable();
-			customFields.Add(world, PlayerID.GetUnhashedPlayerID());
+			customFields.Add(playerId, PlayerID.GetUnhashedPlayerID());
 			customFields.Add(gameVersion, Application.version);
 			customFields.Add(deviceModel, SystemInfo.deviceModel);
 			customFields.Add(osVersion, SystemInfo.operatingSystem);
