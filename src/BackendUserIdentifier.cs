@@ -57,10 +57,10 @@ public class BackendUserIdentifier
 
     public override bool Equals(object obj)
     {
-        BackendUserIdentifier blah = obj as BackendUserIdentifier;
-        if(blah != null)
+        BackendUserIdentifier other = obj as BackendUserIdentifier;
+        if(other != null)
         {
-            return blah.platform == this.platform && blah.platformId == this.platformId;
+            return other.platform == this.platform && other.platformId == this.platformId;
         }
         return false;
     }

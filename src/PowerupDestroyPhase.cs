@@ -15,7 +15,7 @@ public class PowerupDestroyPhase : BoardPhase
     private float _baseX;
     private float _offsetY;
     private Task _destroySequence;
-    private Task _taskoff;
+    private Task _takeoff;
     private Task _flyby;
     private Task _fx;
     private Task _land;
@@ -61,7 +61,7 @@ public class PowerupDestroyPhase : BoardPhase
     {
         // Stops every running routine before destroying the objects they animate.
         if (_destroySequence != null && _destroySequence.Running) _destroySequence.Stop();
-        if (_taskoff != null && _taskoff.Running) _taskoff.Stop();
+        if (_takeoff != null && _takeoff.Running) _takeoff.Stop();
         if (_flyby != null && _flyby.Running) _flyby.Stop();
         if (_fx != null && _fx.Running) _fx.Stop();
         if (_land != null && _land.Running) _land.Stop();
@@ -101,8 +101,8 @@ public class PowerupDestroyPhase : BoardPhase
         _takeoffFX.transform.position = _dragonAnim.transform.position;
 
         AudioManager.instance.PlaySound("drgn_destroyer", 3, 1);
-        _taskoff = new Task(_dragonAnim.PlayToCompletion("Takeoff"));
-        while (_taskoff.Running) yield return null;
+        _takeoff = new Task(_dragonAnim.PlayToCompletion("Takeoff"));
+        while (_takeoff.Running) yield return null;
         Object.Destroy(_takeoffFX);
 
         bool flyLeftToRight;

@@ -44,11 +44,11 @@ public class SafePath : IEquatable<SafePath>, IComparable
 
     public override bool Equals(object obj)
     {
-        var first = obj as string;
-        var second = obj as SafePath;
+        var otherString = obj as string;
+        var otherPath = obj as SafePath;
         
-        if (first != null) return (string)this == first;
-        if (second != null) return (string)this == (string)second;
+        if (otherString != null) return (string)this == otherString;
+        if (otherPath != null) return (string)this == (string)otherPath;
         
         return false;
     }

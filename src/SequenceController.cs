@@ -267,16 +267,16 @@ public class SequenceController : MonoBehaviour, IGameControllerDelegate, ISeque
         Action onComplete = null)
     {
         yield return new WaitUntil(() => gameController != null);
-        int slotIndex = 0;
-        while (slotIndex < data.actions.Count)
+        int actionIndex = 0;
+        while (actionIndex < data.actions.Count)
         {
-            var action = data.actions[slotIndex];
+            var action = data.actions[actionIndex];
             var jumpAction = action as GoToAction;
             // A GoTo whose conditions hold jumps to actionIndex; the minus one makes up for the
-            // slotIndex increment below. Example: actionIndex 3 gives 2, then 3.
+            // increment below. Example: actionIndex 3 gives 2, then 3.
             if (jumpAction != null && jumpAction.AreConditionsMet(this))
             {
-                slotIndex = jumpAction.actionIndex - 1;
+                actionIndex = jumpAction.actionIndex - 1;
             }
             else
             {
@@ -288,7 +288,7 @@ public class SequenceController : MonoBehaviour, IGameControllerDelegate, ISeque
                     yield return iterator.Current;
                 }
             }
-            slotIndex++;
+            actionIndex++;
         }
         // Reset and clearing the handle happen before onComplete, so a callback that starts a new
         // Run finds a clean controller.
