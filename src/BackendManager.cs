@@ -205,7 +205,7 @@ public class BackendManager
             crypto.Key = Encoding.UTF8.GetBytes(secretKey);
             var signature = System.Convert.ToBase64String(crypto.ComputeHash(requestStringBytes));
             
-            return signature.ToString();
+            return signature;
         }
 
         private IEnumerator SendRequestCoroutine(UnityWebRequest webRequest, Action<ResponseT> onComplete, Action<float> onProgress = null)

@@ -30,7 +30,7 @@ public class PowerupDestroyPhase : BoardPhase
         // An unusable powerup gets no dragon, and dragon then returns null.
         if (!powerup.isUsable) return;
 
-        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("DestroyerDragon")) as GameObject) as GameObject;
+        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("DestroyerDragon")) as GameObject);
         _dragonAnim = container.GetComponent<Animator>();
 
         powerup.InitializeDragon(container);

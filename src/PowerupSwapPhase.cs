@@ -18,7 +18,7 @@ public class PowerupSwapPhase : BoardPhase
     {
         if (!powerup.isUsable) return;
 
-        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("SwapperDragon")) as GameObject) as GameObject;
+        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("SwapperDragon")) as GameObject);
         _dragonAnim = container.GetComponent<Animator>();
 
         powerup.InitializeDragon(container);

@@ -50,18 +50,18 @@ public class PowerupUnlockDialog : MonoBehaviour
         // Types other than these three leave _dragonObj null, so the next line throws.
         if (type == PowerupType.Destroy)
         {
-            _dragonObj = Instantiate(_destroyerDragonPrefab) as GameObject;
-            _tutorialObj = Instantiate(_destroyerTutorialPrefab) as GameObject;
+            _dragonObj = Instantiate(_destroyerDragonPrefab);
+            _tutorialObj = Instantiate(_destroyerTutorialPrefab);
         }
         else if (type == PowerupType.Swap)
         {
-            _dragonObj = Instantiate(_swapperDragonPrefab) as GameObject;
-            _tutorialObj = Instantiate(_swapperTutorialPrefab) as GameObject;
+            _dragonObj = Instantiate(_swapperDragonPrefab);
+            _tutorialObj = Instantiate(_swapperTutorialPrefab);
         }
         else if (type == PowerupType.Upgrade)
         {
-            _dragonObj = Instantiate(_upgraderDragonPrefab) as GameObject;
-            _tutorialObj = Instantiate(_upgraderTutorialPrefab) as GameObject;
+            _dragonObj = Instantiate(_upgraderDragonPrefab);
+            _tutorialObj = Instantiate(_upgraderTutorialPrefab);
         }
 
         _dragonAnim = _dragonObj.GetComponentInChildren<Animator>();

@@ -17,7 +17,7 @@ public class PowerupUpgradePhase : BoardPhase
     {
         if (!powerup.isUsable) return;
 
-        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("UpgraderDragon")) as GameObject) as GameObject;
+        GameObject container = Object.Instantiate((Main.instance.assetLookup.GetAsset("UpgraderDragon")) as GameObject);
         _dragonAnim = container.GetComponent<Animator>();
 
         powerup.InitializeDragon(container);

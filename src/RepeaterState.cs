@@ -23,7 +23,7 @@ public class RepeaterState : IPersistOverTime
     public int secondsRemaining
     {
         // Progress is truncated to whole seconds. For example, 12.7 of 60 gives 48.
-        get { return (int)( Mathf.Max( 0, _setting.timeRequired - (int)_rewardProgress ) ); }
+        get { return Mathf.Max( 0, _setting.timeRequired - (int)_rewardProgress ); }
     }
 
     public double lastUpdateTime

@@ -88,7 +88,7 @@ public class RoostCharacter : MonoBehaviour {
             _isPowerupDragon = false;      
 
 			// The body is added as a child of this object, so tinting and hiding reach it.
-			_roostDragon = (GameObject.Instantiate(Main.instance.assetLookup.GetAsset("RoostDragonBody") as GameObject) as GameObject).GetComponent<RoostDragon>();
+			_roostDragon = GameObject.Instantiate(Main.instance.assetLookup.GetAsset("RoostDragonBody") as GameObject).GetComponent<RoostDragon>();
             _roostDragon.Initialize(bundle, transform);      
 			_roostDragon.Show();
         }
