@@ -21,8 +21,6 @@ public static class AdManager
 
         Action<CompletionStatus> handleComplete = null;
 
-        var systemSettings = Main.instance.localizationSettings.systemLocalizationSettings;
-
         // The handler removes itself after the first exit, so one ShowAd call reacts to only one
         // ad result.
         handleComplete = (result) =>

@@ -91,8 +91,6 @@ public class ContentDownloadQueue : IContentDownloadQueue
 
             ContentDownload downloadingFile = _contentDownloads.Dequeue();
 
-            DateTime downloadBeginTime = DateTime.UtcNow;
-
             //some queue entries might be a null (or empty remote location), while
             //still being wanted as a bookend of operations.
             //here we just skip the entry

@@ -443,7 +443,6 @@ public class RoostScroller : MonoBehaviour
         // The snap target is the nearest whole slot within the valid range, or -1 when there is
         // one roost.
         float end = _roosts.Count == 1 ? -1 : Mathf.Clamp(Mathf.Round(_scroll), 0, _roosts.Count - 2);
-        float distance = end - start;
 
         // The slide lasts about 0.2 seconds.
         float time = 0.2f;
