@@ -233,7 +233,7 @@ public class BoardItem : BoardElement {
 			_sprite.SetPropertyBlock (_shimmerProperties);
 			yield return null;
 		}
-		// Restore the block and material cached in Awake, so the default look returns whatever the
+		// Restore the block cached in Awake and the default material, so the default look returns whatever the
 		// shimmer cause was.
 		_sprite.SetPropertyBlock(_defaultProperties);
 		_sprite.material = _defaultMaterial;

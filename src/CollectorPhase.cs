@@ -56,7 +56,7 @@ public class CollectorPhase : BoardPhase
             
             List<BoardItem> items = _board.SearchForItems(collector.requiredValue, true, collector.amountRemaining);
 
-            // Null means there weren't enough matching items for this collector.
+            // Null means no selectable item of the required value was found.
             if (items == null) continue;
 
             collector.CollectItems(items);
