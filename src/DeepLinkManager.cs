@@ -76,9 +76,6 @@ public class HandleFacebookRequestDeepLinkHandler : DeepLinkHandler
 
     public override RSG.IPromise Handle(Dictionary<string, string> parameters, IDeepLinkLoginFlowDelegate loginFlowDelegate)
     {
-        var idsString = parameters["request_ids"];
-        // The ids are split here but are not used further down in this method.
-        var ids = idsString.Split(',');
         RSG.IPromise promise;
         
         if (!FacebookService.instance.isLoggedIn)

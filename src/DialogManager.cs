@@ -151,7 +151,7 @@ public class DialogManager : MonoBehaviour
     /// </summary>
     private static GameObject InstantiateDialog(DialogLookupEntry dialogLookup)
     {
-        var dialogObj = Object.Instantiate(dialogLookup.prefab) as GameObject;
+        var dialogObj = Object.Instantiate(dialogLookup.prefab);
         // Passing false keeps the prefab's local layout instead of preserving its world position
         // under the scaled holder.
         dialogObj.transform.SetParent(GetContainer(dialogLookup.scaleMode), false);

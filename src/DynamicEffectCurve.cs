@@ -197,7 +197,6 @@ public class DynamicEffectCurve : MonoBehaviour
 	/// </summary>
 	private void PlaySprite(bool flipped, RectTransform start, RectTransform end, System.Action onComplete)
 	{
-        RectTransform endRt = start;
 		Rect uiRect = end.GetScreenRect(Camera.main);
 		Texture2D spriteTexture = end.GetComponent<UnityEngine.UI.Image>().sprite.texture;
 
@@ -219,11 +218,11 @@ public class DynamicEffectCurve : MonoBehaviour
 
 		if (flipped)
 		{
-            PlayFlipped(endRt.position, end.position, startScale, endScale, onComplete: onComplete);
+            PlayFlipped(start.position, end.position, startScale, endScale, onComplete: onComplete);
 		}
 		else
 		{
-			Play(endRt.position, end.position, startScale, endScale, onComplete: onComplete);
+			Play(start.position, end.position, startScale, endScale, onComplete: onComplete);
 		}
 	}
 

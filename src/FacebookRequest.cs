@@ -14,7 +14,7 @@ public class FacebookRequest : ISocialRequest
         this.fromUser = fromUser;
         this.toUsers = toUsers;
     }
-    public ISocialRequestProvider provider { get { return FacebookService.instance as ISocialRequestProvider; } }
+    public ISocialRequestProvider provider { get { return FacebookService.instance; } }
     public string providerID { get { return _id; } }
     public string payload { get; private set; }
 	public string message { get; private set; }
