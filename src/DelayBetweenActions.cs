@@ -20,8 +20,7 @@ public class DelayBetweenActions : SequenceAction
 		plotPoint.gameController.BlockBoardInput (_blockBoardInput);
 		yield return new WaitForSeconds (_seconds);
 
-		// Input is only unblocked if this action blocked it, so an earlier block left by another
-		// action stays in place.
+		// Input is only unblocked at the end if this action blocked it.
 		if (_blockBoardInput) {
 			plotPoint.gameController.BlockBoardInput (false);			
 		}

@@ -110,7 +110,7 @@ public class DialogManager : MonoBehaviour
     private Dictionary<GameObject, DialogAttachmentList> _dialogAttachments = new Dictionary<GameObject, DialogAttachmentList>();
 
     /// <summary>
-    /// Starts at the default and is never raised in the shown code, so it always reads 10.
+    /// Starts at the default and is never raised, so it always reads 10.
     /// </summary>
     private int _highestSortOrder = _defaultSortOrder;
 

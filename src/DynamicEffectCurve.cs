@@ -389,8 +389,7 @@ public class DynamicEffectCurve : MonoBehaviour
 
 		Gizmos.color = Color.white;
 
-        // Draws 11 segments of width 0.1, offset by half a step. The bound 1.01 covers float drift
-        // on the last step.
+        // Draws 10 dashes, each from t - 0.05 to t, one every 0.1 of t.
         for (float t = 0.05f; t <= 1.01f; t += 0.1f)
         {
             Gizmos.DrawLine(Evaluate(t - 0.05f),

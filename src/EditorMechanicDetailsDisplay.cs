@@ -46,7 +46,7 @@ public class EditorMechanicDetailsDisplay : LevelEditorComponent
 	public void AdjustDetail(int adjustment)
 	{
 		int val;
-		// On unparsable text val is left at 0 by TryParse, and OnDetailChange then stores 0.
+		// On unparsable text val is left at 0 by TryParse, and OnDetailChange then clamps it to the detail range.
 		if (int.TryParse(_detailInput.text, out val))
 		{
 			val += adjustment;
