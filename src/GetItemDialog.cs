@@ -40,32 +40,32 @@ public class GetItemDialog : AnimatedDialog
 
     public static void Show(StoreItem storeItem, CollectionTargetType collectionTargetType, int numberOfFlyingSprites, System.Action onComplete = null, System.Action onCollectSprite = null)
     {
-        GetItemDialog coinDialog = DialogManager.ShowDialog<GetItemDialog>();
-        coinDialog.Initialize(storeItem.iconSprite, storeItem.countText, collectionTargetType, numberOfFlyingSprites, onComplete, onCollectSprite);
+        GetItemDialog dialog = DialogManager.ShowDialog<GetItemDialog>();
+        dialog.Initialize(storeItem.iconSprite, storeItem.countText, collectionTargetType, numberOfFlyingSprites, onComplete, onCollectSprite);
     }
 
     public static void Show(StoreItem storeItem, System.Action onComplete = null)
     {
-        GetItemDialog coinDialog = DialogManager.ShowDialog<GetItemDialog>();
-        coinDialog.Initialize(storeItem.iconSprite, storeItem.countText, onComplete);
+        GetItemDialog dialog = DialogManager.ShowDialog<GetItemDialog>();
+        dialog.Initialize(storeItem.iconSprite, storeItem.countText, onComplete);
     }
 
     public static void Show(Sprite icon, int count, System.Action onComplete = null)
     {
-        GetItemDialog coinDialog = DialogManager.ShowDialog<GetItemDialog>();
-        coinDialog.Initialize(icon, count.ToString(), onComplete);
+        GetItemDialog dialog = DialogManager.ShowDialog<GetItemDialog>();
+        dialog.Initialize(icon, count.ToString(), onComplete);
     }
 
     public static void Show(Sprite icon, string countText, System.Action onComplete = null)
     {
-        GetItemDialog coinDialog = DialogManager.ShowDialog<GetItemDialog>();
-        coinDialog.Initialize(icon, countText, onComplete);
+        GetItemDialog dialog = DialogManager.ShowDialog<GetItemDialog>();
+        dialog.Initialize(icon, countText, onComplete);
     }
 
     public static void Show(Sprite icon, string countText, CollectionTargetType collectionTargetType, int numberOfFlyingSprites, System.Action onComplete = null, System.Action onCollectSprite = null)
     {
-        GetItemDialog coinDialog = DialogManager.ShowDialog<GetItemDialog>();
-        coinDialog.Initialize(icon, countText, collectionTargetType, numberOfFlyingSprites, onComplete, onCollectSprite);
+        GetItemDialog dialog = DialogManager.ShowDialog<GetItemDialog>();
+        dialog.Initialize(icon, countText, collectionTargetType, numberOfFlyingSprites, onComplete, onCollectSprite);
     }
 
     private Dictionary<Sprite, Color> _rayColorLookup

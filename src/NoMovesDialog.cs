@@ -29,9 +29,9 @@ public class NoMovesDialog : MonoBehaviour
 		// item is opened instead, and no moves are bought.
 		if (!_storePack.canAfford)
 		{
-			StoreDisplay temp = DialogManager.ShowDialog<StoreDisplay>();
+			StoreDisplay store = DialogManager.ShowDialog<StoreDisplay>();
 			// SingleOrDefault throws if a pack holds more than one premium currency item.
-			temp.Initialize(StoreDisplay.StoreDisplayHeaderType.Premium, pack => pack.storeItems.SingleOrDefault(x => x is PremiumCurrencyItem) != null);
+			store.Initialize(StoreDisplay.StoreDisplayHeaderType.Premium, pack => pack.storeItems.SingleOrDefault(x => x is PremiumCurrencyItem) != null);
 		}
 		else
 		{

@@ -18,8 +18,8 @@ public static class ParticleSystemExtensions
         }
         // The coroutine runs on a component added to this object, so it stops if the object is
         // deactivated or destroyed.
-        var tempGo = particleSystem.gameObject.AddComponent<SurrogateMonoBehaviour>();
-        tempGo.StartCoroutine( CallbackWhenAllParticlesCollectedCoroutine( particleSystem, callback, timeout ) );
+        var surrogate = particleSystem.gameObject.AddComponent<SurrogateMonoBehaviour>();
+        surrogate.StartCoroutine( CallbackWhenAllParticlesCollectedCoroutine( particleSystem, callback, timeout ) );
     }
 
     private static IEnumerator CallbackWhenAllParticlesCollectedCoroutine( ParticleSystem particleSystem, System.Action callback, float timeout = float.NaN )
@@ -34,8 +34,8 @@ public static class ParticleSystemExtensions
 
     public static void CallbackWhenParticlesSpawn( this ParticleSystem particleSystem, System.Action callback )
     {
-        var tempGo = particleSystem.gameObject.AddComponent<SurrogateMonoBehaviour>();
-        tempGo.StartCoroutine( CallbackWhenParticlesSpawnCoroutine( particleSystem, callback ) );
+        var surrogate = particleSystem.gameObject.AddComponent<SurrogateMonoBehaviour>();
+        surrogate.StartCoroutine( CallbackWhenParticlesSpawnCoroutine( particleSystem, callback ) );
     }
 
     private static IEnumerator CallbackWhenParticlesSpawnCoroutine( ParticleSystem particleSystem, System.Action callback )

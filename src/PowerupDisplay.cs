@@ -184,11 +184,11 @@ public class PowerupDisplay : MonoBehaviour
 		}
 		else
 		{
-			StoreDisplay temp = DialogManager.ShowDialog<StoreDisplay>();
-			temp.Initialize(StoreDisplay.StoreDisplayHeaderType.Premium, pack => pack.storeItems.Any(x => x is PremiumCurrencyItem));
+			StoreDisplay store = DialogManager.ShowDialog<StoreDisplay>();
+			store.Initialize(StoreDisplay.StoreDisplayHeaderType.Premium, pack => pack.storeItems.Any(x => x is PremiumCurrencyItem));
 			// After the store closes, afford is checked again: buy if currency was added,
 			// otherwise cancel.
-			temp.onAllPurchaseFeedbackComplete += () =>
+			store.onAllPurchaseFeedbackComplete += () =>
 			{
 				if (_storePack.canAfford)
 					Purchase(onSuccess, onFailure);

@@ -44,8 +44,8 @@ public class StorePackDisplay : MonoBehaviour
         if (_bundleContainerIconDisplay != null)
         {
             // This assumes the icon asset resolves. If it is null, Instantiate throws.
-            var temp = Instantiate(_storePack.icon);
-            temp.transform.SetParent(_bundleContainerIconDisplay.transform, false);
+            var icon = Instantiate(_storePack.icon);
+            icon.transform.SetParent(_bundleContainerIconDisplay.transform, false);
         }
 
         foreach (var row in storePack.GetRows())
