@@ -20,8 +20,7 @@ public class CampaignReference
     public override bool Equals(object obj)
     {
         var other = (CampaignReference)obj;
-        var same = other != null && _campaignType == other._campaignType;
-        return same;
+        return other != null && _campaignType == other._campaignType;
     }
 
     /// <summary>

@@ -54,9 +54,8 @@ public class LevelReference
     public override bool Equals(object obj)
     {
         LevelReference other = obj as LevelReference;
-        var same = other != null 
+        return other != null 
             && other._levelIndex == _levelIndex && other._worldReference.Equals(_worldReference);
-        return same;
     }
 
     public override int GetHashCode()

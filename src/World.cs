@@ -125,8 +125,7 @@ public partial class World : DBItem {
     private UnityEngine.Object[] _worldBundleObjects;
     public bool isBundleLoaded {
         get {
-            bool loaded = _worldBundleCache != null;
-            return loaded;
+            return _worldBundleCache != null;
         }
     }
     public WorldBundle loadedWorldBundle {

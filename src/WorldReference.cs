@@ -54,8 +54,7 @@ public class WorldReference : ICurrencySource
     /// </summary>
     public override bool Equals(object obj) {
         var other = obj as WorldReference;
-        var result = other != null && other._worldIndex == this._worldIndex && other._campaignReference.Equals(this._campaignReference);
-        return result;
+        return other != null && other._worldIndex == this._worldIndex && other._campaignReference.Equals(this._campaignReference);
     }
 
     public override int GetHashCode() {

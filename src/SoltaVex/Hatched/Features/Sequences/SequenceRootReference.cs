@@ -20,8 +20,7 @@ namespace SoltaVex.Hatched.Features.Sequences
 
         public override SequenceObjectReference Clone()
         {
-            var newObj = Create();
-            return newObj;
+            return Create();
         }
 
         /// <summary>
