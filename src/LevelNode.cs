@@ -57,7 +57,7 @@ public class LevelNode : LevelNodeBase {
 
 	public override void IntroSequenceSetup() {
 		gameObject.SetActive(false);
-		for (int i = 0; i <= 2; i++) {
+		for (int i = 0; i <= (int)Difficulty.Hard; i++) {
 			_stars[i].gameObject.SetActive(false);
 		}
 	}
@@ -84,7 +84,7 @@ public class LevelNode : LevelNodeBase {
 	void PlayIdle() {
 		if (_level.levelState.wasPreviouslyLocked) {
 			_anim.Play("Locked");
-			for (int i = 0; i <= 2; i++) {
+			for (int i = 0; i <= (int)Difficulty.Hard; i++) {
 				_stars[i].gameObject.SetActive(false);
 			}
 			return;
