@@ -21,7 +21,7 @@ public class CollectorSettings : ScriptableObject {
   private float _spinRate = 50;
 
   /// <summary>
-  /// Spin rate shared by collection effects; how it is used is not visible here.
+  /// Spin rate shared by collection effects.
   /// </summary>
   public float spinRate { get { return _spinRate; } }
 

@@ -1231,8 +1231,8 @@ public class Main : MonoBehaviour, IDeepLinkLoginFlowDelegate
 				premiumEarned += additionalPremiums;
 			}
 			// One challenge currency unit is granted for each newly completed difficulty, counting
-			// down to the old value. For example, going from 1 to 3 grants the currencies for
-			// difficulties 3 and 2.
+			// down to the old value. For example, going from Easy to Hard grants the currencies for
+			// Hard and Medium.
 			for (Difficulty allCompleted = difficulty; allCompleted > levelState.completedDifficulty; allCompleted--)
 			{
 				CurrencyType reward = allCompleted.GetCompletionCurrency();

@@ -20,7 +20,7 @@ public class WorldPageScroller : MonoBehaviour {
 	/// </summary>
 	[SerializeField] private float _dragVelocityFrames = 5f;			// # of frames we average the velocity for.
 	[SerializeField] private float _dragVelocityStrength = 2f;			// Multiplier for velocity (higher = more "force")
-	[SerializeField] private float _dragVelocityFalloff = .9f;			// At what rate does the velocity slow after being let go? Smaller = slower falloff
+	[SerializeField] private float _dragVelocityFalloff = .9f;			// At what rate does the velocity slow after being let go? Smaller = faster falloff
 
 	// Velocity is direction based: (0f, 1f) will move up one unit at the rate of the strength + falloff.
 
