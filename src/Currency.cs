@@ -315,8 +315,8 @@ public class Currency : ISerializationCallbackReceiver {
             }
 
             // Lowering the cap below the balance cuts the balance down to it, reported as a
-            // negative delta. If a cap is set to -1, the balance becomes -1.
-            if (_value >= _cap) {
+            // negative delta. A cap of -1 removes the cap and keeps the balance.
+            if (_cap != -1 && _value >= _cap) {
                 var adj = new CurrencyAdjustment(_cap - _value);
                 _value = _cap;
 

@@ -334,6 +334,10 @@ namespace Game.Tests
             Assert.Equal(170, premium.total);
             premium.Adjust(-70);
             Assert.Equal(100, premium.total);
+
+            // A cap of -1 means no cap: setting it keeps the balance.
+            premium.SetCap(-1);
+            Assert.Equal(100, premium.total);
         }
 
         [Fact]
