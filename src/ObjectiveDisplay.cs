@@ -98,6 +98,9 @@ public class ObjectiveDisplay : MonoBehaviour, IPointerDownHandler
 
 		if (_prevAmount != -1)
 		{
+			// Set first: a PopObjective, at once or when the trail lands, then resets it to -1.
+			_prevAmount = amount;
+
 			// Reaching zero, or a forced effect, flies a trail from the source; the text and
 			// completion are applied when it lands.
 			if (amount == 0 || forceEffect)
@@ -126,9 +129,6 @@ public class ObjectiveDisplay : MonoBehaviour, IPointerDownHandler
 				UpdateCheckmark(amount);
 				ShowAnimation();
 			}
-
-			// Set before the trail lands; a PopObjective during the callback then resets it to -1.
-			_prevAmount = amount;
 		}
 		else // Don't show animation on init
 		{

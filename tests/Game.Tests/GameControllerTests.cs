@@ -319,6 +319,20 @@ namespace Game.Tests
             Assert.Empty(Errors);
         }
 
+        // A hidden objective display (no trail to fly) moves on to the next objective of its list from that one's first count.
+        [Fact]
+        public void EndOfLevel_QueuedObjectivesOfAHiddenDisplayCompleteInTurn()
+        {
+            var game = new Play(new[] { "34343", "43434", "34343", "43434", "11122" }, 10, new[] { "MakeItem 2 1", "MakeItem 3 1" }).Start();
+            TestSupport.Get<Dictionary<List<LevelObjective>, ObjectiveDisplay>>(game.gc, "_objectiveDisplays").Values.Single().gameObject.SetActive(false);
+
+            game.Merge(2, 4, 0, 4);
+            game.Merge(4, 4, 2, 4);
+            game.Run(() => DialogManager.HasModalDialog<GameWonDialog>());
+            Assert.Equal(new[] { "start", "turn", "objective", "turn", "objective", "won" }, game.del.seen);
+            Assert.Empty(Errors);
+        }
+
         [Fact]
         public void EndOfLevel_RunningOutOfMovesWithObjectivesLeftLoses()
         {
