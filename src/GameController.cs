@@ -1262,7 +1262,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
  }
 
  private void BackButtonPressed() {
-   if (_state > GameState.Initializing && _pauseButton.gameObject.activeSelf && _pauseButton.enabled) {
+   if (_state > GameState.Initializing && _pauseButton.gameObject.activeSelf && _pauseButton.interactable) {
      ShowPauseDisplay();
    }
  }

@@ -306,6 +306,12 @@ namespace Game.Tests
             int before = premium.totalIncludingDeferredAdjustments;
 
             game.Merge(2, 4, 0, 4);
+            // During the win sequence the back button does not open the pause dialog.
+            Engine.Frame();
+            Input.keysDown.Add(KeyCode.Escape);
+            Engine.Frame();
+            Input.keysDown.Clear();
+            Assert.False(DialogManager.HasModalDialog<PauseDialog>());
             game.Run(() => DialogManager.HasModalDialog<GameWonDialog>());
 
             Assert.Equal(new[] { "start", "turn", "objective", "won" }, game.del.seen);
