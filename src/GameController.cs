@@ -340,7 +340,7 @@ public class GameController : MonoBehaviour, IGameControllerDelegateInterface {
 
    if(uiTarget == GameUITapTarget.Screen || uiTarget == GameUITapTarget.None) {
      if(_forcedTapIndicator != null) {
-      _forcedTapIndicator.transform.position = Camera.main.ScreenToWorldPoint(Vector3.one * 0.5f);
+      _forcedTapIndicator.transform.position = Camera.main.ViewportToWorldPoint(Vector3.one * 0.5f);
      }
 
      if(uiTarget == GameUITapTarget.Screen) {

@@ -412,7 +412,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Hints_AfterTheDelayTheBigMatchShimmers_DetectMatchFindsTheBestScoringGroup()
+        public void Hints_AfterTheDelayTheBigMatchShimmers_DetectMatchFindsTheBestScoringGroup_AScreenTapIsCuedAtItsCentre()
         {
             var game = new Play(new[] { "34343", "43434", "55343", "43434", "11113" }, 10, new[] { "MakeItem 9 1" }).Start();
             var big = Enumerable.Range(0, 4).Select(c => game[c, 4].item).ToList();
@@ -430,6 +430,12 @@ namespace Game.Tests
             Assert.True(game.gc.DetectMatch(detect));
             Set(detect, "_mustBeBigMatch", false, "_gemValue", 3);
             Assert.False(game.gc.DetectMatch(detect));
+
+            // The cursor of a forced tap on the screen stands at the screen's centre.
+            Camera.main.transform.position = new Vector3(1f, 2f, -10f);
+            game.gc.StartCoroutine(game.gc.ForceTapOnUI(GameUITapTarget.Screen, Prefab<Animator>().gameObject));
+            var cursor = TestSupport.Get<GameObject>(game.gc, "_forcedTapIndicator").transform.position;
+            Assert.Equal(new[] { 1f, 2f }, new[] { cursor.x, cursor.y });
             Assert.Empty(Errors);
         }
 
